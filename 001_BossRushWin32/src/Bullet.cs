@@ -272,7 +272,7 @@ namespace BossRushWin32
                 // that it is solid yellow.
                 int diff = g.Tick - _start;
                 if (diff > _delay) return Color.Yellow;
-                return math.Fade(Color.TransparentBlack, Color.Yellow, diff, _delay);
+                return math.Fade(Color.Transparent, Color.Yellow, diff, _delay);
             }
             public override void Update(SGame game, MRoom room, System.Collections.Generic.List<MActor> targets)
             {

@@ -1,5 +1,5 @@
 using GameLib;
-using GameLib.doc;
+using static GameLib.doc;
 using Microsoft.Xna.Framework;
 using System.Collections.Generic;
 

@@ -315,7 +315,7 @@ namespace BossRushWin32
             }
 
             ctlFlip.showBorder = false;
-            ctlFlip.clBackground = Color.TransparentBlack;
+            ctlFlip.clBackground = Color.Transparent;
             foreach (var ship in TShip.Unlocked())
             {
                 var display = new CShipDisplay(ctlFlip, ship);

@@ -11,7 +11,6 @@ using Microsoft.Xna.Framework.Input;
 
 using GameLib;
 
-using GameLib.extensions;
 
 namespace BossRushWin32
 {

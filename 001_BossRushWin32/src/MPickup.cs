@@ -209,7 +209,7 @@ namespace BossRushWin32
 				{
 					int flickIn = (int)ease.InQuad(0, 100, 180-timer, 180);
 					if(flickIn/4 % 2 == 0)
-						return Color.TransparentBlack;
+						return Color.Transparent;
 				}
 				if (Rare)   return Color.Gold;
 				else        return Color.White;

@@ -389,7 +389,7 @@ namespace BossRushWin32 {
       ItemAbility = null;
 
       // Fade and queue up for removal after a few seconds
-      _fade = new AColorFade(Config.ShipColor, Color.TransparentBlack, 180);
+      _fade = new AColorFade(Config.ShipColor, Color.Transparent, 180);
       // The actor is only removed once the 180-frame fade to transparent ends. Revive cancels the
       // fade to stop the removal.
       _fade.evAnimationComplete += (IAnimation a) => { _readyForCleanup = true; };

@@ -241,11 +241,11 @@ namespace BossRushWin32
                 // over the next 60 ticks.
                 _decayState = 0;
                 Parent._collision.Set(Cell, eCollision.Breakaway);
-                clrBlock = Color.TransparentBlack;
+                clrBlock = Color.Transparent;
 
                 AFor anim = new AFor(60, (int i) =>
                     {
-                        clrBlock = math.Fade(Color.TransparentBlack, colors[0], i, 60);
+                        clrBlock = math.Fade(Color.Transparent, colors[0], i, 60);
                     });
                 // Moving LastDamage past the fade also gives the respawned block a short window
                 // where hits are ignored.
@@ -258,7 +258,7 @@ namespace BossRushWin32
                 new Color(178, 0, 255), 
                 new Color(255, 0, 220), 
                 new Color(255, 0, 110), 
-                Color.TransparentBlack
+                Color.Transparent
             };
 
             public void Damage(int amount=1)
@@ -785,7 +785,7 @@ namespace BossRushWin32
             }
             foreach (Breakable b in _breakables)
             {
-                if (b.clrBlock != Color.TransparentBlack)
+                if (b.clrBlock != Color.Transparent)
                 {
                     Vector2 draw = new Vector2(b.Cell.X * SCALE, b.Cell.Y * SCALE);
                     sprBreakable.Draw(0, cam.Fake3DVector(draw, 0), 0.5f, b.clrBlock);

@@ -75,13 +75,13 @@ namespace BossRushWin32
 		{
 			int size = Radius * 2;
 			var rec = new Rectangle((int)Position.X - Radius, (int)Position.Y - Radius, size, size);
-			// A colour of Color.Transparent skips the draw, but Color.TransparentBlack still takes
+			// A colour of Color.Transparent skips the draw, but Color.Transparent still takes
 			// this branch.
-			if (clrFill() != Color.Transparent || clrFill() == Color.TransparentBlack)
+			if (clrFill() != Color.Transparent || clrFill() == Color.Transparent)
 			{
 				GScreen.DrawStretched(imgFilled.GetForTargetHeight(size), rec, -.1f, clrFill() * _fade);
 			}
-			if (clrEdge() != Color.Transparent || clrEdge() == Color.TransparentBlack)
+			if (clrEdge() != Color.Transparent || clrEdge() == Color.Transparent)
 			{
 				GScreen.DrawStretched(imgBorder.GetForTargetHeight(size), rec, -.1f, clrEdge() * _fade);
 			}
@@ -188,7 +188,7 @@ namespace BossRushWin32
 				t.SetRenderer(new P3DRenderer(game.Cam, imgs.pixel));
 				t.AddEffect(new PEffect.FloatSlideRange("Z", 0, 0, 2, 1.5f));
 				t.AddEffect(new PEffect.ScaleSlide(1, 5));
-				t.AddEffect(new PEffect.ColorCurve(Color.White, Color.White * .6f, Color.TransparentBlack, 20));
+				t.AddEffect(new PEffect.ColorCurve(Color.White, Color.White * .6f, Color.Transparent, 20));
 				t.AddEffect(new PConstraints.Duration(life));
 
 				ss.BeginNow(t);
@@ -305,17 +305,17 @@ namespace BossRushWin32
 			}
 
 			/// <summary>
-			/// Returning TransparentBlack keeps the circle draw branches running, but with the fade
+			/// Returning Transparent keeps the circle draw branches running, but with the fade
 			/// at full and zero alpha nothing shows.
 			/// </summary>
 			protected override Color clrEdge()
 			{
-				return Color.TransparentBlack;
+				return Color.Transparent;
 			}
 
 			protected override Color clrFill()
 			{
-				return Color.TransparentBlack;
+				return Color.Transparent;
 			}
 		}
 
@@ -368,12 +368,12 @@ namespace BossRushWin32
 
 			protected override Color clrEdge()
 			{
-				return Color.TransparentBlack;
+				return Color.Transparent;
 			}
 
 			protected override Color clrFill()
 			{
-				return Color.TransparentBlack;
+				return Color.Transparent;
 			}
 		}
 	}

@@ -49,7 +49,7 @@ namespace BossRushWin32
 			ImageAsset ia = MSpell.imgBorder.GetForScale(0.5f);
 			// The marker grows from nothing to full size and goes from transparent to orange at
 			// halfway and red at impact.
-			Color col = math.ColorCurve(Color.TransparentBlack, Color.Orange, Color.Red, diff, Duration / 2, Duration);
+			Color col = math.ColorCurve(Color.Transparent, Color.Orange, Color.Red, diff, Duration / 2, Duration);
 			float scale = ease.Linear(0f, 1f, diff, Duration);
 			GScreen.DrawCentered(ia, (int)Target.X, (int)Target.Y, scale, col);
 		}

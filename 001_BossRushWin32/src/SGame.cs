@@ -1314,7 +1314,7 @@ namespace BossRushWin32
 			_pDust.Renderer = new PRenderer.TextureAdvanced(imgs.pixel, -.01f);
 			_particles.AddController(_pDust);
 
-			_pDamageNumbers.AddEffect(new PEffect.ColorFade(Color.TransparentBlack));
+			_pDamageNumbers.AddEffect(new PEffect.ColorFade(Color.Transparent));
 			_pDamageNumbers.AddEffect(new PConstraints.Duration(45));
 			_pDamageNumbers.AddEffect(new PEffect.Decelerate(true, true));
 			
@@ -1436,7 +1436,7 @@ namespace BossRushWin32
 				// Pass 1: draw the scene into rendertarget 1, using a
 				// shader that extracts only the brightest parts of the image.
 				GScreen.device.SetRenderTarget(_buffBlur1);
-				GScreen.Clear(Color.TransparentBlack);
+				GScreen.Clear(Color.Transparent);
 				using(GScreen.DrawBlock(Matrix.Identity, SpriteSortMode.Immediate, BlendState.AlphaBlend, effBloomExtract))
 					GScreen.Draw(_buffScene, 0, 0);
 
@@ -1453,7 +1453,7 @@ namespace BossRushWin32
 				effectParams["BloomSaturation"].SetValue(1);
 				effectParams["BaseSaturation"].SetValue(1);
 				effBloomCombine.BaseEffect.Parameters["BaseTexture"].SetValue(_buffScene);
-				GScreen.Clear(Color.TransparentBlack);
+				GScreen.Clear(Color.Transparent);
 				using (GScreen.DrawBlock(Matrix.Identity, SpriteSortMode.Immediate, BlendState.AlphaBlend, effBloomCombine))
 					GScreen.Draw(_buffBlur1, 0, 0);
 				// The render target must be reset to the back buffer, or later drawing would go
@@ -1471,7 +1471,7 @@ namespace BossRushWin32
 			}
 			else
 			{
-				GScreen.Clear(Color.TransparentBlack);
+				GScreen.Clear(Color.Transparent);
 				using (GScreen.DrawBlock(Matrix.Identity, SpriteSortMode.Immediate, BlendState.AlphaBlend))
 					GScreen.Draw(_buffCombined, 0, 0);
 			}
@@ -1481,7 +1481,7 @@ namespace BossRushWin32
 		{
 			using (GScreen.DrawBlock(_camera.GetTransform(), SpriteSortMode.Deferred))
 			{
-				GScreen.Clear(Color.TransparentBlack);
+				GScreen.Clear(Color.Transparent);
 				var upLeftWorld = _camera.ScreenToWorld(-10, -10);
 				var downRigthWorld = _camera.ScreenToWorld(GScreen.width + 10, GScreen.height + 10);
 
@@ -1580,7 +1580,7 @@ namespace BossRushWin32
 
 			// Draw the source image, blurring it horizontally.
 			GScreen.device.SetRenderTarget(target);
-			GScreen.Clear(Color.TransparentBlack);
+			GScreen.Clear(Color.Transparent);
 			using (GScreen.DrawBlock(Matrix.Identity, SpriteSortMode.Immediate, BlendState.AlphaBlend, effBlur))
 			{
 				GScreen.Draw(source, 0, 0);

@@ -405,7 +405,7 @@ namespace BossRushWin32
         public static bool Drawing = false;
         public STMenuFade() : base(30)
         {
-            IntermediateColor = Color.TransparentBlack;
+            IntermediateColor = Color.Transparent;
         }
 
         public override void Draw(bool active)
@@ -422,7 +422,7 @@ namespace BossRushWin32
     {
         public STMenuFadeBlack(int time = 30) : base(time)
         {
-            IntermediateColor = Color.TransparentBlack;
+            IntermediateColor = Color.Transparent;
             // Replaces the shared background with a fresh renderer, so the next screen starts from
             // black cells and zero offset instead of the previous menu's state.
             SMenu.menuBackground = new SMenu.MenuBackgroundRenderer();

@@ -31,12 +31,12 @@ namespace BossRushWin32
 
 			var sb = new AStoryboard();
 			Animator.AddAnimation(sb);
-			CRectangle ctlRect = new CRectangle(iface, Color.TransparentBlack);
+			CRectangle ctlRect = new CRectangle(iface, Color.Transparent);
 			layout.PositionOnScreen(ctlRect, 0, 0.55f, 1, 0.75f);
 
 			sb.BeginAt(0, new AFor(30, (i) =>
 			{
-				ctlRect.Background = math.Fade(Color.TransparentBlack, Color.White * 0.15f, i, 30);
+				ctlRect.Background = math.Fade(Color.Transparent, Color.White * 0.15f, i, 30);
 			}));
 
 			// Progress moves on only when HasUnlocks is true; the text below reads the new value.
@@ -69,14 +69,14 @@ namespace BossRushWin32
 				ctlPlayer.Height = 120;
 				layout.CenterOnControl(ctlPlayer, ctlCircle);
 				// Both images start fully transparent and fade in over 30 frames.
-				ctlCircle.MultiplyColor = Color.TransparentBlack;
-				ctlPlayer.MultiplyColor = Color.TransparentBlack;
+				ctlCircle.MultiplyColor = Color.Transparent;
+				ctlPlayer.MultiplyColor = Color.Transparent;
 
 
 				sb.BeginAt(0, new AFor(30, (i) =>
 				{
-					ctlCircle.MultiplyColor = math.Fade(Color.TransparentBlack, Color.White, i, 30);
-					ctlPlayer.MultiplyColor = math.Fade(Color.TransparentBlack, Color.White, i, 30);
+					ctlCircle.MultiplyColor = math.Fade(Color.Transparent, Color.White, i, 30);
+					ctlPlayer.MultiplyColor = math.Fade(Color.Transparent, Color.White, i, 30);
 
 
 				}));

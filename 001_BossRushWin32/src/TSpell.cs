@@ -1,6 +1,6 @@
 using GameLib;
-using GameLib.PEffect;
-using GameLib.PEmitters;
+using static GameLib.PEffect;
+using static GameLib.PEmitters;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Graphics;
@@ -409,7 +409,7 @@ namespace BossRushWin32
 
             public override Color clrEdge()
             {
-                return Color.TransparentBlack;
+                return Color.Transparent;
             }
 
             public override void UpdateAffected(SGame game, MSpell spell, IEnumerable<MActor> actorsInRange, List<Bullet> bullets, List<Bullet> enemyBullets)
@@ -471,7 +471,7 @@ namespace BossRushWin32
 
                 p2.AddEffect(new FloatSlideRange("Z", 0.2f, 0.0f, 2.5f, 0.5f));
                 p2.AddEffect(new ScaleSlide(12f, 30f));
-                p2.AddEffect(new ColorCurve(Color.TransparentBlack, Color.DarkGray * 0.6f, Color.TransparentBlack, 30));
+                p2.AddEffect(new ColorCurve(Color.Transparent, Color.DarkGray * 0.6f, Color.Transparent, 30));
                 p2.AddEffect(new PConstraints.Duration(120));
 
                 // The smoke system lives 25 ticks past the fire so the smoke outlasts the flames.

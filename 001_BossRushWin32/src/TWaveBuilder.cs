@@ -1,5 +1,5 @@
 using GameLib;
-using GameLib.PEmitters;
+using static GameLib.PEmitters;
 using Microsoft.Xna.Framework;
 using System;
 

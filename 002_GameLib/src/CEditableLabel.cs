@@ -25,8 +25,8 @@ namespace GameLib
 		{
 			base.ApplyTheme(ref theme);
 			// Theme colours are replaced with transparent so the field frame does not show.
-			clrBackground._Theme = Color.TransparentBlack;
-			clrBorder._Theme = Color.TransparentBlack;
+			clrBackground._Theme = Color.Transparent;
+			clrBorder._Theme = Color.Transparent;
 		}
 
 

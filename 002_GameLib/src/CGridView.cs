@@ -410,7 +410,7 @@ namespace GameLib
 			{
 				// The target is cleared first so cells that have gone out of view leave nothing
 				// behind.
-				GScreen.Clear(Color.TransparentBlack);
+				GScreen.Clear(Color.Transparent);
 				int cellHt = CellHeight.PixelValue;
 				int cellWd = CellWidth.PixelValue;
 				int pad = Pad.PixelValue;

@@ -4,7 +4,7 @@ using Microsoft.Xna.Framework.Input;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using GameLib.doc;
+using static GameLib.doc;
 
 namespace GameLib
 {
@@ -13,7 +13,7 @@ namespace GameLib
 	/// </summary>
 	public class IListItem
 	{
-		public Color clrBackground = Color.TransparentBlack;
+		public Color clrBackground = Color.Transparent;
 		public Color clrBorder = Color.Gray;
 		public Color clrDisabled = colors.shieldOfJustice;
 		public Color clrSelected = colors.selectionOverlay;

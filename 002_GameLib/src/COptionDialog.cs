@@ -2,8 +2,8 @@ using System.Collections.Generic;
 
 using Microsoft.Xna.Framework.Graphics;
 
-using meas;
-using meas.classes;
+using static GameLib.meas;
+using static GameLib.meas.classes;
 
 namespace GameLib
 {

@@ -39,7 +39,7 @@ namespace GameLib
                 lock1.MoveToFront();
             }
 
-            (Fade(Microsoft.Xna.Framework.Color.TransparentBlack) as IAnimation).evAnimationCleanup += a =>
+            (Fade(Microsoft.Xna.Framework.Color.Transparent) as IAnimation).evAnimationCleanup += a =>
             {
                 // Raised only once the fade-out animation is cleaned up, not when it merely
                 // reaches its end colour.
@@ -74,7 +74,7 @@ namespace GameLib
             }
             else
             {
-                start = Microsoft.Xna.Framework.Color.TransparentBlack;
+                start = Microsoft.Xna.Framework.Color.Transparent;
             }
             _fade = AnimationManager.Global.ReplaceAnimation(_fade, new AColorFade(start, target, _duration)) as AColorFade;
             return _fade;

@@ -117,7 +117,7 @@ namespace GameLib {
 
             // The background is skipped when both colours are fully transparent, which ApplyTheme
             // always sets.
-            if (clrBackground != Color.TransparentBlack || clrBorder != Color.TransparentBlack)
+            if (clrBackground != Color.Transparent || clrBorder != Color.Transparent)
                 GScreen.DrawRect(X, Y, W, H, clrBackground, clrBorder);
 
             GScreen.DrawRect(X + SliderW / 2, Y + H / 2, W - SliderW, 1, clrLine);
@@ -176,16 +176,16 @@ namespace GameLib {
 
         private bool _hasFocus = false;
         private FormManager _formManager;
-        private Color clrBackground = Color.TransparentBlack;
-        private Color clrBorder = Color.TransparentBlack;
+        private Color clrBackground = Color.Transparent;
+        private Color clrBorder = Color.Transparent;
         private Color clrSlider = Color.White * 0.75f;
         private Color clrSliderFocused = colors.focusText;
         private Color clrSliderHover = Color.White;
         private Color clrLine = Color.White * 0.5f;
 
         public void ApplyTheme(ref OTheme theme) {
-            clrBackground = Color.TransparentBlack;
-            clrBorder = Color.TransparentBlack;
+            clrBackground = Color.Transparent;
+            clrBorder = Color.Transparent;
             clrSlider = theme.ControlElement;
             clrLine = theme.ControlGuide;
             clrSliderFocused = theme.FocusText;

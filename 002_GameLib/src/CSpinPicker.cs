@@ -345,7 +345,7 @@ namespace GameLib
             }
             public override void _Advance(int step)
             {
-                OffsetNext = this.ease.InQuad(this._start, 0, step, this.Duration);
+                OffsetNext = ease.InQuad(this._start, 0, step, this.Duration);
                 OffsetPrev = this.OffsetNext + (this._left ? -1 : 1);
             }
         }

@@ -47,7 +47,7 @@ namespace GameLib
         private bool _needToRedraw = true;
 
         public meas.classes.Placeholder RowHeight = new meas.classes.Placeholder();
-        public Color clrBackground = Color.TransparentBlack;
+        public Color clrBackground = Color.Transparent;
 
         private int _selectedIdx = -1;
 

@@ -1,4 +1,3 @@
-using DataModel;
 using Microsoft.Xna.Framework;
 
 namespace GameLib
@@ -33,6 +32,6 @@ namespace GameLib
         /// Transparency is applied as an override, so the theme colour stays intact and returns
         /// when Override is cleared.
         /// </summary>
-        public void SetTransparent() => Override = Color.TransparentBlack;
+        public void SetTransparent() => Override = Color.Transparent;
     }
 }

@@ -8,7 +8,7 @@ namespace GameLib
 {
     public static class GSceneManager
     {
-        public static IEnumerable<IScene> LoopScenesFrontToBack() { return _lockedView.Reverse(); }
+        public static IEnumerable<IScene> LoopScenesFrontToBack() { return _lockedView.AsEnumerable().Reverse(); }
 
         private static IScene _activeState;
 
@@ -389,7 +389,7 @@ namespace GameLib
 
             if (!WaitingForNextSceneToLoad)
             {
-                foreach (var state in _lockedView.Reverse())
+                foreach (var state in _lockedView.AsEnumerable().Reverse())
                 {
                     // Closes only the unbroken run of close requests at the top of the stack; it
                     // stops at the first scene that has not asked to close.

@@ -1,4 +1,3 @@
-using DataModel;
 using Microsoft.Xna.Framework;
 
 namespace GameLib
@@ -70,8 +69,8 @@ namespace GameLib
             Cursor = Color.White,
             SelectedTextHighlight = new Color(0, 148, 255, 128),
 
-            InsetFill = Color.TransparentBlack,
-            FieldBackground = Color.TransparentBlack,
+            InsetFill = Color.Transparent,
+            FieldBackground = Color.Transparent,
             FieldBorder = cLight
         };
 

@@ -1,7 +1,6 @@
-using doc;
-using meas;
-using meas.classes;
-using org.lornevia.purplex;
+using static GameLib.doc;
+using static GameLib.meas;
+using static GameLib.meas.classes;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -70,7 +70,7 @@ namespace GameLib
 			}
 
 			using (GScreen.RenderTargetBlock(target)) {
-				GScreen.Clear(Color.TransparentBlack);
+				GScreen.Clear(Color.Transparent);
 
 				foreach (var s in states) {
 					s.PreDraw();
@@ -97,7 +97,7 @@ namespace GameLib
 				s.Render();
 			}
 
-			GScreen.Clear(Color.TransparentBlack);
+			GScreen.Clear(Color.Transparent);
 
 			foreach (var s in states) {
 				s.PreDraw();

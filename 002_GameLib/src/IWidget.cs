@@ -252,7 +252,7 @@ namespace GameLib
 					duration, 
 					relativeStart, 
 					relativeEnd, 
-					Color.TransparentBlack,
+					Color.Transparent,
 					Color.White,
 					easePos)
 			{ 
@@ -270,7 +270,7 @@ namespace GameLib
 					relativeStart,
 					relativeEnd,
 					Color.White,
-					Color.TransparentBlack,
+					Color.Transparent,
 					easePos)
 			{
 			}

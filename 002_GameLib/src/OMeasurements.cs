@@ -1,4 +1,3 @@
-using DataModel;
 using Microsoft.Xna.Framework;
 using System;
 using System.Collections.Generic;

@@ -20,7 +20,7 @@ namespace GameLib
         /// </summary>
         public void BeginFadeOut()
         {
-            (Fade(Microsoft.Xna.Framework.Color.TransparentBlack) as IAnimation).evAnimationCleanup += a =>
+            (Fade(Microsoft.Xna.Framework.Color.Transparent) as IAnimation).evAnimationCleanup += a =>
             {
                 RequestClose();
             };
@@ -39,7 +39,7 @@ namespace GameLib
             }
             else
             {
-                start = Microsoft.Xna.Framework.Color.TransparentBlack;
+                start = Microsoft.Xna.Framework.Color.Transparent;
             }
             _fade = AnimationManager.Global.ReplaceAnimation(_fade, new AColorFade(start, target, _duration)) as AColorFade;
             return _fade;

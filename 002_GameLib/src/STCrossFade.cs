@@ -56,8 +56,8 @@ namespace GameLib
             var scale = new Microsoft.Xna.Framework.Vector2(GScreen.width / _imgPrev.Width, GScreen.height / _imgPrev.Height);
             GScreen.Clear(Microsoft.Xna.Framework.Color.Black);
             // At _time 0 only the old image shows. At _duration only the new one shows.
-            GScreen.DrawScaled(_imgPrev, 0, 0, scale, math.Fade(Microsoft.Xna.Framework.Color.White, Microsoft.Xna.Framework.Color.TransparentBlack, _time, _duration));
-            GScreen.DrawScaled(_imgNext, 0, 0, scale, math.Fade(Microsoft.Xna.Framework.Color.TransparentBlack, Microsoft.Xna.Framework.Color.White, _time, _duration));
+            GScreen.DrawScaled(_imgPrev, 0, 0, scale, math.Fade(Microsoft.Xna.Framework.Color.White, Microsoft.Xna.Framework.Color.Transparent, _time, _duration));
+            GScreen.DrawScaled(_imgNext, 0, 0, scale, math.Fade(Microsoft.Xna.Framework.Color.Transparent, Microsoft.Xna.Framework.Color.White, _time, _duration));
         }
     }
 }

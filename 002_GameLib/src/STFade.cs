@@ -60,20 +60,20 @@ namespace GameLib
                 return;
             }
             var scale = new Microsoft.Xna.Framework.Vector2(GScreen.width / _imgPrev.Width, GScreen.height / _imgPrev.Height);
-            // Setting TransparentBlack skips the clear, leaving whatever is already on screen
+            // Setting Transparent skips the clear, leaving whatever is already on screen
             // behind the images.
-            if (IntermediateColor != Microsoft.Xna.Framework.Color.TransparentBlack)
+            if (IntermediateColor != Microsoft.Xna.Framework.Color.Transparent)
             {
                 GScreen.Clear(IntermediateColor);
             }
             // With duration 30, frames 0-14 show the old image and frames 15-30 show the new one.
             if (_time < halfDur)
             {
-                GScreen.DrawScaled(_imgPrev, 0, 0, scale, math.Fade(Microsoft.Xna.Framework.Color.White, Microsoft.Xna.Framework.Color.TransparentBlack, _time, halfDur));
+                GScreen.DrawScaled(_imgPrev, 0, 0, scale, math.Fade(Microsoft.Xna.Framework.Color.White, Microsoft.Xna.Framework.Color.Transparent, _time, halfDur));
             }
             else
             {
-                GScreen.DrawScaled(_imgNext, 0, 0, scale, math.Fade(Microsoft.Xna.Framework.Color.TransparentBlack, Microsoft.Xna.Framework.Color.White, _time - halfDur, halfDur));
+                GScreen.DrawScaled(_imgNext, 0, 0, scale, math.Fade(Microsoft.Xna.Framework.Color.Transparent, Microsoft.Xna.Framework.Color.White, _time - halfDur, halfDur));
             }
         }
     }

@@ -1,5 +1,5 @@
-using meas;
-using meas.classes;
+using static GameLib.meas;
+using static GameLib.meas.classes;
 using System;
 using System.Collections.Generic;
 using System.Linq;
