@@ -260,7 +260,7 @@ namespace BossRushWin32
         {
             int _start;
             const int _delay = 60;
-            public HealthArrow(MActor owner, Vector2 pos, float direction, Vector2 momentum, int duration, int baseDamage, float speed, bool crit, TWeapon.eCritModifier mod)
+            public HealthArrow(MActor owner, Vector2 pos, float direction, Vector2 momentum, int duration, int baseDamage, float speed = 0.2f, bool crit = false, TWeapon.eCritModifier mod = TWeapon.eCritModifier.ExtraDamage)
                 : base(owner, pos, direction, momentum, duration, baseDamage, speed, crit, mod)
             {
                 _start = g.Tick;
@@ -598,7 +598,7 @@ namespace BossRushWin32
             float Radius;
             public delegate void ExplosionHandler(EnemyGrenade g, MRoom room);
             public EnemyGrenade(MActor owner, Vector2 pos, float direction, Vector2 momentum, int duration, int baseDamage,
-                            float speed, float radius, bool crit, TWeapon.eCritModifier mod)
+                            float speed, float radius = 40, bool crit = false, TWeapon.eCritModifier mod = TWeapon.eCritModifier.ExtraDamage)
                 : base(owner, pos, direction, momentum, duration * 10, baseDamage, speed, crit, mod)
             {
                 Radius = radius;
@@ -649,7 +649,7 @@ namespace BossRushWin32
 
             float Radius;
             public EnemyFlame(MActor owner, Vector2 pos, float direction, Vector2 momentum, int duration, int baseDamage,
-                            float speed, float radius, bool crit, TWeapon.eCritModifier mod)
+                            float speed, float radius = 16, bool crit = false, TWeapon.eCritModifier mod = TWeapon.eCritModifier.ExtraDamage)
                 : base(owner, pos, direction, momentum, duration * 10, baseDamage, speed, crit, mod)
             {
                 Radius = radius;

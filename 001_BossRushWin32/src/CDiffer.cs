@@ -79,23 +79,23 @@ namespace BossRushWin32
 				lblSwap = new CLabel(this, "Swap", g.font.Text, Color.Gray);
 
 				// Controller glyphs are sized to match their labels' height.
-				btDiff.Height = meas.RelativeControl(lblSwap, eDimension.H);
-				btPickup.Height = meas.RelativeControl(lblPickup, eDimension.H);
-				btExpand.Height = meas.RelativeControl(lblExpend, eDimension.H);
-				btSwap.Height = meas.RelativeControl(lblSwap, eDimension.H);
+				btDiff.Height = meas.RelativeControl(lblSwap, eDimension.Height);
+				btPickup.Height = meas.RelativeControl(lblPickup, eDimension.Height);
+				btExpand.Height = meas.RelativeControl(lblExpend, eDimension.Height);
+				btSwap.Height = meas.RelativeControl(lblSwap, eDimension.Height);
 
-				layout.RelativeToControl(lblExpend, btDiff, eDimension.X, eDimension.Bottom, -2);
-				layout.RelativeToControl(lblPickup, btPickup, eDimension.X, eDimension.Bottom, -2);
-				layout.RelativeToControl(lblSwap, btSwap, eDimension.X, eDimension.Bottom, -2);
+				layout.RelativeToControl(lblExpend, btDiff, eDimension.Left, eDimension.Bottom, -2);
+				layout.RelativeToControl(lblPickup, btPickup, eDimension.Left, eDimension.Bottom, -2);
+				layout.RelativeToControl(lblSwap, btSwap, eDimension.Left, eDimension.Bottom, -2);
 
-				layout.InsideControl(imgControllerBackground, btExpand, eDimension.Y, eDimension.X);
+				layout.InsideControl(imgControllerBackground, btExpand, eDimension.Top, eDimension.Left);
 				
 			}
 			
 			lblEquipped = new CLabel(this, "(equipped)", g.font.Text, Color.DarkGray * 0.4f) { Visible=false };
 			
 			// Horizontal midpoint of the panel, used to centre the buttons.
-			IMeasurement xcenter = meas.Midpoint(meas.RelativeControl(this,eDimension.X), meas.RelativeControl(this,eDimension.Right));
+			IMeasurement xcenter = meas.Midpoint(meas.RelativeControl(this,eDimension.Left), meas.RelativeControl(this,eDimension.Right));
 			layout.CenterOnHorizontally(btExpand, xcenter);
 			// The expand button straddles the bottom edge of the panel.
 			layout.CenterOnVertically(btExpand, meas.RelativeControl(this, eDimension.Bottom));
@@ -108,7 +108,7 @@ namespace BossRushWin32
 			
 			layout.InsideControl(btSwap, this, eDimension.Bottom, -4);
 			// Swap sits centred in the left half, under the pickup column.
-			layout.CenterOnHorizontally(btSwap, meas.Midpoint(xcenter, meas.RelativeControl(this, eDimension.X)));
+			layout.CenterOnHorizontally(btSwap, meas.Midpoint(xcenter, meas.RelativeControl(this, eDimension.Left)));
 			
 			layout.InsideControl(lblEquipped, this, eDimension.Bottom, -4);
 			// "(equipped)" sits centred in the right half, under the held-item column, and is
@@ -330,14 +330,14 @@ namespace BossRushWin32
 			// Only half the expand button's height is added, because that button is centred on the
 			// bottom edge.
 			SizeTo(	(padding * 2) + docPickup.Collapsed.Width,
-					(padding * 2) + docPickup.Collapsed.Height + (meas.RelativeControl(btExpand, eDimension.H)/2)).
+					(padding * 2) + docPickup.Collapsed.Height + (meas.RelativeControl(btExpand, eDimension.Height)/2)).
 				evAnimationComplete += (a) => UpdateButtonVisibiliy();
 		}
 		
 		void Expand()
 		{
 			SizeTo(	(padding * 2) + docPickup.Expanded.Width,
-					(padding * 2) + docPickup.Expanded.Height + meas.RelativeControl(btExpand, eDimension.H)).evAnimationComplete += (a) =>
+					(padding * 2) + docPickup.Expanded.Height + meas.RelativeControl(btExpand, eDimension.Height)).evAnimationComplete += (a) =>
 				{
 					// _expanded flips only once the animation ends, so onDraw keeps drawing the
 					// collapsed document until the panel is large enough.
@@ -352,7 +352,7 @@ namespace BossRushWin32
 			{
 				_diffing = false;
 				SizeTo(	(padding * 2) + docPickup.Expanded.Width,
-						(padding * 2) + docPickup.Expanded.Height + meas.RelativeControl(btExpand, eDimension.H)).evAnimationComplete += (a) =>
+						(padding * 2) + docPickup.Expanded.Height + meas.RelativeControl(btExpand, eDimension.Height)).evAnimationComplete += (a) =>
 					{
 						UpdateButtonVisibiliy();
 					};
@@ -372,7 +372,7 @@ namespace BossRushWin32
 			// two around the centre divider. With padding 6 and collapsed widths 200 and 180, that
 			// is 24 + 380 = 404. The height follows the taller of the two expanded documents.
 			SizeTo(	(padding * 4) + docPickup.Collapsed.Width + docPlayer.Collapsed.Width,
-					(padding * 2) + maxHeight + meas.RelativeControl(btExpand, eDimension.H)).evAnimationComplete += (a) =>
+					(padding * 2) + maxHeight + meas.RelativeControl(btExpand, eDimension.Height)).evAnimationComplete += (a) =>
 				{
 					// Both flags are set on completion, so onDraw only shows the held-item column
 					// after the panel has widened.
@@ -389,8 +389,8 @@ namespace BossRushWin32
 			SetChildrenVisibilty(false, false, false, false);
 
 			AStoryboard storyboard = new AStoryboard();
-			storyboard.BeginNow(new ASlideControl(this, eDimension.W, w, 12, ease.InOutQuad));
-			storyboard.BeginNow(new ASlideControl(this, eDimension.H, h, 12, ease.InOutQuad));
+			storyboard.BeginNow(new ASlideControl(this, eDimension.Width, w, 12, ease.InOutQuad));
+			storyboard.BeginNow(new ASlideControl(this, eDimension.Height, h, 12, ease.InOutQuad));
 			
 			// Any running resize is replaced rather than stacked, so only one size animation
 			// drives W and H at a time.
@@ -592,7 +592,7 @@ namespace BossRushWin32
 			Expanded.Add(MakeAttribute("CRT", string.Concat(weapon.CritChance), weapon, comparedTo, w => w.CritChance));
 
 			// The effect line appears only for weapons with a crit modifier.
-			if (weapon.CritModifier != TWeapon.eCritModifier.None)
+			if (weapon.CritModifier != TWeapon.eCritModifier.ExtraDamage)
 			{
 				Expanded.Add(new doc.LineBreak(0));
 				string critMod = "";

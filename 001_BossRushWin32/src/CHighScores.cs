@@ -36,12 +36,12 @@ namespace BossRushWin32 {
 
                 // Rows are zero-based while the shown rank starts at 1, so the third line reads
                 // "3. " in row 2.
-                renderer.Add(new TextBlock( text, rank + ". ", TextStyleClass.eAlign.TOP_RIGHT), 0, rank - 1);
-                renderer.Add(new TextBlock(highscore, line.Name, TextStyleClass.eAlign.TOP_LEFT ), 1, rank - 1);
+                renderer.Add(new TextBlock( text, rank + ". ", TextStyleClass.eAlign.Right), 0, rank - 1);
+                renderer.Add(new TextBlock(highscore, line.Name, TextStyleClass.eAlign.Left ), 1, rank - 1);
                 ImageAsset input = line.Input == ScoreLine.eInput.Controller ? g.imgs.inputs.Controller : g.imgs.inputs.Keyboard;
                 renderer.Add(new Glyph(text.Font, input, "", null), 2, rank - 1);
                 renderer.Add(new Glyph(text.Font, line.Ship, "", null), 3, rank - 1);  
-                renderer.Add(new TextBlock(highscore, line.Score + "", TextStyleClass.eAlign.TOP_RIGHT), 4, rank - 1);
+                renderer.Add(new TextBlock(highscore, line.Score + "", TextStyleClass.eAlign.Right), 4, rank - 1);
             }
 
 			// Layout must run after every cell is added, before the table goes into the document.

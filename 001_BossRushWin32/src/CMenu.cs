@@ -47,11 +47,11 @@ namespace BossRushWin32
             if (_player.UseController)
             {
                 var move = _player.Controller.CheckMenuMovement();
-                if (move == ePadMenuDirection.down)
+                if (move == ePadMenuDirection.Down)
                 {
                     SelectNext();
                 }
-                else if (move == ePadMenuDirection.up)
+                else if (move == ePadMenuDirection.Up)
                 {
                     SelectPrev();
                 }

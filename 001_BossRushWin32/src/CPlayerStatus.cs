@@ -35,8 +35,8 @@ namespace BossRushWin32
             ctlCircle.Width = 64;
             // Padding signs flip with the corner so offsets always point away from the screen
             // edge, for example top-left gives vertPad 5 and horizPad -10.
-            int vertPad = vert == IBaseControl.eDimension.top ? 5 : -5;
-            int horizPad = horiz == IBaseControl.eDimension.left ? -10 : 10;
+            int vertPad = vert == IBaseControl.eDimension.Top ? 5 : -5;
+            int horizPad = horiz == IBaseControl.eDimension.Left ? -10 : 10;
             // The health bar sits beside the circle on the side away from the screen edge, offset
             // four vertical pads (20 pixels) from the corner edge.
             layout.RelativeToControl(ctlHealth, ctlCircle, IBaseControl.OppositeDimension(horiz), vert, horizPad, vertPad * 4);
@@ -45,7 +45,7 @@ namespace BossRushWin32
 
             // Energy stacks against health on the side away from the corner and reuses vertPad as
             // its gap.
-            layout.RelativeToControl(ctlEnergy, ctlHealth, IBaseControl.OppositeDimension(vert), IBaseControl.eDimension.center, vertPad, null);
+            layout.RelativeToControl(ctlEnergy, ctlHealth, IBaseControl.OppositeDimension(vert), IBaseControl.eDimension.Center, vertPad, null);
             ctlEnergy.Height = 10;
 
 			layout.RelativeToControl(lblScore, ctlHealth, vert, horiz, 0, -horizPad);

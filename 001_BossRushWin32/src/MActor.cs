@@ -333,7 +333,7 @@ namespace BossRushWin32
         }
         public bool CollidesWith(MPickup pick)
         {
-            return Vector2.DistanceSquared(pick.Position, Position) < (MPickup.Radius + CollisionRadius) * (MPickup.Radius + CollisionRadius);
+            return Vector2.DistanceSquared(pick.Position, Position) < (pick.Radius + CollisionRadius) * (pick.Radius + CollisionRadius);
         }
 
         public bool CollidesWith(Vector2 pos, float radius)

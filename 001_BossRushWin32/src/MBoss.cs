@@ -128,7 +128,7 @@ namespace BossRushWin32
 			_placed = new List<Position>();
 			// The grid is 29 by 29 with the boss core in the centre cell. _placed holds positions
 			// relative to that centre, so the core is (0,0).
-			_grid = new Grid<MEnemy, Position, VirtualPosition>(29, 29, null, Position.StaticConstructor, VirtualPosition.StaticConstructor);
+			_grid = new Grid<MEnemy, Position, VirtualPosition>(29, 29, null, GameLib.Position.StaticConstructor, VirtualPosition.StaticConstructor);
 			_grid.Set(GetGridCenter(), this);
 			_placed.Add(new Position(0, 0));
 			// Horizontal mirroring is on in 5 of 6 bosses and vertical mirroring in 1 of 10. Every
@@ -192,7 +192,7 @@ namespace BossRushWin32
 			// only while all four neighbours are at least ct. The loop ends on the first pass that
 			// changes nothing.
 			bool loopFlag = false;
-			Grid<int, Position, VirtualPosition> layers = new Grid<int, Position, VirtualPosition>(_grid.W, _grid.H, -1, Position.StaticConstructor, VirtualPosition.StaticConstructor);
+			Grid<int, Position, VirtualPosition> layers = new Grid<int, Position, VirtualPosition>(_grid.W, _grid.H, -1, GameLib.Position.StaticConstructor, VirtualPosition.StaticConstructor);
 			layers.Fill((i,p)=>{return -1;});
 			foreach (var p in layers.AllPos())
 			{
@@ -1712,7 +1712,7 @@ namespace BossRushWin32
 			_game.OnBossDeath(this);
 			AStoryboard dieOut = new AStoryboard();
 
-			PriorityQueue<float, SubPiece> pq = new PriorityQueue<float, SubPiece>();
+			GameLib.PriorityQueue<float, SubPiece> pq = new GameLib.PriorityQueue<float, SubPiece>();
 			// The break-up is spread over about 200 ticks. Each piece gets 5 to 25 frames. For
 			// example, 16 pieces gives 12 frames each.
 			int frames = math.Clamp(200 / _pieces.Count, 5, 25);

@@ -27,7 +27,7 @@ namespace BossRushWin32
 		public float Rotation = 0;
 		public int CleanupAt = int.MaxValue;
 
-		private float Radius = 20;
+		internal float Radius = 20;
 
 		/// <summary>
 		/// Makes a pick up at the given position.
@@ -226,7 +226,7 @@ namespace BossRushWin32
 			public Weapon(Vector2 vec, TWeapon weapon) : base(vec)
 			{
 				this.WeaponPickup = weapon;
-				if (weapon.Slot == TWeapon.eSlot.Main)
+				if (weapon.Slot == TWeapon.eSlot.Primary)
 				{
 					this.image = MPickup.imgWeapon;
 				}

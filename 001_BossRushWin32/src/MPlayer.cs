@@ -112,8 +112,8 @@ namespace BossRushWin32 {
         _cmdManager.Add(cmdAltTrigger, new ITrigger.PadTriggerPulled(Config.Controller, ePadSide.Left, 0.1f));
         _cmdManager.Add(cmdPrimaryHeld, new ITrigger.PadTriggerHeld(Config.Controller, ePadSide.Right, 0.5f));
         _cmdManager.Add(cmdAltHeld, new ITrigger.PadTriggerHeld(Config.Controller, ePadSide.Left, 0.5f));
-        _cmdManager.Add(cmdUseItem, new ITrigger.PadButtonPressed(Config.Controller, eButton.LeftShoulder));
-        _cmdManager.Add(cmdClassPower, new ITrigger.PadButtonPressed(Config.Controller, eButton.RightShoulder));
+        _cmdManager.Add(cmdUseItem, new ITrigger.PadButtonPressed(Config.Controller, eButton.LBumper));
+        _cmdManager.Add(cmdClassPower, new ITrigger.PadButtonPressed(Config.Controller, eButton.RBumper));
       }
     }
 

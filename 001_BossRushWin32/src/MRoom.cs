@@ -70,7 +70,7 @@ namespace BossRushWin32
             _wall = util.QuickPick(WallColors);
             _groundColor = util.QuickPick(FloorColors);
 
-            // Cells the template does not set stay Wall, the default passed here.
+            // Cells start as None (floor); Wall, passed here, is what Get returns outside the grid.
             _collision = new Grid<eCollision, Position, VirtualPosition>(w, h, eCollision.Wall, Position.StaticConstructor, VirtualPosition.StaticConstructor);
             foreach (Position pos in template.Collisions.AllPos())
             {
@@ -568,7 +568,7 @@ namespace BossRushWin32
             return true;
         }
 
-        public Vector2 RayCast(Vector2 origin, float rotation, float range)
+        public Vector2 RayCast(Vector2 origin, float rotation, float range = 9999)
         {
             bool throwAway;
             return RayCast(origin, rotation, range, out throwAway);
@@ -844,7 +844,7 @@ namespace BossRushWin32
             var l = util.CopyList(Template.Waypoints);
             // Sorting by distance makes the search return the nearest waypoint in line of sight,
             // or null if none can be seen.
-            l.Sort((a, b) => { return GridCenterToWorld(a).Get_Distance(vec).CompareTo(GridCenterToWorld(b).Get_Distance(vec)); });
+            l.Sort((a, b) => { return Vector2.Distance(GridCenterToWorld(a), vec).CompareTo(Vector2.Distance(GridCenterToWorld(b), vec)); });
 
             return l.FirstOrDefault((a) => { return CanSee(vec, GridCenterToWorld(a)); });
         }

@@ -87,7 +87,7 @@ namespace BossRushWin32
 			}
 			else
 			{
-				if(triggerDown && Template.TriggerType == TWeapon.eTriggerType.Auto && !Overheated)
+				if(triggerDown && Template.TriggerType == TWeapon.eTriggerType.Stream && !Overheated)
 				{
 					energyUsed += GetFiringCost(_holdTimer);
 					Fire(game);
@@ -161,7 +161,7 @@ namespace BossRushWin32
 		/// </summary>
 		public virtual int OnTriggerPull(AnimationManager manager, SGame game, MActor actor)
 		{
-			if (Template.TriggerType == TWeapon.eTriggerType.Auto
+			if (Template.TriggerType == TWeapon.eTriggerType.Stream
 				|| Template.TriggerType == TWeapon.eTriggerType.Charge
 				|| Template.TriggerType == TWeapon.eTriggerType.Laser)
 				return 0;

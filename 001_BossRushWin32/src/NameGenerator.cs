@@ -25,14 +25,14 @@ namespace BossRushWin32
         {
             // Paths are relative to the working directory, so the Resources folder must sit beside
             // where the game is started from.
-            string path = "Resources\\{0}.txt";
+            string path = "Resources/{0}.txt";
             Names = System.IO.File.ReadAllLines(string.Format(path, "Names"));
             Ranks = System.IO.File.ReadAllLines(string.Format(path, "Ranks"));
             Factions = System.IO.File.ReadAllLines(string.Format(path, "Factions"));
             Jobs = System.IO.File.ReadAllLines(string.Format(path, "Jobs"));
             Titles = System.IO.File.ReadAllLines(string.Format(path, "Titles"));
 
-            string weaponPath = "Resources\\Weapons\\{0}.txt";
+            string weaponPath = "Resources/Weapons/{0}.txt";
             Weapons = System.IO.File.ReadAllLines(string.Format(weaponPath, "Weapons"));
             Adjectives = System.IO.File.ReadAllLines(string.Format(weaponPath, "Adjectives"));
             Quality = System.IO.File.ReadAllLines(string.Format(weaponPath, "Quality"));

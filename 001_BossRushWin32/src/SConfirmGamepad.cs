@@ -16,14 +16,14 @@ namespace BossRushWin32
 		public SConfirmGamepad(PlayerConfig user)
 		{
 			_user = user;
-			var spacing = meas.Pixels(10);
+			var spacing = meas.PixelScaled(10);
 
 			var ctlControl = new IFrameControl(iface)
 			{
 				clBackground = Color.Black,
 				clBorder = Color.White,
 			};
-			ctlControl.Width = meas.Pixels(400);
+			ctlControl.Width = meas.PixelScaled(400);
 			layout.CenterOn(ctlControl, meas.ScreenHorizCenter(), meas.ScreenHeightPercent(0.4f));
 
 			var lblInstruction = new CTextArea(ctlControl, g.font.Text, Color.White)
@@ -36,16 +36,16 @@ namespace BossRushWin32
 			{
 				clrButtonFill = Color.Black,
 			};
-			btCancel.Top = lblInstruction.RelativeOutput(IBaseControl.eDimension.Bottom) + spacing * 2;
-			btCancel.Right = ctlControl.RelativeOutput(IBaseControl.eDimension.Right) - spacing;
+			btCancel.Top = meas.RelativeControl(lblInstruction, IBaseControl.eDimension.Bottom) + spacing * 2;
+			btCancel.Right = meas.RelativeControl(ctlControl, IBaseControl.eDimension.Right) - spacing;
 			btCancel.evClick += Cancel;
 			btCancel.AddKeyHandler(Keys.Escape);
 
 			// Height is the label plus the button plus four spacings: one above the label, two
 			// between label and button, one below the button.
 			ctlControl.Height =
-				lblInstruction.RelativeOutput(IBaseControl.eDimension.Height) +
-				btCancel.RelativeOutput(IBaseControl.eDimension.Height) +
+				meas.RelativeControl(lblInstruction, IBaseControl.eDimension.Height) +
+				meas.RelativeControl(btCancel, IBaseControl.eDimension.Height) +
 				spacing * 4;
 		}
 
@@ -80,7 +80,7 @@ namespace BossRushWin32
 
 		public static async Task<bool> AsyncPrompt(PlayerConfig user)
 		{
-			var result = await GSceneManager.RunModalResult(new SConfirmGamepad(user), new STSlideIn(STSlideIn.eSlideDir.SlideUp, 30), new STSlideOut(STSlideOut.eSlideDir.SlideUp, 30), true);
+			var result = await GSceneManager.RunModalResult(new SConfirmGamepad(user), new STSlideIn(STSlideIn.eSlideDir.Up, 30), new STSlideOut(STSlideOut.eSlideDir.Up, 30), true);
 			return result;
 		}
 

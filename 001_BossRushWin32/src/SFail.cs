@@ -46,10 +46,10 @@ namespace BossRushWin32
 						new CLabel(this, "Player " + config.ID, g.font.HighScores),
 						this,
 						IBaseControl.eDimension.Left, IBaseControl.eDimension.Top,
-						meas.Pixels(5), meas.Pixels(5));
+						meas.PixelScaled(5), meas.PixelScaled(5));
 				}
 
-				_form = new FormManager();
+				_form = FormManager.GetManualManager();
 				for (int i = 0; i < 3; ++i)
 				{
 					var letter = new CLetterPicker(this, config);
@@ -59,13 +59,13 @@ namespace BossRushWin32
 				_form.TrySetFocus(_letters[0]);
 				layout.CenterOnControlHorizontally(_letters[1], this);
 				layout.CenterOnControlVertically(_letters[1], this);
-				layout.RelativeToControl(_letters[0], _letters[1], IBaseControl.eDimension.Left, IBaseControl.eDimension.Top, meas.Pixels(-10));
-				layout.RelativeToControl(_letters[2], _letters[1], IBaseControl.eDimension.Right, IBaseControl.eDimension.Top, meas.Pixels(10));
+				layout.RelativeToControl(_letters[0], _letters[1], IBaseControl.eDimension.Left, IBaseControl.eDimension.Top, meas.PixelScaled(-10));
+				layout.RelativeToControl(_letters[2], _letters[1], IBaseControl.eDimension.Right, IBaseControl.eDimension.Top, meas.PixelScaled(10));
 
 				layout.CenterOnControlHorizontally(
 					new CLabel(this, $"{score.Score}", g.font.Medium)
 					{
-						Bottom = _letters[1].RelativeOutput(IBaseControl.eDimension.Top) - meas.Pixels(10),
+						Bottom = meas.RelativeControl(_letters[1], IBaseControl.eDimension.Top) - meas.PixelScaled(10),
 					}, this);
 
 				// Only keyboard players get an Accept button; controller players accept with A or
@@ -78,7 +78,7 @@ namespace BossRushWin32
 					};
 					btAccept.evClick += Accept;
 					layout.CenterOnControlHorizontally(btAccept, this);
-					btAccept.Bottom = RelativeOutput(IBaseControl.eDimension.Bottom) - meas.Pixels(10);
+					btAccept.Bottom = meas.RelativeControl(this, IBaseControl.eDimension.Bottom) - meas.PixelScaled(10);
 				}
 			}
 
@@ -138,22 +138,22 @@ namespace BossRushWin32
 					lblLetter = new CLabel(this, "A", g.font.Medium);
 
 					layout.CenterOnControlHorizontally(btUp, this);
-					btUp.Width = meas.Pixels(20);
-					btUp.Height = meas.Pixels(20);
+					btUp.Width = meas.PixelScaled(20);
+					btUp.Height = meas.PixelScaled(20);
 					layout.CenterOnControlHorizontally(lblLetter, this);
 					layout.CenterOnControlHorizontally(btDown, this);
-					btDown.Width = meas.Pixels(20);
-					btDown.Height = meas.Pixels(20);
+					btDown.Width = meas.PixelScaled(20);
+					btDown.Height = meas.PixelScaled(20);
 
-					btUp.Top = RelativeOutput(eDimension.Top);
-					lblLetter.Top = btUp.RelativeOutput(eDimension.Bottom);
-					btDown.Top = lblLetter.RelativeOutput(eDimension.Bottom) + meas.Pixels(5);
+					btUp.Top = meas.RelativeControl(this, eDimension.Top);
+					lblLetter.Top = meas.RelativeControl(btUp, eDimension.Bottom);
+					btDown.Top = meas.RelativeControl(lblLetter, eDimension.Bottom) + meas.PixelScaled(5);
 
-					Height = btUp.RelativeOutput(eDimension.Height) +
-						lblLetter.RelativeOutput(eDimension.Height) +
-						btDown.RelativeOutput(eDimension.Height) +
-						meas.Pixels(5);
-					Width = meas.Pixels(40);
+					Height = meas.RelativeControl(btUp, eDimension.Height) +
+						meas.RelativeControl(lblLetter, eDimension.Height) +
+						meas.RelativeControl(btDown, eDimension.Height) +
+						meas.PixelScaled(5);
+					Width = meas.PixelScaled(40);
 				}
 
 				void btUp_evClick(CButton but)
@@ -181,21 +181,21 @@ namespace BossRushWin32
 					if(_hasFocus && _config.UseController)
 					{
 						var dir = _config.Controller.CheckMenuMovement();
-						if (_config.Controller.WasButtonPressed(eButton.DPadUp))
+						if (_config.Controller.WasButtonPressed(eButton.Up))
 						{
 							ChangeLetter(1);
 						}
-						else if(_config.Controller.WasButtonPressed(eButton.DPadDown))
+						else if(_config.Controller.WasButtonPressed(eButton.Down))
 						{
 							ChangeLetter(-1);
 						}
-						else if(dir == ePadMenuDirection.DOWN)
+						else if(dir == ePadMenuDirection.Down)
 						{
 							// Moving focus is delayed one frame so the next picker does not get
 							// this same press in this frame.
 							this.GetBaseIFace().AnimManager.Postpone(1, () => _manager.TryAdvanceFocus(true));
 						}
-						else if(dir == ePadMenuDirection.UP)
+						else if(dir == ePadMenuDirection.Up)
 						{
 							this.GetBaseIFace().AnimManager.Postpone(1, () => _manager.TryAdvanceFocus(false));
 						}
@@ -302,7 +302,7 @@ namespace BossRushWin32
 			_config = config;
 			_floor = floor;
 			new CShieldOfJustice(iface, true);
-			if (_config.Mode == eGameMode.Classic)
+			if (_config.Mode == eGameMode.Normal)
 			{
 				_scores = new HighScores();
 				List<ScoreLine> scores = new List<ScoreLine>();
@@ -324,8 +324,8 @@ namespace BossRushWin32
 					IMeasurement hor = _config.Players.Count > 1 ? meas.ScreenWidthPercent((i % 2 == 1 ? 0.75f : 0.25f)) : meas.ScreenHorizCenter();
 					IMeasurement vert = meas.ScreenHeightPercent(i > 1 ? 0.75f : 0.25f);
 					var ctlHigh = new CHighScoreEntry(iface, _config.Players[i], line, _config.Players.Count == 1);
-					ctlHigh.Width = meas.Pixels(300);
-					ctlHigh.Height = meas.Pixels(250);
+					ctlHigh.Width = meas.PixelScaled(300);
+					ctlHigh.Height = meas.PixelScaled(250);
 					layout.CenterOn(ctlHigh, hor, vert);
 					_inputs.Add(ctlHigh);
 					ctlHigh.evOnAccept += ctlHigh_evOnAccept;
@@ -343,7 +343,7 @@ namespace BossRushWin32
 			btRestart = new CTextOnlyButton(iface, "Exit to Menu", g.font.Medium);
 			btRestart.evClick += BtRestart_evClick;
 			layout.CenterOnHorizontally(btRestart, meas.ScreenHorizCenter());
-			btRestart.Top = lblDisconnectd.RelativeOutput(IBaseControl.eDimension.Bottom);
+			btRestart.Top = meas.RelativeControl(lblDisconnectd, IBaseControl.eDimension.Bottom);
 			// With no panels there is nothing to enter, so the exit button is shown at once.
 			btRestart.Visible = _inputs.Count == 0;
 			// Only the first player's controller drives the exit button, so only that player gets

@@ -180,7 +180,7 @@ namespace BossRushWin32
 			_floor = floor;
 			_config = config;
 
-			if (_config.Mode == eGameMode.Endless)
+			if (_config.Mode == eGameMode.Normal)
 				_room = new MRoom(TRoom.RoomForFloor(_floor), _floor);
 			else
 			{
@@ -498,7 +498,7 @@ namespace BossRushWin32
 
 					// Endless mode drops floor-levelled loot 60 ticks after the boss is cleaned
 					// up. Other modes get no boss loot from this path.
-					if (_config.Mode == eGameMode.Endless)
+					if (_config.Mode == eGameMode.Normal)
 						boss.evOnCleanup += (b) =>
 						{
 							iface.Postpone(60, () =>{ 
@@ -934,7 +934,7 @@ namespace BossRushWin32
 				var totalPlayers = _initPlayers.Count();
 				var res = _initPlayers.Count(p => _room.AreaCollision(p.Position, p.Radius(), MRoom.eCollision.Elevator));
 				btNextWave.Visible =  res == totalPlayers;
-				if (_config.Mode == eGameMode.Endless)
+				if (_config.Mode == eGameMode.Normal)
 				{
 					lblWaitingForOtherPlayers.Visible = res > 0 && res < totalPlayers;
 					lblMoveToMiddle.Visible = res == 0;
@@ -1211,7 +1211,7 @@ namespace BossRushWin32
 		{
 			// The effect is placed at the crosshair or at the owner, but enemies are always
 			// gathered around the crosshair.
-			var pos = spell.TargetType == TSpell.eTargetType.Mouse ?
+			var pos = spell.TargetType == TSpell.eTarget.Crosshairs ?
 				owner.CrossHairs : owner.Position;
 
 			var msp = new MSpell(this, owner, pos, spell, radius);

@@ -17,6 +17,10 @@ namespace BossRushWin32
     class SMenu : GameLib.IScene
     {
         protected const string STR_TITLE = "Binary Heresy";
+        /// <summary>
+        /// Margin kept between a menu's lowest control and the screen bottom.
+        /// </summary>
+        protected const int spacing_v = 20;
 
         protected PlayerConfig _leader;
         public Vector2 VisualOffset = new Vector2(0, 1);
@@ -46,7 +50,7 @@ namespace BossRushWin32
             menuBackground.UpdateColor(clrBackground);
         }
 
-        public static void StartSwitchTo(SMenu target, STPan.ePanDir dir)
+        public static void StartSwitchTo(SMenu target, STPan.ePanDir dir = STPan.ePanDir.Up)
         {
             // Fire-and-forget wrapper around SwitchTo for callers that cannot await, such as click
             // handlers.

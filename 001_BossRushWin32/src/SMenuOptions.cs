@@ -235,8 +235,8 @@ namespace BossRushWin32 {
             pickQuality.Width = leftCol / 2;
             pickQuality.Top = meas.RelativeControl(lblQuality, IBaseControl.eDimension.Top);
             // Any quality other than Low shows "Quality"; choosing it always stores High.
-            pickQuality.SelectedIndex = (g.Settings.Quality != g.OSettings.eQuality.Low) ? 0 : 1;
-            pickQuality.evSelectionChanged += delegate (int i) { g.Settings.Quality = (i == 1) ? g.OSettings.eQuality.Low : g.OSettings.eQuality.High; };
+            pickQuality.SelectedIndex = (g.Settings.Quality != g.OSettings.eQuality.Performance) ? 0 : 1;
+            pickQuality.evSelectionChanged += delegate (int i) { g.Settings.Quality = (i == 1) ? g.OSettings.eQuality.Performance : g.OSettings.eQuality.Quality; };
             AddHandlers(pickQuality);
 
             // Scroll height runs from the first row's top to the graphics picker's bottom plus 40
@@ -259,7 +259,7 @@ namespace BossRushWin32 {
         async Task TryJumpToControls() {
             if (await ValidateAsync()) {
                 btControls.GamePad = _config.Controller;
-                SMenu.StartSwitchTo( new SMenuControls( _config ), STPan.ePanDir.LEFT);
+                SMenu.StartSwitchTo( new SMenuControls( _config ), STPan.ePanDir.Left);
             }
         }
 
@@ -300,9 +300,9 @@ namespace BossRushWin32 {
         public override bool onUpdate() {
             if ( _config.UseController ) {
                 ePadMenuDirection dir = _config.Controller.CheckMenuMovement();
-                if (dir == ePadMenuDirection.UP) {
+                if (dir == ePadMenuDirection.Up) {
                     Form.TryAdvanceFocus( true );
-                } else if (dir == ePadMenuDirection.DOWN) {
+                } else if (dir == ePadMenuDirection.Down) {
                     Form.TryAdvanceFocus(false);
                 }
             } else if ( _config.UseKeyboard ) {

@@ -119,7 +119,7 @@ namespace BossRushWin32 {
         }
 
         void BackOut() {
-            StartSwitchTo(new SMenuTop(_leader, this), STPan.ePanDir.UP);
+            StartSwitchTo(new SMenuTop(_leader, this), STPan.ePanDir.Up);
         }
     }
 }

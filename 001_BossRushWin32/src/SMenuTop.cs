@@ -16,7 +16,7 @@ namespace BossRushWin32
 		private CButton btBack;
 		private SMenu _prevState;
 
-		public SMenuTop(PlayerConfig config, SMenu prevState)
+		public SMenuTop(PlayerConfig config, SMenu prevState = null)
 			: base(config)
 		{
 			_prevState = prevState;

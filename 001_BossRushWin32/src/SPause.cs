@@ -42,7 +42,7 @@ namespace BossRushWin32
 
             // Save and Quit is offered only to a solo story player after the level is complete;
             // the save stores the next floor.
-            if (config.Players.Count == 1 && _game._levelComplete && _game._config.Mode == eGameMode.Story)
+            if (config.Players.Count == 1 && _game._levelComplete && _game._config.Mode == eGameMode.Normal)
                 mnuMain.AddOption("SAVE AND QUIT", SaveAndQuit);
 
             // Width is sized to the longest option text expected for the mode, including the
@@ -51,8 +51,8 @@ namespace BossRushWin32
             mnuMain.Width = g.font.Medium.ScaledMeasureX(message);
             
 
-            var flipwidth = meas.px(320);
-            var flipheight = meas.px(260);
+            var flipwidth = meas.PixelScaled(320);
+            var flipheight = meas.PixelScaled(260);
 
             // Runs before any controls are built, so the warning shows as soon as the pause opens.
             CheckForDisconnectedPlayer();
@@ -77,11 +77,11 @@ namespace BossRushWin32
                     {
                         var lbl = new CLabel(iface,"DEAD",g.font.Large,Color.White);
                         layout.CenterOn(lbl, cx, cy);
-                        var lbl2 = new CLabel(iface, "pray for victory", g.font.Text, Color.Gray) { Top = meas.RelativeControl(lbl, CBasic.eDimension.Bottom) + meas.px(4) };
+                        var lbl2 = new CLabel(iface, "pray for victory", g.font.Text, Color.Gray) { Top = meas.RelativeControl(lbl, IBaseControl.eDimension.Bottom) + meas.PixelScaled(4) };
                         layout.CenterOnHorizontally(lbl2, cx);
                     }
                 }
-                mnuMain.Height = meas.px(120);
+                mnuMain.Height = meas.PixelScaled(120);
                 layout.CenterOn(mnuMain, meas.ScreenHorizCenter(), meas.ScreenVertMid());
 
             }
@@ -121,7 +121,7 @@ namespace BossRushWin32
                 }
 
                 mnuMain.Height = meas.ScreenHeightPercent(.3f);
-                mnuMain.Bottom = meas.ScreenBottom() - px(20);
+                mnuMain.Bottom = meas.ScreenBottom() - meas.PixelScaled(20);
                 mnuMain.AddOption("CONTROLS", () => { util.Defer(GSceneManager.RunScene(new SControls(soloPlayer), new STCrossFade(20), new STCrossFade(20))); });
                 mnuMain.AddOption("OPTIONS", () => { util.Defer(GSceneManager.RunScene(new SPauseOptions(soloPlayer), new STCrossFade(20), new STCrossFade(20))); });
                 layout.CenterHorizontally(mnuMain);
@@ -137,11 +137,11 @@ namespace BossRushWin32
         /// </summary>
         private void LayoutSingle(IBaseControl control, int idx, int count)
         {
-            var width = meas.px(350);
+            var width = meas.PixelScaled(350);
             control.Width = width;
-            control.Height = meas.Constrained(meas.ScreenHeightPercent(0.30f), meas.px(200), meas.px(350));
+            control.Height = meas.Constrained(meas.ScreenHeightPercent(0.30f), meas.PixelScaled(200), meas.PixelScaled(350));
 
-            var margin = meas.px(10);
+            var margin = meas.PixelScaled(10);
 
             IMeasurement cx;
             IMeasurement cy;
@@ -197,10 +197,10 @@ namespace BossRushWin32
                 var left = new CImage(iface, g.imgs.controller.LB);
                 var right = new CImage(iface, g.imgs.controller.RB);
 
-                layout.RelativeToControl(left, flipview, CBasic.eDimension.Top, CBasic.eDimension.Left, px(-5));
-                layout.RelativeToControl(right, flipview, CBasic.eDimension.Top, CBasic.eDimension.Right, px(-5));
-                left.Width = px(40);
-                right.Width = px(40);
+                layout.RelativeToControl(left, flipview, IBaseControl.eDimension.Top, IBaseControl.eDimension.Left, meas.PixelScaled(-5));
+                layout.RelativeToControl(right, flipview, IBaseControl.eDimension.Top, IBaseControl.eDimension.Right, meas.PixelScaled(-5));
+                left.Width = meas.PixelScaled(40);
+                right.Width = meas.PixelScaled(40);
             }
 
             return flipview;
@@ -220,7 +220,7 @@ namespace BossRushWin32
             }
             if (disconnected > 0)
             {
-                Animator.AddAnimation(new AErrorText("Controller Disconnected", g.font.Medium, meas.ScreenHorizCenter(), meas.px(20)));
+                Animator.AddAnimation(new AErrorText("Controller Disconnected", g.font.Medium, meas.ScreenHorizCenter(), meas.PixelScaled(20)));
             }
             return disconnected > 0;
         }
@@ -243,9 +243,9 @@ namespace BossRushWin32
             {
                 if (fv.Key.UseController)
                 {
-                    if (fv.Key.Controller.WasButtonPressed(eButton.LB))
+                    if (fv.Key.Controller.WasButtonPressed(eButton.LBumper))
                         fv.Value.PrevPage();
-                    else if (fv.Key.Controller.WasButtonPressed(eButton.RB))
+                    else if (fv.Key.Controller.WasButtonPressed(eButton.RBumper))
                         fv.Value.NextPage();
                 }
                 else if (fv.Key.UseKeyboard)
@@ -285,7 +285,7 @@ namespace BossRushWin32
         async Task DoQuit()
         {
             string message;
-            if (_config.Mode == eGameMode.Story)
+            if (_config.Mode == eGameMode.Normal)
                 message = "Are you sure you want to quit? Unsaved progress will be lost.";
             else
                 message = "Are you sure you want to quit?";
@@ -336,12 +336,12 @@ namespace BossRushWin32
                 _weap = weap;
 
 
-                var flow = new RWeaponInfo(meas.px(120), weap, null);
+                var flow = new RWeaponInfo(meas.PixelScaled(120), weap, null);
                 _ctlDoc = new CFlowDocumentViewer(this, flow.Expanded);
 
                 g.SetupScroller(_ctlDoc, config, false, true);
 
-                layout.InsideControl(_ctlDoc, this, px(30));
+                layout.InsideControl(_ctlDoc, this, meas.PixelScaled(30));
             }
 
             public override bool onUpdate()
@@ -363,12 +363,12 @@ namespace BossRushWin32
                 _config = config;
                 _ability = ability;
 
-                var flow = new RItemInfo(meas.px(120), ability, charges);
+                var flow = new RItemInfo(meas.PixelScaled(120), ability, charges);
                 _ctlDoc = new CFlowDocumentViewer(this, flow.Expanded);
 
                 g.SetupScroller(_ctlDoc, config, false, true);
 
-                layout.InsideControl(_ctlDoc, this, px(30));
+                layout.InsideControl(_ctlDoc, this, meas.PixelScaled(30));
             }
 
             public override bool onUpdate()
@@ -386,7 +386,7 @@ namespace BossRushWin32
             {
                 _config = config;
 
-                var margin = px(20);
+                var margin = meas.PixelScaled(20);
 
                 var img = new CImage(this, config.Ship.Image);
                 layout.CenterOnControlVertically(img, this);
@@ -396,7 +396,7 @@ namespace BossRushWin32
                 img.MultiplyColor = config.ShipColor;
 
                 var lblName = new CLabel(this, config.Ship.Name, g.font.Medium);
-                layout.InsideControl(lblName, this, IBaseControl.eDimension.Top, px(30));
+                layout.InsideControl(lblName, this, IBaseControl.eDimension.Top, meas.PixelScaled(30));
                 lblName.Left = meas.RelativeControl(img, eDimension.Right) + margin / 2f;
 
 

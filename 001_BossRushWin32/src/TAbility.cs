@@ -434,6 +434,14 @@ namespace BossRushWin32
         {
             return null;
         }
+        public virtual string Name()
+        {
+            return "";
+        }
+        public virtual string Description()
+        {
+            return "";
+        }
         /// <summary>
         /// Equal when it is the same instance, or when the type and rarity both match.
         /// </summary>

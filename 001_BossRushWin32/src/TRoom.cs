@@ -29,8 +29,8 @@ namespace BossRushWin32
             var cStart = new Color(255, 216, 0);
             var cWaypoint = new Color(128, 128, 128);
 
-            // Every cell starts as Wall, so only mapped colours change a cell; waypoint, start and
-            // unknown pixels remain Wall.
+            // Every cell starts as None (floor) and only mapped colours change a cell, so waypoint,
+            // start and unknown pixels stay floor; Wall is what Get returns outside the grid.
             Collisions = new Grid<MRoom.eCollision, Position, VirtualPosition>(w, h, MRoom.eCollision.Wall, Position.StaticConstructor, VirtualPosition.StaticConstructor);
             for (int x = 0; x < w; x++)
             {
@@ -73,6 +73,13 @@ namespace BossRushWin32
         public static TRoom GetBossRoom()
         {
             return _bossRooms.GetRandomIsh();
+        }
+        /// <summary>
+        /// There are no small-room maps, so a non-boss floor also gets a boss room.
+        /// </summary>
+        public static TRoom GetSmalRoom()
+        {
+            return GetBossRoom();
         }
         public static TRoom RoomForFloor(int floor)
         {

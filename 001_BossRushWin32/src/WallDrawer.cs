@@ -30,7 +30,7 @@ namespace BossRushWin32
         /// Each pair of neighbouring points is drawn as a filled rectangle in the projected view,
         /// so walls should run along one axis; diagonal pairs become their bounding box.
         /// </summary>
-        public void Draw(Camera cam, float z, float fade = 1.0f)
+        public void Draw(Camera cam, float z = 0, float fade = 1.0f)
         {
 
             float zom = cam.Zoom;

@@ -142,12 +142,12 @@ namespace BossRushWin32
 		/// Left and Right sides align the icon's vertical centre with ctl. Top and Bottom centre it
 		/// horizontally. Any other side leaves it where CImage put it.
 		/// </summary>
-		public static CImage AddControllerIcon(IBaseControl ctl, ImageAsset button, IBaseControl.eDimension side, float scale = 1.0f)
+		public static CImage AddControllerIcon(IBaseControl ctl, ImageAsset button, IBaseControl.eDimension side = IBaseControl.eDimension.Right, float scale = 1.0f)
 		{
 			var img = new CImage(ctl._parent, button, true, scale);
 			if(side == IBaseControl.eDimension.Left || side == IBaseControl.eDimension.Right)
 			{
-				layout.RelativeToControl(img, ctl, side, IBaseControl.eDimension.VerticalCenter);
+				layout.RelativeToControl(img, ctl, side, IBaseControl.eDimension.Center);
 			}
 			else if(side == IBaseControl.eDimension.Top || side == IBaseControl.eDimension.Bottom)
 			{
@@ -425,7 +425,7 @@ namespace BossRushWin32
 			}
 		}
 
-		public static void SetupScroller(CFlowDocumentViewer doc, PlayerConfig config, bool leftStick, bool rightStick)
+		public static void SetupScroller(CFlowDocumentViewer doc, PlayerConfig config, bool leftStick = false, bool rightStick = true)
 		{
 			var manager = ((IBaseControl)doc).GetBaseIFace();
 

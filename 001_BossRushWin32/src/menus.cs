@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using GameLib;
+using static GameLib.IBaseControl;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;

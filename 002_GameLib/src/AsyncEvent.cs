@@ -73,6 +73,67 @@ namespace GameLib
 		}
 	}
 
+	/// <summary>
+	/// AsyncEvent that carries a value: WaitForEvent returns the value given to RaiseEvent, under
+	/// the same debounce rules.
+	/// </summary>
+	public class AsyncEvent<T>
+	{
+		private object _lock = new object();
+
+		private TaskCompletionSource<T> _wait;
+
+		private int _lastWaiting;
+
+		private T _lastValue;
+
+		public async Task<T> WaitForEvent(bool clearPreceeding = true, int debounce = 15)
+		{
+			lock (_lock)
+			{
+				if (clearPreceeding)
+				{
+					_lastWaiting = GameEngine.Tick - debounce - 1;
+				}
+
+				if (_lastWaiting + debounce > GameEngine.Tick)
+				{
+					_lastWaiting = 0;
+					return _lastValue;
+				}
+				_wait = new TaskCompletionSource<T>();
+			}
+
+			var result = await _wait.Task;
+
+			lock (_lock)
+			{
+				_wait = null;
+			}
+			return result;
+		}
+
+		/// <summary>
+		/// Completes the current waiter with value, or remembers value and the tick for a later
+		/// non-clearing wait.
+		/// </summary>
+		public void RaiseEvent(T value)
+		{
+			lock (_lock)
+			{
+				if (_wait != null)
+				{
+					_wait.TrySetResult(value);
+				}
+				else
+				{
+					_lastWaiting = GameEngine.Tick;
+					_lastValue = value;
+				}
+			}
+		}
+	}
+
 
 	#endregion
 }

@@ -23,8 +23,9 @@ namespace GameLib
             get { return _ovdColor ?? _baseColor; }
         }
 
-        public CLabel(IControlContainer iface, string text, ScaledFont font, Color? textColor = null) : base(iface)
+        public CLabel(IControlContainer iface, string text, ScaledFont font = null, Color? textColor = null) : base(iface)
         {
+            font = font ?? GameLib.font.normal;
             _ovdColor = textColor;
             _font = font;
             _scaleFont = font;

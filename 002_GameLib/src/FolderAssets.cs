@@ -6,6 +6,73 @@ using System.Linq;
 namespace GameLib
 {
     /**
+     * Loads every file with the extension in a content folder as a T, keyed by its file name.
+     */
+    public class FolderAssets<TKey, T> : IAsset where T : IAsset
+    {
+        protected Dictionary<TKey, T> _assets = new Dictionary<TKey, T>();
+
+        private Func<string, T> _constructor;
+        private Func<string, TKey> _keyParser;
+        private string _extension;
+
+        public FolderAssets(
+            string path,
+            Func<string, T> constructor,
+            Func<string, TKey> keyParser,
+            string extension = "xnb") :
+            base(path)
+        {
+            _constructor = constructor;
+            _keyParser = keyParser;
+            _extension = extension;
+        }
+
+        /// <summary>
+        /// Applied to the file name (without extension) before keyParser.
+        /// </summary>
+        protected virtual string _CleanUpKey(string key)
+        {
+            return key;
+        }
+
+        public IEnumerable<T> Assets { get { return _assets.Values; } }
+
+        public T this[TKey key] { get { return _assets[key]; } }
+
+        /// <summary>
+        /// The assets are created and registered here, before returning, and queued on the same
+        /// load; this completes once all of them are loaded.
+        /// </summary>
+        public override bool _Load(OLoad load)
+        {
+            var bundle = new IAssetBundle();
+            var folder = System.IO.Path.Combine(AppContext.BaseDirectory, load.con.RootDirectory, Path);
+
+            // Sorted so the order does not depend on the file system.
+            foreach (var file in System.IO.Directory.GetFiles(folder, "*." + _extension).OrderBy(f => f, StringComparer.Ordinal))
+            {
+                var name = System.IO.Path.GetFileNameWithoutExtension(file);
+                var asset = _constructor(Path + "/" + name);
+                _assets.Add(_keyParser(_CleanUpKey(name)), asset);
+
+                load.Queue(asset);
+                bundle.Register(asset);
+            }
+
+            if (_assets.Count == 0)
+            {
+                Core.RaiseError(new Exception("no ." + _extension + " files found in " + Path));
+            }
+
+            if (bundle.CheckIsLoaded()) { return true; }
+
+            bundle.evLoaded += (IAssetBundle b) => { CompleteLoad(); };
+            return false;
+        }
+    }
+
+    /**
      * For loading assets that derive from IAsset, identified by int.
      */
     public class FolderIdAssets<T> : FolderAssets<int, T> where T : IAsset

@@ -25,7 +25,8 @@ namespace GameLib
 			Right,
 			Bottom,
 			Width,
-			Height
+			Height,
+			Center
 		}
 
 		WeakEventManager<ResizeHandler> _evResize = new WeakEventManager<ResizeHandler>();
@@ -220,6 +221,15 @@ namespace GameLib
 			// the relative's same edge.
 			eDimension oppPrimary = OppositeDimension(primary);
 			BindRelative(relative, primary, oppPrimary, primaryPad);
+			// Center centres the control on the relative along the axis the primary edge does not set.
+			if(secondary == eDimension.Center)
+			{
+				if(primary == eDimension.Left || primary == eDimension.Right)
+					layout.CenterOnControlVertically(this, relative);
+				else
+					layout.CenterOnControlHorizontally(this, relative);
+				return;
+			}
 			BindRelative(relative, secondary, secondary, secondaryPad);
 		}
 

@@ -319,7 +319,7 @@ namespace GameLib {
                 private int _count;
                 private int _variance;
 
-                public EachFrame(int count,int variance) {
+                public EachFrame(int count,int variance=0) {
                     _count=count;
                     _variance=variance;
                 }
@@ -335,7 +335,7 @@ namespace GameLib {
                 private int _variance;
                 private int _next;
 
-                public FrameDelay(int frames,int variance) {
+                public FrameDelay(int frames,int variance=0) {
                     _frames=frames;
                     _variance=variance;
                 }
@@ -700,7 +700,7 @@ namespace GameLib {
             private float _divertAngle;
             private Vector2[] _velocity;
 
-            public InitialVelocity(float speed,float angle,float divertAngle) {
+            public InitialVelocity(float speed,float angle=0,float divertAngle=180) {
                 _speed=speed;
                 _angle=math.DegreesToRadians(angle); //static
                 _divertAngle=math.DegreesToRadians(divertAngle);

@@ -81,6 +81,10 @@ namespace GameLib
         {
             return new classes.PixelScaled(value);
         }
+        public static IMeasurement Zero
+        {
+            get { return Pixel(0); }
+        }
         public static IMeasurement Negative(IMeasurement measure)
         {
             return new classes.Negative(measure);

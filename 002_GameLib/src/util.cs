@@ -94,7 +94,7 @@ namespace GameLib
             return str.Substring(start, length);
         }
 
-        public static string AppendLine(string start, string append)
+        public static string AppendLine(this string start, string append)
         {
             return AppendPiece(start, "\n", append);
         }
@@ -328,7 +328,7 @@ namespace GameLib
             return (T)Enum.Parse(typeof(T), name);
         }
 
-        public static List<T> CopyList<T>(List<T> list)
+        public static List<T> CopyList<T>(this List<T> list)
         {
             return list.ToList();
         }
@@ -412,7 +412,7 @@ namespace GameLib
             return QuickPick(best_items);
         }
 
-        public static I QuickPick<I>(IEnumerable<I> list)
+        public static I QuickPick<I>(this IEnumerable<I> list)
         {
             return QuickPick(list.ToList());
         }
@@ -433,6 +433,11 @@ namespace GameLib
         {
             var arr = (I[])Enum.GetValues(enumeration);
             return Pick(rand, arr);
+        }
+
+        public static I QuickPickEnum<I>(Random rand)
+        {
+            return QuickPickEnum<I>(rand, typeof(I));
         }
 
         public delegate void ForLoopIteratorHandler(int i);
