@@ -1,0 +1,120 @@
+using System;
+using System.Collections.Concurrent;
+using System.IO;
+using System.Linq;
+using System.Runtime.ExceptionServices;
+using System.Threading;
+using BossRushWin32;
+using GameLib;
+using Microsoft.Xna.Framework.Input;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace BossRush.Tests
+{
+    /// <summary>
+    /// Starts the real program (Main, as Program.Main does) once per test run, on a thread of its
+    /// own that owns the GL context, and steps it one frame at a time. Input reaches the game
+    /// through the Source delegates of GKeyboard, GMouse and GGamepad.
+    /// </summary>
+    public static class GameHarness
+    {
+        public static KeyboardState Keys;
+        public static MouseState Mouse;
+        public static GamePadState[] Pads = new GamePadState[4];
+        public static readonly string ConfigHome = Path.Combine(Path.GetTempPath(), "bossrush-tests-" + Environment.ProcessId);
+
+        static Main _main;
+        static Thread _thread;
+        static readonly BlockingCollection<Action> _work = new BlockingCollection<Action>();
+
+        public static Main Game { get { Start(); return _main; } }
+
+        public static IScene Top { get { return GSceneManager.LoopScenesFrontToBack().FirstOrDefault(); } }
+
+        /// <summary>
+        /// Runs the action on the game thread and waits for it.
+        /// </summary>
+        public static void Run(Action act)
+        {
+            Start();
+            RunRaw(act);
+        }
+
+        static void RunRaw(Action act)
+        {
+            if (Thread.CurrentThread == _thread) { act(); return; }
+            Exception error = null;
+            using (var done = new ManualResetEventSlim())
+            {
+                _work.Add(() => { try { act(); } catch (Exception e) { error = e; } finally { done.Set(); } });
+                done.Wait();
+            }
+            if (error != null) ExceptionDispatchInfo.Capture(error).Throw();
+        }
+
+        public static void Start()
+        {
+            if (_thread != null) return;
+            Directory.CreateDirectory(ConfigHome);
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", ConfigHome);
+            Directory.SetCurrentDirectory(AppContext.BaseDirectory);
+            _thread = new Thread(() => { foreach (var act in _work.GetConsumingEnumerable()) act(); }) { IsBackground = true };
+            _thread.Start();
+            RunRaw(() =>
+            {
+                _main = new Main();
+                // Frames are stepped as fast as they can be drawn; the game counts frames, not time.
+                _main.IsFixedTimeStep = false;
+            });
+            StepUntil(() => Top is SMenuWaitForInput, 1200);
+        }
+
+        public static void Step(int frames = 1)
+        {
+            Run(() =>
+            {
+                for (int i = 0; i < frames; i++)
+                {
+                    GKeyboard.Source = () => Keys;
+                    GMouse.Source = () => Mouse;
+                    GGamepad.Source = p => Pads[p];
+                    _main.RunOneFrame();
+                }
+            });
+        }
+
+        /// <summary>
+        /// Steps until the condition holds (checked on the game thread); fails after max frames.
+        /// </summary>
+        public static void StepUntil(Func<bool> condition, int max = 600)
+        {
+            for (int i = 0; i < max; i++)
+            {
+                bool met = false;
+                RunRaw(() => met = condition());
+                if (met) return;
+                RunRaw(() =>
+                {
+                    GKeyboard.Source = () => Keys;
+                    GMouse.Source = () => Mouse;
+                    GGamepad.Source = p => Pads[p];
+                    _main.RunOneFrame();
+                });
+            }
+            Assert.Fail("condition not met after " + max + " frames; top scene: " + Top?.GetType().Name);
+        }
+
+        /// <summary>
+        /// Holds the keys down for one frame, then releases them for one.
+        /// </summary>
+        public static void Press(params Keys[] keys)
+        {
+            Keys = new KeyboardState(keys);
+            Step();
+            Keys = new KeyboardState();
+            Step();
+        }
+    }
+}
