@@ -51,7 +51,8 @@ namespace GameLib
         }
 
         /// <summary>
-        /// Launch loads before anything shows; RunType with a key loads with that keyed group;
+        /// Launch (and Default, the application's own class, whose cursor is drawn from launch on)
+        /// loads before anything shows; RunType with a key loads with that keyed group;
         /// values used on types that are only drawn on a floor go with the game; the rest go with
         /// the menu.
         /// </summary>
@@ -60,6 +61,7 @@ namespace GameLib
             switch (_loadBy)
             {
                 case eLoadBy.Launch:
+                case eLoadBy.Default:
                     return load.Launch;
                 case eLoadBy.RunType:
                     return _key != "" ? load.GetKeyedLoad(_key) : load.Menu;
