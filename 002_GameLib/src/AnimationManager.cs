@@ -39,7 +39,8 @@ namespace GameLib
         public IAnimation ReplaceAnimation(IAnimation previous, IAnimation replacement)
         {
             previous?.Cancel();
-            AddAnimation(replacement);
+            if (replacement != null)
+                AddAnimation(replacement);
             return replacement;
         }
 

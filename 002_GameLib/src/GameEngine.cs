@@ -84,9 +84,25 @@ namespace GameLib
             if (!_windowDirty) return;
             _windowDirty = false;
 
+            _ApplyAutoDisplayMode();
             _PrepareWindow(_graphics);
             _graphics.ApplyChanges();
             _CheckScreenSize();
+        }
+
+        /// <summary>
+        /// PickLowest27Inch sizes the window (windowed) to the lower of the display and a 27-inch
+        /// monitor (2560x1440) before the application's own settings are applied. A borderless
+        /// full screen keeps that window size where no window manager enlarges it (Xvfb).
+        /// </summary>
+        void _ApplyAutoDisplayMode()
+        {
+            if (GScreen.AutoDisplayMode != GScreen.eAutoDisplaySizeMode.PickLowest27Inch) return;
+            var mode = GraphicsAdapter.DefaultAdapter.CurrentDisplayMode;
+            _graphics.IsFullScreen = false;
+            _graphics.PreferredBackBufferWidth = Math.Min(mode.Width, 2560);
+            _graphics.PreferredBackBufferHeight = Math.Min(mode.Height, 1440);
+            _graphics.ApplyChanges();
         }
 
         void graphics_PreparingDeviceSettings(object sender, PreparingDeviceSettingsEventArgs e)

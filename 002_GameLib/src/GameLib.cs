@@ -31,8 +31,8 @@ namespace GameLib
       // queue up the parse as a queued action
       load.Queue( new ActionAsset( () => { DoParse(i); }) );
 
-      // and we're done!
-      return true;
+      // done once the parse has run
+      return false;
     }
 
     private void DoParse( Texture2D tex ) {

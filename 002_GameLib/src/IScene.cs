@@ -98,7 +98,6 @@ namespace GameLib {
 
 		internal virtual void Close() {
 			_closeRequest = eCloseState.Closed;
-			iface.Unload();
 			evClosing?.Invoke();
 		}
 

@@ -1,19 +1,150 @@
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading.Tasks;
 using BossRushWin32;
 using GameLib;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
 
 namespace BossRush.Tests
 {
+    /// <summary>
+    /// Start (J01), joining on the title (J02) and Exit (J22).
+    /// </summary>
     public class StartTests
     {
-        [Fact]
-        public void StartShowsTitleAndEnterJoinsAsKeyboardPlayer()
+        static object Field(object o, string name)
+        {
+            for (var t = o.GetType(); t != null; t = t.BaseType)
+            {
+                var f = t.GetField(name, BindingFlags.NonPublic | BindingFlags.Instance);
+                if (f != null) return f.GetValue(o);
+            }
+            return null;
+        }
+
+        static void Settle<T>(IScene old = null) where T : IScene
+        {
+            GameHarness.StepUntil(() => GameHarness.Top is T && GameHarness.Top != old && !GSceneManager.InTransition, 900);
+            GameHarness.Step(2);
+        }
+
+        /// <summary>
+        /// No keys, no pads; a fresh title launched as backing out of the top menu launches it.
+        /// </summary>
+        static SMenuWaitForInput ToTitle()
         {
             GameHarness.Start();
-            Assert.IsType<SMenuWaitForInput>(GameHarness.Top);
+            GameHarness.Keys = new KeyboardState();
+            GameHarness.Mouse = new MouseState();
+            for (int i = 0; i < 4; i++)
+                GameHarness.Pads[i] = new GamePadState();
+            GameHarness.Step(2);
+            IScene old = null;
+            GameHarness.Run(() =>
+            {
+                old = GameHarness.Top;
+                g.SaveGame.Clear();
+                foreach (var l in GGamepad.evNewPlayerJoined.Listeners().ToList())
+                    GGamepad.evNewPlayerJoined.Unsubscribe(l);
+                GSceneManager.Launch(new SMenuWaitForInput(), new STMenuFade());
+            });
+            Settle<SMenuWaitForInput>(old);
+            return (SMenuWaitForInput)GameHarness.Top;
+        }
+
+        static void PadStart()
+        {
+            GameHarness.Pads[0] = new GamePadState(Vector2.Zero, Vector2.Zero, 0f, 0f, Buttons.Start);
+            GameHarness.Step();
+            GameHarness.Pads[0] = new GamePadState(Vector2.Zero, Vector2.Zero, 0f, 0f, new Buttons[0]);
+            GameHarness.Step();
+        }
+
+        static PlayerConfig Leader()
+        {
+            Settle<SMenuTop>();
+            PlayerConfig p = null;
+            GameHarness.Run(() => p = (PlayerConfig)Field(GameHarness.Top, "_leader"));
+            return p;
+        }
+
+        [Fact]
+        public void J01_WindowCoversTheScreenAndSettingsSaveWhereOSaveNamesThem()
+        {
+            GameHarness.Start();
+            int w = 0, h = 0, dw = 0, dh = 0;
+            GameHarness.Run(() =>
+            {
+                w = GScreen.width; h = GScreen.height;
+                dw = GraphicsAdapter.DefaultAdapter.CurrentDisplayMode.Width;
+                dh = GraphicsAdapter.DefaultAdapter.CurrentDisplayMode.Height;
+            });
+            Assert.Equal((dw, dh), (w, h));
+            // The X window itself, which a borderless full screen does not enlarge without a window manager.
+            var xdo = Process.Start(new ProcessStartInfo("xdotool", "search --name \"^Binary Heresy$\" getwindowgeometry --shell") { RedirectStandardOutput = true });
+            string geo = xdo.StandardOutput.ReadToEnd();
+            xdo.WaitForExit();
+            Assert.Contains("WIDTH=" + w + "\n", geo);
+            Assert.Contains("HEIGHT=" + h + "\n", geo);
+
+            string file = Path.Combine(GameHarness.ConfigHome, "MelsaTec", "BossRushWin32", "settings.sav");
+            Task save = null;
+            GameHarness.Run(() => save = g.Settings.SaveAsync());
+            GameHarness.StepUntil(() => save.IsCompleted, 60);
+            save.GetAwaiter().GetResult();
+            Assert.Contains("FullScreen=", File.ReadAllText(file));
+            float volume = 0;
+            GameHarness.Run(() => { volume = g.Settings.MusicVolume; g.Settings.MusicVolume = volume + 0.5f; g.Settings.Load(); });
+            Assert.Equal(volume, g.Settings.MusicVolume);
+        }
+
+        [Fact]
+        public void J02_TitleReadsConnectAndEnterSpaceOrPadStartJoinAsPlayerOne()
+        {
+            var title = ToTitle();
+            Assert.Equal("CONNECT", ((CButton)Field(title, "btNewGame")).Label);
             GameHarness.Press(Keys.Enter);
-            GameHarness.StepUntil(() => GameHarness.Top is SMenuTop);
+            Assert.True(Leader().UseKeyboard);
+
+            ToTitle();
+            GameHarness.Press(Keys.Space);
+            Assert.True(Leader().UseKeyboard);
+
+            ToTitle();
+            PadStart();
+            Assert.Same(GGamepad.GamePads().First(), Leader().Controller);
+        }
+
+        [Fact]
+        public void J22_ExitEntryOfTheFullScreenTopMenuAsksTheEngineToExit()
+        {
+            // Full screen, as it starts: the entry is listed for a keyboard leader.
+            GameHarness.Run(() => GScreen.SetFullScreen(true));
+            ToTitle();
+            GameHarness.Press(Keys.Enter);
+            Leader();
+            int exits = 0;
+            System.EventHandler<ExitingEventArgs> cancel = (s, e) => { exits++; e.Cancel = true; };
+            GameHarness.Run(() => GameHarness.Game.Exiting += cancel);
+            try
+            {
+                var list = GameHarness.Top.iface.AllControlsRecursive().OfType<CListView>().Single();
+                int idx = Enumerable.Range(0, list.Count).Single(i => (string)list.GetItem(i).GetType().GetProperty("Text").GetValue(list.GetItem(i)) == "Exit");
+                for (int i = 0; i <= idx; i++)
+                    GameHarness.Press(Keys.Down);
+                GameHarness.Press(Keys.Enter);
+                GameHarness.Step(2);
+                Assert.Equal(1, exits);
+            }
+            finally
+            {
+                GameHarness.Run(() => GameHarness.Game.Exiting -= cancel);
+            }
         }
     }
 }
