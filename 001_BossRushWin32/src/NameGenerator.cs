@@ -88,8 +88,7 @@ namespace BossRushWin32
             if (qualityIdx >= Quality.Length) qualityIdx = Quality.Length - 1;
             quality = Quality[qualityIdx];
 
-            // The [adjective] placeholder is filled from Factions, not from Adjectives.
-            return weapon.Replace("[quality]", quality).Replace("[adjective]", util.Pick(rand, Factions))
+            return weapon.Replace("[quality]", quality).Replace("[adjective]", util.Pick(rand, Adjectives))
                 .Replace("[noun]", util.Pick(rand, WeaponNouns)).Replace("[type]", type.ToString())
                 .Replace("[rank]", util.Pick(rand, Ranks))
                 ;

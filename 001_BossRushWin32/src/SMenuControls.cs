@@ -39,10 +39,10 @@ namespace BossRushWin32
         {
             base.Update();
 
-            // The gamepad Back button leaves the screen the same way Escape or the Back button
-            // does.
+            // The gamepad B (the icon shown) or Back button leaves the screen the same way Escape
+            // or the Back button does.
             if (_leader.UseController &&
-              _leader.Controller.WasButtonPressed(eButton.Back))
+              _leader.Controller.WasButtonPressed(eButton.B, eButton.Back))
             {
                 Cancel();
             }

@@ -110,6 +110,14 @@ namespace BossRushWin32
 			Return();
 		}
 
+		public override void Update()
+		{
+			// The Start icon drawn under Main Menu is the pad's way out.
+			if (_leader.UseController && _leader.Controller.WasButtonPressed(eButton.Start))
+				Return();
+			base.Update();
+		}
+
 		void Return()
 		{
 			// Settings are saved in the background on leaving, keeping the progress change.

@@ -282,7 +282,7 @@ namespace BossRushWin32
 					if(_current.SeedVersion != SeedVersion)
 						_current = new ORun();
 				}
-				catch { }
+				catch { _current = new ORun(); }
 			}
 
 			/// <summary>

@@ -268,6 +268,13 @@ namespace BossRushWin32 {
             _grades.Add(lB);
         }
 
+        public override void Update() {
+            // The Start icon drawn under Exit is the pad's way out.
+            if(_player.UseController && _player.Controller.WasButtonPressed(eButton.Start))
+                Exit();
+            base.Update();
+        }
+
         private void Exit() {
             g.CleanupForReturnToMenu(_game._config);
             util.Defer(GSceneManager.Launch(new SMenuTop(_player),new STMenuFade()));

@@ -188,7 +188,7 @@ namespace GameLib
             int textW = (this.W - buttW * 2);
 
             //skip re-rendering the text if it isn't needed
-            if (!_needToRender && _render.AssertSize(this.W - buttW * 2, this.H, false))
+            if (_render.AssertSize(this.W - buttW * 2, this.H, false) && !_needToRender)
             {
                 //text didn't change, but an animation is playing
                 if(_anim != null && !_anim.Complete)

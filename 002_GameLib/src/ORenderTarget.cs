@@ -105,12 +105,12 @@ namespace GameLib {
 
 
         /// <summary>
-        /// Returns the result of MakeRenderTargetIfNeeded, which may replace the inner target and
-        /// lose its previous contents.
+        /// Returns true when the target already had this size and was kept; false when
+        /// MakeRenderTargetIfNeeded had to make a new one, whose contents are lost.
         /// </summary>
         public bool AssertSize(int w, int h, bool mipMap = false, SurfaceFormat preferredFormat = SurfaceFormat.Color, DepthFormat preferredDepthFormat = DepthFormat.None, int preferredMultiSampleCount = 0, RenderTargetUsage usage = RenderTargetUsage.DiscardContents, bool shared = false) {
 
-            return GScreen.MakeRenderTargetIfNeeded(ref _render, w, h, mipMap, preferredFormat, preferredDepthFormat,
+            return !GScreen.MakeRenderTargetIfNeeded(ref _render, w, h, mipMap, preferredFormat, preferredDepthFormat,
                 preferredMultiSampleCount, usage, shared);
 
 

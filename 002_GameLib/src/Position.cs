@@ -38,5 +38,19 @@ namespace GameLib
 				return Y.CompareTo(other.Y);
 			return X.CompareTo(other.X);
 		}
+
+		/// <summary>
+		/// Two positions of the same cell are equal (TableRenderer finds a cell's home this way).
+		/// </summary>
+		public override bool Equals(object obj)
+		{
+			var other = obj as Position;
+			return other != null && X == other.X && Y == other.Y;
+		}
+
+		public override int GetHashCode()
+		{
+			return HashCode.Combine(X, Y);
+		}
 	}
 }

@@ -1,0 +1,375 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using BossRushWin32;
+using GameLib;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
+using Xunit;
+
+namespace BossRush.Tests
+{
+    /// <summary>
+    /// The menu jobs (J03, J05, J07-J12), each started from a top menu launched the way the title
+    /// screen launches it, and driven by keys, clicks and pad buttons.
+    /// </summary>
+    public class MenuTests
+    {
+        static string SaveDir { get { return Path.Combine(GameHarness.ConfigHome, "MelsaTec", "BossRushWin32"); } }
+
+        static object Field(object o, string name)
+        {
+            return o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
+        }
+
+        static GamePadState Pad(params Buttons[] buttons)
+        {
+            return new GamePadState(Vector2.Zero, Vector2.Zero, 0f, 0f, buttons);
+        }
+
+        /// <summary>
+        /// The pad in slot i is plugged in and presses the buttons for one frame, then lets go for one.
+        /// </summary>
+        static void PadPress(int i, params Buttons[] buttons)
+        {
+            GameHarness.Pads[i] = Pad(buttons);
+            GameHarness.Step();
+            GameHarness.Pads[i] = Pad();
+            GameHarness.Step();
+        }
+
+        /// <summary>
+        /// Waits for a scene of type T, other than old, to be on top with no transition running.
+        /// </summary>
+        static void Settle<T>(IScene old = null) where T : IScene
+        {
+            GameHarness.StepUntil(() => GameHarness.Top is T && GameHarness.Top != old && !GSceneManager.InTransition, 900);
+            GameHarness.Step(2);
+        }
+
+        /// <summary>
+        /// Fades to the title, as backing out of the top menu does, and joins there as player 1
+        /// with Enter, or with Start on the pad when padIndex is given.
+        /// </summary>
+        static PlayerConfig ToTopMenu(int padIndex = -1, int progress = 1)
+        {
+            GameHarness.Start();
+            GameHarness.Keys = new KeyboardState();
+            GameHarness.Mouse = new MouseState();
+            for (int i = 0; i < 4; i++)
+                GameHarness.Pads[i] = new GamePadState();
+            GameHarness.Step(2);
+            IScene old = null;
+            GameHarness.Run(() =>
+            {
+                old = GameHarness.Top;
+                g.Settings.Progress = progress;
+                g.SaveGame.Clear();
+                // A title that another test left by launching over it would still take pad joins.
+                foreach (var l in GGamepad.evNewPlayerJoined.Listeners().ToList())
+                    GGamepad.evNewPlayerJoined.Unsubscribe(l);
+                GSceneManager.Launch(new SMenuWaitForInput(), new STMenuFade());
+            });
+            Settle<SMenuWaitForInput>(old);
+            if (padIndex < 0)
+                GameHarness.Press(Keys.Enter);
+            else
+                PadPress(padIndex, Buttons.Start);
+            Settle<SMenuTop>();
+            PlayerConfig player = null;
+            GameHarness.Run(() => player = (PlayerConfig)Field(GameHarness.Top, "_leader"));
+            return player;
+        }
+
+        static string[] MenuEntries()
+        {
+            string[] names = null;
+            GameHarness.Run(() =>
+            {
+                var list = GameHarness.Top.iface.AllControlsRecursive().OfType<CListView>().Single();
+                names = Enumerable.Range(0, list.Count)
+                    .Select(i => (string)list.GetItem(i).GetType().GetProperty("Text").GetValue(list.GetItem(i)))
+                    .ToArray();
+            });
+            return names;
+        }
+
+        /// <summary>
+        /// Fails unless every document viewer on the top scene has drawn something (its tables or
+        /// text) into the image it shows.
+        /// </summary>
+        static void AssertViewersShowContent()
+        {
+            GameHarness.Run(() =>
+            {
+                var viewers = GameHarness.Top.iface.AllControlsRecursive().OfType<CFlowDocumentViewer>().ToList();
+                Assert.NotEmpty(viewers);
+                foreach (var v in viewers)
+                {
+                    var target = ((ORenderTarget)Field(v, "_render")).Target;
+                    var pixels = new Color[target.Width * target.Height];
+                    target.GetData(pixels);
+                    Assert.Contains(pixels, c => c.A != 0);
+                }
+            });
+        }
+
+        /// <summary>
+        /// Moves the top menu's cursor onto the entry and chooses it with Enter.
+        /// </summary>
+        static void Choose(string entry)
+        {
+            int idx = Array.IndexOf(MenuEntries(), entry);
+            Assert.True(idx >= 0, entry + " is not in the menu");
+            for (int i = 0; i <= idx; i++)
+                GameHarness.Press(Keys.Down);
+            GameHarness.Press(Keys.Enter);
+        }
+
+        [Fact]
+        public void J03_TopMenuListsEntriesByConditionAndEscapeReturnsToTitle()
+        {
+            var player = ToTopMenu();
+            bool full = false;
+            GameHarness.Run(() => full = GScreen.IsFullScreen);
+            var expected = new[] { "Solo", "Co-Op", "High Scores", "Options" }.Concat(full ? new[] { "Exit" } : new string[0]);
+            Assert.Equal(expected, MenuEntries());
+
+            // With a saved run, the next top menu offers Continue first.
+            GameHarness.Run(() => g.SaveGame.Save(player, 3).Wait());
+            GameHarness.Press(Keys.Escape);
+            Settle<SMenuWaitForInput>();
+            GameHarness.Press(Keys.Enter);
+            Settle<SMenuTop>();
+            Assert.Equal("Continue", MenuEntries()[0]);
+
+            ToTopMenu(0, TShip.ShipCount);
+            Assert.Equal(new[] { "Solo", "Challenge", "Co-Op", "High Scores", "Options", "Exit" }, MenuEntries());
+            PadPress(0, Buttons.B);
+            Settle<SMenuWaitForInput>();
+        }
+
+        [Fact]
+        public void J05_SoloRefusesLockedShipAndEnterLaunchesFloorOne()
+        {
+            var player = ToTopMenu();
+            Choose("Solo");
+            Settle<SMenuSingle>();
+
+            Color before = player.ShipColor;
+            GameHarness.Run(() => GameHarness.Top.iface.AllControlsRecursive().OfType<CTextOnlyButton>()
+                .Single(b => b.Label == "Change Color").Activate());
+            Assert.NotEqual(before, player.ShipColor);
+
+            // Ship 2 is locked at progress 1.
+            GameHarness.Press(Keys.Right);
+            GameHarness.Press(Keys.Right);
+            GameHarness.Step(30);
+            GameHarness.Press(Keys.Enter);
+            GameHarness.Step(30);
+            Assert.IsType<SMenuSingle>(GameHarness.Top);
+
+            GameHarness.Press(Keys.Left);
+            GameHarness.Step(30);
+            GameHarness.Press(Keys.Enter);
+            GameHarness.StepUntil(() => GameHarness.Top is SGame, 1200);
+            GameHarness.Run(() => Assert.Equal(1, ((SGame)GameHarness.Top)._floor));
+            Assert.Equal(1, TShip.GetShipIndex(player.Ship));
+        }
+
+        static string CoopError()
+        {
+            string text = null;
+            GameHarness.Run(() =>
+            {
+                var anim = Field(GameHarness.Top, "_errAnim");
+                text = anim == null ? null : (string)Field(anim, "_text");
+            });
+            return text;
+        }
+
+        [Fact]
+        public void J07_CoopRefusesUntilTwoReadyPlayersThenLaunches()
+        {
+            ToTopMenu();
+            Choose("Co-Op");
+            Settle<SMenuCoop>();
+
+            GameHarness.Press(Keys.Enter);
+            GameHarness.Step();
+            Assert.Equal("Waiting for players", CoopError());
+
+            PadPress(1, Buttons.Start);
+            GameHarness.Step(5);
+            GameHarness.Press(Keys.Enter);
+            GameHarness.Step();
+            Assert.Equal("Not all players ready", CoopError());
+            Assert.IsType<SMenuCoop>(GameHarness.Top);
+
+            PadPress(1, Buttons.Start);
+            GameHarness.Press(Keys.Enter);
+            GameHarness.StepUntil(() => GameHarness.Top is SGame, 1200);
+        }
+
+        [Fact]
+        public void J08_J09_HighScoresShowsScoresFileAndCreditsRoundTrip()
+        {
+            Directory.CreateDirectory(SaveDir);
+            File.WriteAllText(Path.Combine(SaveDir, "scores.sav"),
+                "1\n{SinglePlayer={Names=[\"ZED\"],Scores=[123],Inputs=[1],ShipIdx=[2]},\nMultiPlayer={Names=[\"DUO\",\"TWO\"],Scores=[50,40],Inputs=[0,1],ShipIdx=[0,1]}}");
+            try
+            {
+                ToTopMenu();
+                Choose("High Scores");
+                Settle<SMenuHighScores>();
+                GameHarness.Run(() =>
+                {
+                    var scores = (HighScores)Field(GameHarness.Top, "_scores");
+                    Assert.Equal(new[] { "ZED" }, scores.SinglePlayer.Select(l => l.Name));
+                    Assert.Equal(new[] { "DUO", "TWO" }, scores.MultiPlayer.Select(l => l.Name));
+                    Assert.Equal(2, GameHarness.Top.iface.AllControlsRecursive().OfType<CHighScores>().Count());
+                });
+                AssertViewersShowContent();
+
+                // Credits by a mouse click on its button.
+                Rectangle r = Rectangle.Empty;
+                GameHarness.Run(() =>
+                {
+                    var bt = GameHarness.Top.iface.AllControlsRecursive().OfType<CTextOnlyButton>().Single(b => b.Label == "Credits");
+                    r = new Rectangle(bt.X, bt.Y, bt.W, bt.H);
+                });
+                GameHarness.Mouse = new MouseState(r.Center.X, r.Center.Y, 0, ButtonState.Released, ButtonState.Released, ButtonState.Released, ButtonState.Released, ButtonState.Released);
+                GameHarness.Step(2);
+                GameHarness.Mouse = new MouseState(r.Center.X, r.Center.Y, 0, ButtonState.Pressed, ButtonState.Released, ButtonState.Released, ButtonState.Released, ButtonState.Released);
+                GameHarness.Step();
+                GameHarness.Mouse = new MouseState(r.Center.X, r.Center.Y, 0, ButtonState.Released, ButtonState.Released, ButtonState.Released, ButtonState.Released, ButtonState.Released);
+                Settle<SMenuCredits>();
+                AssertViewersShowContent();
+
+                GameHarness.Press(Keys.Escape);
+                Settle<SMenuHighScores>();
+                GameHarness.Press(Keys.Back);
+                Settle<SMenuTop>();
+            }
+            finally
+            {
+                File.Delete(Path.Combine(SaveDir, "scores.sav"));
+            }
+        }
+
+        [Fact]
+        public void J10_OptionsRowsChangeSettingsAndBackWritesSettingsFile()
+        {
+            DefaultSettings();
+            ToTopMenu();
+            Choose("Options");
+            Settle<SMenuOptions>();
+
+            // Focus starts on Input Method; Down passes the Controls button to reach Music Volume.
+            GameHarness.Press(Keys.Down);
+            GameHarness.Press(Keys.Down);
+            GameHarness.Press(Keys.A);           // music volume down
+            GameHarness.Press(Keys.Down);
+            GameHarness.Press(Keys.A);           // effects volume down
+            GameHarness.Press(Keys.Down);
+            GameHarness.Press(Keys.D);           // windowed
+            GameHarness.Press(Keys.Down);
+            GameHarness.Press(Keys.D);           // Small
+            GameHarness.Press(Keys.D);           // Medium
+            GameHarness.Press(Keys.Down);
+            GameHarness.Press(Keys.D);           // shake disabled
+            GameHarness.Press(Keys.Down);
+            GameHarness.Press(Keys.D);           // performance
+            GameHarness.Step(20);
+            GameHarness.Press(Keys.Escape);
+            Settle<SMenuTop>();
+
+            var read = new g.OSettings();
+            GameHarness.Run(() => Assert.True(read.Load()));
+            Assert.True(read.MusicVolume < 0.75f);
+            Assert.True(read.EffectsVolume < 0.75f);
+            Assert.False(read.FullScreen);
+            Assert.Equal(g.OSettings.eScale.Normal, read.ScaleOverride);
+            Assert.True(read.ComfortMode);
+            Assert.Equal(g.OSettings.eQuality.Performance, read.Quality);
+            GameHarness.Run(() => Assert.False(GScreen.IsFullScreen));
+
+            DefaultSettings();
+        }
+
+        /// <summary>
+        /// No settings file and the default settings in force: full screen at the automatic scale.
+        /// </summary>
+        static void DefaultSettings()
+        {
+            GameHarness.Run(() =>
+            {
+                File.Delete(Path.Combine(SaveDir, "settings.sav"));
+                g.Settings = new g.OSettings();
+                GScreen.SetFullScreen(g.Settings.FullScreen);
+                GScreen.SetScale(Main.Current.GetScale());
+            });
+        }
+
+        [Fact]
+        public void J11_InputMethodSwitchesToPadAndBackWithConfirmation()
+        {
+            var player = ToTopMenu();
+            Choose("Options");
+            Settle<SMenuOptions>();
+
+            GameHarness.Press(Keys.D);           // Input Method: Gamepad
+            GameHarness.Press(Keys.Escape);
+            Settle<SConfirmGamepad>();
+            PadPress(2, Buttons.Start);
+            Settle<SMenuTop>();
+            Assert.False(player.UseKeyboard);
+            Assert.Equal(3, player.Controller.Index);
+
+            // Now on the pad, whose cursor comes back on Options: Input Method back to Keyboard,
+            // B, then Enter confirms.
+            PadPress(2, Buttons.A);
+            Settle<SMenuOptions>();
+            PadPress(2, Buttons.DPadLeft);
+            PadPress(2, Buttons.B);
+            Settle<SConfirmKeyboard>();
+            GameHarness.Press(Keys.Enter);
+            Settle<SMenuTop>();
+            Assert.True(player.UseKeyboard);
+            Assert.False(player.UseController);
+        }
+
+        [Fact]
+        public void J12_ControlsScreenFromOptionsAndPadBLeavesIt()
+        {
+            ToTopMenu(0);
+            // Options is the fourth entry for a pad leader; the pad starts on Solo.
+            int idx = Array.IndexOf(MenuEntries(), "Options");
+            for (int i = 0; i < idx; i++)
+                PadPress(0, Buttons.DPadDown);
+            PadPress(0, Buttons.A);
+            Settle<SMenuOptions>();
+
+            PadPress(0, Buttons.DPadDown);       // Controls button
+            PadPress(0, Buttons.A);
+            Settle<SMenuControls>();
+            AssertViewersShowContent();
+            PadPress(0, Buttons.B);
+            Settle<SMenuOptions>();
+
+            // In a solo game: Esc pauses, CONTROLS opens the help, Esc closes it again.
+            ToTopMenu();
+            Choose("Solo");
+            Settle<SMenuSingle>();
+            GameHarness.Press(Keys.Enter);
+            Settle<SGame>();
+            GameHarness.Press(Keys.Escape);
+            Settle<SPause>();
+            Choose("CONTROLS");
+            Settle<SControls>();
+            GameHarness.Press(Keys.Escape);
+            Settle<SPause>();
+        }
+    }
+}
