@@ -226,8 +226,12 @@ namespace GameLib {
 		#endregion
 
 		#region Textures
+		/// <summary>
+		/// A render target not rendered yet is drawn as nothing (SPerformance's flame graph draws its
+		/// target before any frame is selected).
+		/// </summary>
 		public static void Draw(Texture2D tex, int x, int y) {
-			sb.Draw(tex, new Vector2(x, y), Color.White);
+			if (tex != null) sb.Draw(tex, new Vector2(x, y), Color.White);
 		}
 
 		public static void Draw(Texture2D tex, int x, int y, Color color) {

@@ -275,6 +275,9 @@ namespace GameLib
 
                 if (Core.Debug && GKeyboard.press(Keys.F12) && !GSceneManager.sceneTypeInStack(typeof(SDebug)))
                     util.Defer(GSceneManager.RunModal(new SDebug(this)));
+                // F11 shows the frames recorded while SDebug's Performance box is on; Esc closes it.
+                if (Core.Debug && SPerformance.Enabled && GKeyboard.press(Keys.F11) && !GSceneManager.sceneTypeInStack(typeof(SPerformance)))
+                    util.Defer(GSceneManager.RunModal(SPerformance._state));
 
                 GSceneManager.Update();
                 _CheckScreenSize();

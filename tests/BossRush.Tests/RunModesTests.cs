@@ -247,10 +247,17 @@ namespace BossRush.Tests
                 });
                 GameHarness.Press(Keys.Escape);
                 GameHarness.StepUntil(() => GameHarness.Top is SMenuTop);
+
+                // The Performance box records frames; F11 shows them and Esc closes the overlay.
+                GameHarness.Run(() => SPerformance.Enabled = true);
+                GameHarness.Press(Keys.F11);
+                GameHarness.StepUntil(() => GameHarness.Top is SPerformance);
+                GameHarness.Press(Keys.Escape);
+                GameHarness.StepUntil(() => GameHarness.Top is SMenuTop);
             }
             finally
             {
-                GameHarness.Run(() => { g.Settings.Progress = progress; Core.Debug = false; });
+                GameHarness.Run(() => { g.Settings.Progress = progress; Core.Debug = false; SPerformance.Enabled = false; });
             }
         }
     }
