@@ -107,6 +107,41 @@ namespace BossRush.Tests
         }
 
         /// <summary>
+        /// Waits for a scene of type T, other than old, to be on top with no transition running.
+        /// </summary>
+        public static void Settle<T>(IScene old = null) where T : IScene
+        {
+            StepUntil(() => Top is T && Top != old && !GSceneManager.InTransition, 900);
+            Step(2);
+        }
+
+        /// <summary>
+        /// No keys, no pads, no saved run; a fresh title launched as backing out of the top menu
+        /// launches it.
+        /// </summary>
+        internal static SMenuWaitForInput ToTitle()
+        {
+            Start();
+            Keys = new KeyboardState();
+            Mouse = new MouseState();
+            for (int i = 0; i < 4; i++)
+                Pads[i] = new GamePadState();
+            Step(2);
+            IScene old = null;
+            Run(() =>
+            {
+                old = Top;
+                g.SaveGame.Clear();
+                // A title that another test left by launching over it would still take pad joins.
+                foreach (var l in GGamepad.evNewPlayerJoined.Listeners().ToList())
+                    GGamepad.evNewPlayerJoined.Unsubscribe(l);
+                GSceneManager.Launch(new SMenuWaitForInput(), new STMenuFade());
+            });
+            Settle<SMenuWaitForInput>(old);
+            return (SMenuWaitForInput)Top;
+        }
+
+        /// <summary>
         /// Holds the keys down for one frame, then releases them for one.
         /// </summary>
         public static void Press(params Keys[] keys)

@@ -40,43 +40,18 @@ namespace BossRush.Tests
         }
 
         /// <summary>
-        /// Waits for a scene of type T, other than old, to be on top with no transition running.
-        /// </summary>
-        static void Settle<T>(IScene old = null) where T : IScene
-        {
-            GameHarness.StepUntil(() => GameHarness.Top is T && GameHarness.Top != old && !GSceneManager.InTransition, 900);
-            GameHarness.Step(2);
-        }
-
-        /// <summary>
         /// Fades to the title, as backing out of the top menu does, and joins there as player 1
         /// with Enter, or with Start on the pad when padIndex is given.
         /// </summary>
         static PlayerConfig ToTopMenu(int padIndex = -1, int progress = 1)
         {
-            GameHarness.Start();
-            GameHarness.Keys = new KeyboardState();
-            GameHarness.Mouse = new MouseState();
-            for (int i = 0; i < 4; i++)
-                GameHarness.Pads[i] = new GamePadState();
-            GameHarness.Step(2);
-            IScene old = null;
-            GameHarness.Run(() =>
-            {
-                old = GameHarness.Top;
-                g.Settings.Progress = progress;
-                g.SaveGame.Clear();
-                // A title that another test left by launching over it would still take pad joins.
-                foreach (var l in GGamepad.evNewPlayerJoined.Listeners().ToList())
-                    GGamepad.evNewPlayerJoined.Unsubscribe(l);
-                GSceneManager.Launch(new SMenuWaitForInput(), new STMenuFade());
-            });
-            Settle<SMenuWaitForInput>(old);
+            GameHarness.ToTitle();
+            GameHarness.Run(() => g.Settings.Progress = progress);
             if (padIndex < 0)
                 GameHarness.Press(Keys.Enter);
             else
                 PadPress(padIndex, Buttons.Start);
-            Settle<SMenuTop>();
+            GameHarness.Settle<SMenuTop>();
             PlayerConfig player = null;
             GameHarness.Run(() => player = (PlayerConfig)Field(GameHarness.Top, "_leader"));
             return player;
@@ -139,15 +114,15 @@ namespace BossRush.Tests
             // With a saved run, the next top menu offers Continue first.
             GameHarness.Run(() => g.SaveGame.Save(player, 3).Wait());
             GameHarness.Press(Keys.Escape);
-            Settle<SMenuWaitForInput>();
+            GameHarness.Settle<SMenuWaitForInput>();
             GameHarness.Press(Keys.Enter);
-            Settle<SMenuTop>();
+            GameHarness.Settle<SMenuTop>();
             Assert.Equal("Continue", MenuEntries()[0]);
 
             ToTopMenu(0, TShip.ShipCount);
             Assert.Equal(new[] { "Solo", "Challenge", "Co-Op", "High Scores", "Options", "Exit" }, MenuEntries());
             PadPress(0, Buttons.B);
-            Settle<SMenuWaitForInput>();
+            GameHarness.Settle<SMenuWaitForInput>();
         }
 
         [Fact]
@@ -155,7 +130,7 @@ namespace BossRush.Tests
         {
             var player = ToTopMenu();
             Choose("Solo");
-            Settle<SMenuSingle>();
+            GameHarness.Settle<SMenuSingle>();
 
             Color before = player.ShipColor;
             GameHarness.Run(() => GameHarness.Top.iface.AllControlsRecursive().OfType<CTextOnlyButton>()
@@ -194,7 +169,7 @@ namespace BossRush.Tests
         {
             ToTopMenu();
             Choose("Co-Op");
-            Settle<SMenuCoop>();
+            GameHarness.Settle<SMenuCoop>();
 
             GameHarness.Press(Keys.Enter);
             GameHarness.Step();
@@ -222,7 +197,7 @@ namespace BossRush.Tests
             {
                 ToTopMenu();
                 Choose("High Scores");
-                Settle<SMenuHighScores>();
+                GameHarness.Settle<SMenuHighScores>();
                 GameHarness.Run(() =>
                 {
                     var scores = (HighScores)Field(GameHarness.Top, "_scores");
@@ -244,13 +219,13 @@ namespace BossRush.Tests
                 GameHarness.Mouse = new MouseState(r.Center.X, r.Center.Y, 0, ButtonState.Pressed, ButtonState.Released, ButtonState.Released, ButtonState.Released, ButtonState.Released);
                 GameHarness.Step();
                 GameHarness.Mouse = new MouseState(r.Center.X, r.Center.Y, 0, ButtonState.Released, ButtonState.Released, ButtonState.Released, ButtonState.Released, ButtonState.Released);
-                Settle<SMenuCredits>();
+                GameHarness.Settle<SMenuCredits>();
                 AssertViewersShowContent();
 
                 GameHarness.Press(Keys.Escape);
-                Settle<SMenuHighScores>();
+                GameHarness.Settle<SMenuHighScores>();
                 GameHarness.Press(Keys.Back);
-                Settle<SMenuTop>();
+                GameHarness.Settle<SMenuTop>();
             }
             finally
             {
@@ -264,7 +239,7 @@ namespace BossRush.Tests
             DefaultSettings();
             ToTopMenu();
             Choose("Options");
-            Settle<SMenuOptions>();
+            GameHarness.Settle<SMenuOptions>();
 
             // Focus starts on Input Method; Down passes the Controls button to reach Music Volume.
             GameHarness.Press(Keys.Down);
@@ -283,7 +258,7 @@ namespace BossRush.Tests
             GameHarness.Press(Keys.D);           // performance
             GameHarness.Step(20);
             GameHarness.Press(Keys.Escape);
-            Settle<SMenuTop>();
+            GameHarness.Settle<SMenuTop>();
 
             var read = new g.OSettings();
             GameHarness.Run(() => Assert.True(read.Load()));
@@ -317,25 +292,25 @@ namespace BossRush.Tests
         {
             var player = ToTopMenu();
             Choose("Options");
-            Settle<SMenuOptions>();
+            GameHarness.Settle<SMenuOptions>();
 
             GameHarness.Press(Keys.D);           // Input Method: Gamepad
             GameHarness.Press(Keys.Escape);
-            Settle<SConfirmGamepad>();
+            GameHarness.Settle<SConfirmGamepad>();
             PadPress(2, Buttons.Start);
-            Settle<SMenuTop>();
+            GameHarness.Settle<SMenuTop>();
             Assert.False(player.UseKeyboard);
             Assert.Equal(3, player.Controller.Index);
 
             // Now on the pad, whose cursor comes back on Options: Input Method back to Keyboard,
             // B, then Enter confirms.
             PadPress(2, Buttons.A);
-            Settle<SMenuOptions>();
+            GameHarness.Settle<SMenuOptions>();
             PadPress(2, Buttons.DPadLeft);
             PadPress(2, Buttons.B);
-            Settle<SConfirmKeyboard>();
+            GameHarness.Settle<SConfirmKeyboard>();
             GameHarness.Press(Keys.Enter);
-            Settle<SMenuTop>();
+            GameHarness.Settle<SMenuTop>();
             Assert.True(player.UseKeyboard);
             Assert.False(player.UseController);
         }
@@ -349,27 +324,27 @@ namespace BossRush.Tests
             for (int i = 0; i < idx; i++)
                 PadPress(0, Buttons.DPadDown);
             PadPress(0, Buttons.A);
-            Settle<SMenuOptions>();
+            GameHarness.Settle<SMenuOptions>();
 
             PadPress(0, Buttons.DPadDown);       // Controls button
             PadPress(0, Buttons.A);
-            Settle<SMenuControls>();
+            GameHarness.Settle<SMenuControls>();
             AssertViewersShowContent();
             PadPress(0, Buttons.B);
-            Settle<SMenuOptions>();
+            GameHarness.Settle<SMenuOptions>();
 
             // In a solo game: Esc pauses, CONTROLS opens the help, Esc closes it again.
             ToTopMenu();
             Choose("Solo");
-            Settle<SMenuSingle>();
+            GameHarness.Settle<SMenuSingle>();
             GameHarness.Press(Keys.Enter);
-            Settle<SGame>();
+            GameHarness.Settle<SGame>();
             GameHarness.Press(Keys.Escape);
-            Settle<SPause>();
+            GameHarness.Settle<SPause>();
             Choose("CONTROLS");
-            Settle<SControls>();
+            GameHarness.Settle<SControls>();
             GameHarness.Press(Keys.Escape);
-            Settle<SPause>();
+            GameHarness.Settle<SPause>();
         }
     }
 }

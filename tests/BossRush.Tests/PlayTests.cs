@@ -49,12 +49,7 @@ namespace BossRush.Tests
 			// Bloom under Mesa's software renderer costs about 0.9 s a frame; the Graphics option
 			// itself is J16's test.
 			GameHarness.Run(() => g.Settings.Quality = g.OSettings.eQuality.Performance);
-			Delete("run.sav");
-			GameHarness.Keys = new KeyboardState();
-			GameHarness.Mouse = new MouseState();
-			SMenuWaitForInput title = null;
-			GameHarness.Run(() => GSceneManager.Launch(title = new SMenuWaitForInput()));
-			GameHarness.StepUntil(() => GameHarness.Top == title && !GSceneManager.InTransition);
+			GameHarness.ToTitle();
 			GameHarness.Press(Keys.Enter);
 			StepTo<SMenuTop>();
 			GameHarness.Press(Keys.S);
@@ -294,7 +289,9 @@ namespace BossRush.Tests
 			GameHarness.StepUntil(() => (loot = pickups.OfType<MPickup.Weapon>().FirstOrDefault()) != null, 300);
 			var weapon = loot.WeaponPickup;
 			var popup = Field<Dictionary<MPlayer, CDiffer>>(game, "_infoPopups")[Player(game)];
-			WalkTo(game, () => loot.Position, () => popup.Visible && popup.Pickup == loot);
+			// The loot lands anywhere, columns included, so the ship is put on it (walking is J13's).
+			GameHarness.Run(() => Player(game).Position = loot.Position);
+			GameHarness.StepUntil(() => popup.Visible && popup.Pickup == loot, 300);
 			GameHarness.Press(Keys.F);
 			Assert.Same(weapon, Player(game).GetWeapon(weapon.Slot).Template);
 		}

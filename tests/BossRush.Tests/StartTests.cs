@@ -27,36 +27,6 @@ namespace BossRush.Tests
             return null;
         }
 
-        static void Settle<T>(IScene old = null) where T : IScene
-        {
-            GameHarness.StepUntil(() => GameHarness.Top is T && GameHarness.Top != old && !GSceneManager.InTransition, 900);
-            GameHarness.Step(2);
-        }
-
-        /// <summary>
-        /// No keys, no pads; a fresh title launched as backing out of the top menu launches it.
-        /// </summary>
-        static SMenuWaitForInput ToTitle()
-        {
-            GameHarness.Start();
-            GameHarness.Keys = new KeyboardState();
-            GameHarness.Mouse = new MouseState();
-            for (int i = 0; i < 4; i++)
-                GameHarness.Pads[i] = new GamePadState();
-            GameHarness.Step(2);
-            IScene old = null;
-            GameHarness.Run(() =>
-            {
-                old = GameHarness.Top;
-                g.SaveGame.Clear();
-                foreach (var l in GGamepad.evNewPlayerJoined.Listeners().ToList())
-                    GGamepad.evNewPlayerJoined.Unsubscribe(l);
-                GSceneManager.Launch(new SMenuWaitForInput(), new STMenuFade());
-            });
-            Settle<SMenuWaitForInput>(old);
-            return (SMenuWaitForInput)GameHarness.Top;
-        }
-
         static void PadStart()
         {
             GameHarness.Pads[0] = new GamePadState(Vector2.Zero, Vector2.Zero, 0f, 0f, Buttons.Start);
@@ -67,7 +37,7 @@ namespace BossRush.Tests
 
         static PlayerConfig Leader()
         {
-            Settle<SMenuTop>();
+            GameHarness.Settle<SMenuTop>();
             PlayerConfig p = null;
             GameHarness.Run(() => p = (PlayerConfig)Field(GameHarness.Top, "_leader"));
             return p;
@@ -106,16 +76,16 @@ namespace BossRush.Tests
         [Fact]
         public void J02_TitleReadsConnectAndEnterSpaceOrPadStartJoinAsPlayerOne()
         {
-            var title = ToTitle();
+            var title = GameHarness.ToTitle();
             Assert.Equal("CONNECT", ((CButton)Field(title, "btNewGame")).Label);
             GameHarness.Press(Keys.Enter);
             Assert.True(Leader().UseKeyboard);
 
-            ToTitle();
+            GameHarness.ToTitle();
             GameHarness.Press(Keys.Space);
             Assert.True(Leader().UseKeyboard);
 
-            ToTitle();
+            GameHarness.ToTitle();
             PadStart();
             Assert.Same(GGamepad.GamePads().First(), Leader().Controller);
         }
@@ -125,7 +95,7 @@ namespace BossRush.Tests
         {
             // Full screen, as it starts: the entry is listed for a keyboard leader.
             GameHarness.Run(() => GScreen.SetFullScreen(true));
-            ToTitle();
+            GameHarness.ToTitle();
             GameHarness.Press(Keys.Enter);
             Leader();
             int exits = 0;
