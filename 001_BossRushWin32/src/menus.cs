@@ -99,7 +99,7 @@ namespace BossRushWin32 {
             _table.Layout();
 
             var fDoc = new FlowDocument();
-            fDoc.Add(new doc.Table(_table));
+            fDoc.Add(new doc.Table(_table, true));
 
 
             _ctlDoc = new CFlowDocumentViewer(this, fDoc);

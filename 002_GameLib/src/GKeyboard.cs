@@ -99,13 +99,15 @@ namespace GameLib {
 		}
 
 		/// <summary>
-		/// True on the update the key went down, then every `frames` updates while it is held.
+		/// True on the update the key went down, then, once it has been held as long as the pad's
+		/// menu repeat delay, every `frames` updates while it is held.
 		/// </summary>
 		public static bool PressRepeat(Keys key, int frames) {
 			int n;
 			if (!_heldFrames.TryGetValue(key, out n))
 				return false;
-			return (n - 1) % frames == 0;
+			int since = n - 1;
+			return since == 0 || (since >= OGamePad.MENU_REPEAT_DELAY && (since - OGamePad.MENU_REPEAT_DELAY) % frames == 0);
 		}
 
 		public static bool PressRepeatAny(params Keys[] keys) {

@@ -70,15 +70,16 @@ namespace BossRush.Tests {
 		}
 
 		[Fact]
-		public void PressRepeatFiresOnPressThenEveryInterval() {
+		public void PressRepeatFiresOnPressThenEveryIntervalAfterTheDelay() {
+			// A tap held for 12 updates steps once; held past the 20-update delay it repeats.
 			_keys = new KeyboardState(Keys.Back);
 			var fired = new List<int>();
-			for (int update = 1; update <= 12; update++) {
+			for (int update = 1; update <= 32; update++) {
 				Step();
 				if (GKeyboard.PressRepeat(Keys.Back, 5))
 					fired.Add(update);
 			}
-			Assert.Equal(new[] { 1, 6, 11 }, fired);
+			Assert.Equal(new[] { 1, 21, 26, 31 }, fired);
 		}
 
 		[Fact]

@@ -91,6 +91,24 @@ namespace BossRush.Tests
         }
 
         /// <summary>
+        /// Every controls help on the top screen has laid its table out: it has a width, and its
+        /// rows stack to a height, rather than every cell lying at one point.
+        /// </summary>
+        static void AssertControlTablesLaidOut()
+        {
+            GameHarness.Run(() =>
+            {
+                var helps = GameHarness.Top.iface.AllControlsRecursive().OfType<CControls>().ToList();
+                Assert.NotEmpty(helps);
+                foreach (var h in helps)
+                {
+                    var table = (TableRenderer)Field(h, "_table");
+                    Assert.True(table.W > 0 && table.H > 0, "table " + table.W + "x" + table.H);
+                }
+            });
+        }
+
+        /// <summary>
         /// Moves the top menu's cursor onto the entry and chooses it with Enter.
         /// </summary>
         static void Choose(string entry)
@@ -330,6 +348,7 @@ namespace BossRush.Tests
             PadPress(0, Buttons.A);
             GameHarness.Settle<SMenuControls>();
             AssertViewersShowContent();
+            AssertControlTablesLaidOut();
             PadPress(0, Buttons.B);
             GameHarness.Settle<SMenuOptions>();
 
@@ -343,6 +362,7 @@ namespace BossRush.Tests
             GameHarness.Settle<SPause>();
             Choose("CONTROLS");
             GameHarness.Settle<SControls>();
+            AssertControlTablesLaidOut();
             GameHarness.Press(Keys.Escape);
             GameHarness.Settle<SPause>();
         }

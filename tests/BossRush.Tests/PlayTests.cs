@@ -243,7 +243,9 @@ namespace BossRush.Tests
 			var pickups = Field<List<MPickup>>(game, "_pickups");
 			MPickup.Gold gold = null;
 			GameHarness.StepUntil(() => (gold = pickups.OfType<MPickup.Gold>().FirstOrDefault()) != null, 300);
-			WalkTo(game, () => gold.Position, () => Player(game).Config.Score > 1);
+			// The gold can land behind a column, so the ship is put on it (walking is J13's).
+			GameHarness.Run(() => Player(game).Position = gold.Position);
+			GameHarness.StepUntil(() => Player(game).Config.Score > 1, 300);
 			KillPlayer(game);
 			var fail = StepTo<SFail>(600);
 
