@@ -2,10 +2,12 @@ using System;
 using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Runtime.ExceptionServices;
 using System.Threading;
 using BossRushWin32;
 using GameLib;
+using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
 
@@ -24,6 +26,7 @@ namespace BossRush.Tests
         public static MouseState Mouse;
         public static GamePadState[] Pads = new GamePadState[4];
         public static readonly string ConfigHome = Path.Combine(Path.GetTempPath(), "bossrush-tests-" + Environment.ProcessId);
+        public static string SaveDir { get { return Path.Combine(ConfigHome, "MelsaTec", "BossRushWin32"); } }
 
         static Main _main;
         static Thread _thread;
@@ -150,6 +153,60 @@ namespace BossRush.Tests
             Step();
             Keys = new KeyboardState();
             Step();
+        }
+
+        /// <summary>
+        /// The pad in slot i is plugged in and presses the buttons for one frame, then lets go for one.
+        /// </summary>
+        public static void PadPress(int i, params Buttons[] buttons)
+        {
+            Pads[i] = new GamePadState(Vector2.Zero, Vector2.Zero, 0f, 0f, buttons);
+            Step();
+            Pads[i] = new GamePadState(Vector2.Zero, Vector2.Zero, 0f, 0f, new Buttons[0]);
+            Step();
+        }
+
+        /// <summary>
+        /// A field of the object or of one of its base classes, public or not.
+        /// </summary>
+        public static T Field<T>(object o, string name)
+        {
+            for (var t = o.GetType(); t != null; t = t.BaseType)
+            {
+                var f = t.GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance);
+                if (f != null) return (T)f.GetValue(o);
+            }
+            return default(T);
+        }
+
+        /// <summary>
+        /// The entries of the top scene's menu list.
+        /// </summary>
+        public static string[] MenuEntries()
+        {
+            string[] names = null;
+            Run(() =>
+            {
+                var list = Top.iface.AllControlsRecursive().OfType<CListView>().Single();
+                names = Enumerable.Range(0, list.Count)
+                    .Select(i => (string)list.GetItem(i).GetType().GetProperty("Text").GetValue(list.GetItem(i)))
+                    .ToArray();
+            });
+            return names;
+        }
+
+        /// <summary>
+        /// Moves the top scene's menu cursor from where it is onto the entry and chooses it with Enter.
+        /// </summary>
+        public static void Choose(string entry)
+        {
+            int idx = Array.IndexOf(MenuEntries(), entry);
+            Assert.True(idx >= 0, entry + " is not in the menu");
+            int sel = 0;
+            Run(() => sel = Top.iface.AllControlsRecursive().OfType<CListView>().Single().SelectedIdx);
+            for (int i = sel; i < idx; i++)
+                Press(Microsoft.Xna.Framework.Input.Keys.Down);
+            Press(Microsoft.Xna.Framework.Input.Keys.Enter);
         }
     }
 }

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using BossRushWin32;
 using GameLib;
 using Microsoft.Xna.Framework;
@@ -16,29 +15,6 @@ namespace BossRush.Tests
     /// </summary>
     public class MenuTests
     {
-        static string SaveDir { get { return Path.Combine(GameHarness.ConfigHome, "MelsaTec", "BossRushWin32"); } }
-
-        static object Field(object o, string name)
-        {
-            return o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
-        }
-
-        static GamePadState Pad(params Buttons[] buttons)
-        {
-            return new GamePadState(Vector2.Zero, Vector2.Zero, 0f, 0f, buttons);
-        }
-
-        /// <summary>
-        /// The pad in slot i is plugged in and presses the buttons for one frame, then lets go for one.
-        /// </summary>
-        static void PadPress(int i, params Buttons[] buttons)
-        {
-            GameHarness.Pads[i] = Pad(buttons);
-            GameHarness.Step();
-            GameHarness.Pads[i] = Pad();
-            GameHarness.Step();
-        }
-
         /// <summary>
         /// Fades to the title, as backing out of the top menu does, and joins there as player 1
         /// with Enter, or with Start on the pad when padIndex is given.
@@ -50,24 +26,11 @@ namespace BossRush.Tests
             if (padIndex < 0)
                 GameHarness.Press(Keys.Enter);
             else
-                PadPress(padIndex, Buttons.Start);
+                GameHarness.PadPress(padIndex, Buttons.Start);
             GameHarness.Settle<SMenuTop>();
             PlayerConfig player = null;
-            GameHarness.Run(() => player = (PlayerConfig)Field(GameHarness.Top, "_leader"));
+            GameHarness.Run(() => player = GameHarness.Field<PlayerConfig>(GameHarness.Top, "_leader"));
             return player;
-        }
-
-        static string[] MenuEntries()
-        {
-            string[] names = null;
-            GameHarness.Run(() =>
-            {
-                var list = GameHarness.Top.iface.AllControlsRecursive().OfType<CListView>().Single();
-                names = Enumerable.Range(0, list.Count)
-                    .Select(i => (string)list.GetItem(i).GetType().GetProperty("Text").GetValue(list.GetItem(i)))
-                    .ToArray();
-            });
-            return names;
         }
 
         /// <summary>
@@ -82,7 +45,7 @@ namespace BossRush.Tests
                 Assert.NotEmpty(viewers);
                 foreach (var v in viewers)
                 {
-                    var target = ((ORenderTarget)Field(v, "_render")).Target;
+                    var target = GameHarness.Field<ORenderTarget>(v, "_render").Target;
                     var pixels = new Color[target.Width * target.Height];
                     target.GetData(pixels);
                     Assert.Contains(pixels, c => c.A != 0);
@@ -102,22 +65,10 @@ namespace BossRush.Tests
                 Assert.NotEmpty(helps);
                 foreach (var h in helps)
                 {
-                    var table = (TableRenderer)Field(h, "_table");
+                    var table = GameHarness.Field<TableRenderer>(h, "_table");
                     Assert.True(table.W > 0 && table.H > 0, "table " + table.W + "x" + table.H);
                 }
             });
-        }
-
-        /// <summary>
-        /// Moves the top menu's cursor onto the entry and chooses it with Enter.
-        /// </summary>
-        static void Choose(string entry)
-        {
-            int idx = Array.IndexOf(MenuEntries(), entry);
-            Assert.True(idx >= 0, entry + " is not in the menu");
-            for (int i = 0; i <= idx; i++)
-                GameHarness.Press(Keys.Down);
-            GameHarness.Press(Keys.Enter);
         }
 
         [Fact]
@@ -127,7 +78,7 @@ namespace BossRush.Tests
             bool full = false;
             GameHarness.Run(() => full = GScreen.IsFullScreen);
             var expected = new[] { "Solo", "Co-Op", "High Scores", "Options" }.Concat(full ? new[] { "Exit" } : new string[0]);
-            Assert.Equal(expected, MenuEntries());
+            Assert.Equal(expected, GameHarness.MenuEntries());
 
             // With a saved run, the next top menu offers Continue first.
             GameHarness.Run(() => g.SaveGame.Save(player, 3).Wait());
@@ -135,11 +86,11 @@ namespace BossRush.Tests
             GameHarness.Settle<SMenuWaitForInput>();
             GameHarness.Press(Keys.Enter);
             GameHarness.Settle<SMenuTop>();
-            Assert.Equal("Continue", MenuEntries()[0]);
+            Assert.Equal("Continue", GameHarness.MenuEntries()[0]);
 
             ToTopMenu(0, TShip.ShipCount);
-            Assert.Equal(new[] { "Solo", "Challenge", "Co-Op", "High Scores", "Options", "Exit" }, MenuEntries());
-            PadPress(0, Buttons.B);
+            Assert.Equal(new[] { "Solo", "Challenge", "Co-Op", "High Scores", "Options", "Exit" }, GameHarness.MenuEntries());
+            GameHarness.PadPress(0, Buttons.B);
             GameHarness.Settle<SMenuWaitForInput>();
         }
 
@@ -147,7 +98,7 @@ namespace BossRush.Tests
         public void J05_SoloRefusesLockedShipAndEnterLaunchesFloorOne()
         {
             var player = ToTopMenu();
-            Choose("Solo");
+            GameHarness.Choose("Solo");
             GameHarness.Settle<SMenuSingle>();
 
             Color before = player.ShipColor;
@@ -176,8 +127,8 @@ namespace BossRush.Tests
             string text = null;
             GameHarness.Run(() =>
             {
-                var anim = Field(GameHarness.Top, "_errAnim");
-                text = anim == null ? null : (string)Field(anim, "_text");
+                var anim = GameHarness.Field<object>(GameHarness.Top, "_errAnim");
+                text = anim == null ? null : GameHarness.Field<string>(anim, "_text");
             });
             return text;
         }
@@ -186,21 +137,21 @@ namespace BossRush.Tests
         public void J07_CoopRefusesUntilTwoReadyPlayersThenLaunches()
         {
             ToTopMenu();
-            Choose("Co-Op");
+            GameHarness.Choose("Co-Op");
             GameHarness.Settle<SMenuCoop>();
 
             GameHarness.Press(Keys.Enter);
             GameHarness.Step();
             Assert.Equal("Waiting for players", CoopError());
 
-            PadPress(1, Buttons.Start);
+            GameHarness.PadPress(1, Buttons.Start);
             GameHarness.Step(5);
             GameHarness.Press(Keys.Enter);
             GameHarness.Step();
             Assert.Equal("Not all players ready", CoopError());
             Assert.IsType<SMenuCoop>(GameHarness.Top);
 
-            PadPress(1, Buttons.Start);
+            GameHarness.PadPress(1, Buttons.Start);
             GameHarness.Press(Keys.Enter);
             GameHarness.StepUntil(() => GameHarness.Top is SGame, 1200);
         }
@@ -208,17 +159,17 @@ namespace BossRush.Tests
         [Fact]
         public void J08_J09_HighScoresShowsScoresFileAndCreditsRoundTrip()
         {
-            Directory.CreateDirectory(SaveDir);
-            File.WriteAllText(Path.Combine(SaveDir, "scores.sav"),
+            Directory.CreateDirectory(GameHarness.SaveDir);
+            File.WriteAllText(Path.Combine(GameHarness.SaveDir, "scores.sav"),
                 "1\n{SinglePlayer={Names=[\"ZED\"],Scores=[123],Inputs=[1],ShipIdx=[2]},\nMultiPlayer={Names=[\"DUO\",\"TWO\"],Scores=[50,40],Inputs=[0,1],ShipIdx=[0,1]}}");
             try
             {
                 ToTopMenu();
-                Choose("High Scores");
+                GameHarness.Choose("High Scores");
                 GameHarness.Settle<SMenuHighScores>();
                 GameHarness.Run(() =>
                 {
-                    var scores = (HighScores)Field(GameHarness.Top, "_scores");
+                    var scores = GameHarness.Field<HighScores>(GameHarness.Top, "_scores");
                     Assert.Equal(new[] { "ZED" }, scores.SinglePlayer.Select(l => l.Name));
                     Assert.Equal(new[] { "DUO", "TWO" }, scores.MultiPlayer.Select(l => l.Name));
                     Assert.Equal(2, GameHarness.Top.iface.AllControlsRecursive().OfType<CHighScores>().Count());
@@ -247,7 +198,7 @@ namespace BossRush.Tests
             }
             finally
             {
-                File.Delete(Path.Combine(SaveDir, "scores.sav"));
+                File.Delete(Path.Combine(GameHarness.SaveDir, "scores.sav"));
             }
         }
 
@@ -256,7 +207,7 @@ namespace BossRush.Tests
         {
             DefaultSettings();
             ToTopMenu();
-            Choose("Options");
+            GameHarness.Choose("Options");
             GameHarness.Settle<SMenuOptions>();
 
             // Focus starts on Input Method; Down passes the Controls button to reach Music Volume.
@@ -298,7 +249,7 @@ namespace BossRush.Tests
         {
             GameHarness.Run(() =>
             {
-                File.Delete(Path.Combine(SaveDir, "settings.sav"));
+                File.Delete(Path.Combine(GameHarness.SaveDir, "settings.sav"));
                 g.Settings = new g.OSettings();
                 GScreen.SetFullScreen(g.Settings.FullScreen);
                 GScreen.SetScale(Main.Current.GetScale());
@@ -309,23 +260,23 @@ namespace BossRush.Tests
         public void J11_InputMethodSwitchesToPadAndBackWithConfirmation()
         {
             var player = ToTopMenu();
-            Choose("Options");
+            GameHarness.Choose("Options");
             GameHarness.Settle<SMenuOptions>();
 
             GameHarness.Press(Keys.D);           // Input Method: Gamepad
             GameHarness.Press(Keys.Escape);
             GameHarness.Settle<SConfirmGamepad>();
-            PadPress(2, Buttons.Start);
+            GameHarness.PadPress(2, Buttons.Start);
             GameHarness.Settle<SMenuTop>();
             Assert.False(player.UseKeyboard);
             Assert.Equal(3, player.Controller.Index);
 
             // Now on the pad, whose cursor comes back on Options: Input Method back to Keyboard,
             // B, then Enter confirms.
-            PadPress(2, Buttons.A);
+            GameHarness.PadPress(2, Buttons.A);
             GameHarness.Settle<SMenuOptions>();
-            PadPress(2, Buttons.DPadLeft);
-            PadPress(2, Buttons.B);
+            GameHarness.PadPress(2, Buttons.DPadLeft);
+            GameHarness.PadPress(2, Buttons.B);
             GameHarness.Settle<SConfirmKeyboard>();
             GameHarness.Press(Keys.Enter);
             GameHarness.Settle<SMenuTop>();
@@ -338,29 +289,29 @@ namespace BossRush.Tests
         {
             ToTopMenu(0);
             // Options is the fourth entry for a pad leader; the pad starts on Solo.
-            int idx = Array.IndexOf(MenuEntries(), "Options");
+            int idx = Array.IndexOf(GameHarness.MenuEntries(), "Options");
             for (int i = 0; i < idx; i++)
-                PadPress(0, Buttons.DPadDown);
-            PadPress(0, Buttons.A);
+                GameHarness.PadPress(0, Buttons.DPadDown);
+            GameHarness.PadPress(0, Buttons.A);
             GameHarness.Settle<SMenuOptions>();
 
-            PadPress(0, Buttons.DPadDown);       // Controls button
-            PadPress(0, Buttons.A);
+            GameHarness.PadPress(0, Buttons.DPadDown);       // Controls button
+            GameHarness.PadPress(0, Buttons.A);
             GameHarness.Settle<SMenuControls>();
             AssertViewersShowContent();
             AssertControlTablesLaidOut();
-            PadPress(0, Buttons.B);
+            GameHarness.PadPress(0, Buttons.B);
             GameHarness.Settle<SMenuOptions>();
 
             // In a solo game: Esc pauses, CONTROLS opens the help, Esc closes it again.
             ToTopMenu();
-            Choose("Solo");
+            GameHarness.Choose("Solo");
             GameHarness.Settle<SMenuSingle>();
             GameHarness.Press(Keys.Enter);
             GameHarness.Settle<SGame>();
             GameHarness.Press(Keys.Escape);
             GameHarness.Settle<SPause>();
-            Choose("CONTROLS");
+            GameHarness.Choose("CONTROLS");
             GameHarness.Settle<SControls>();
             AssertControlTablesLaidOut();
             GameHarness.Press(Keys.Escape);

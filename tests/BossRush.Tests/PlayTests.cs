@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using BossRushWin32;
 using GameLib;
 using Microsoft.Xna.Framework;
@@ -24,17 +23,12 @@ namespace BossRush.Tests
 			File.Delete(Save(file));
 		}
 
-		static T Field<T>(object o, string name)
-		{
-			return (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).GetValue(o);
-		}
-
 		static T StepTo<T>(int max = 1200) where T : IScene
 		{
 			GameHarness.StepUntil(() =>
 			{
 				if (GameHarness.Top is SError)
-					throw new Exception("the game showed an error", Field<Exception>(GameHarness.Top, "_error"));
+					throw new Exception("the game showed an error", GameHarness.Field<Exception>(GameHarness.Top, "_error"));
 				return GameHarness.Top is T && !GSceneManager.InTransition;
 			}, max);
 			return (T)GameHarness.Top;
@@ -126,7 +120,7 @@ namespace BossRush.Tests
 			var pad = Enumerable.Range(0, room.GridWidth * room.GridHeight)
 				.Select(i => MRoom.PosToVector(new Position(i % room.GridWidth, i / room.GridWidth)))
 				.First(v => room.AreaCollision(v, 1, MRoom.eCollision.Elevator)) + new Vector2(MRoom.SCALE, MRoom.SCALE);
-			var button = Field<CButton>(game, "btNextWave");
+			var button = GameHarness.Field<CButton>(game, "btNextWave");
 			WalkTo(game, () => pad, () => button.Visible);
 			GameHarness.Press(Keys.Enter);
 			GameHarness.StepUntil(() => GameHarness.Top is SGame && GameHarness.Top != game && !GSceneManager.InTransition, 1200);
@@ -148,7 +142,7 @@ namespace BossRush.Tests
 			Assert.True(Math.Abs(player.Position.X - start.X) > 20);
 
 			// The mouse aims at the boss; the left button fires the primary.
-			var bullets = Field<List<Bullet>>(game, "_playerBullets");
+			var bullets = GameHarness.Field<List<Bullet>>(game, "_playerBullets");
 			GameHarness.StepUntil(() =>
 			{
 				var at = game.Cam.WorldToScreen(boss.Position, 0);
@@ -192,7 +186,7 @@ namespace BossRush.Tests
 			var fail = StepTo<SFail>(600);
 			GameHarness.Step(30);
 			Assert.Single(GSceneManager.LoopScenesFrontToBack().OfType<SFail>());
-			var exit = Field<CTextOnlyButton>(fail, "btRestart");
+			var exit = GameHarness.Field<CTextOnlyButton>(fail, "btRestart");
 			Assert.True(exit.Visible);
 			Click(exit);
 			StepTo<SMenuTop>();
@@ -240,7 +234,7 @@ namespace BossRush.Tests
 			GameHarness.StepUntil(() => File.Exists(Save("scores.sav")) && File.ReadAllText(Save("scores.sav")).Contains("Scores=[1,1"), 120);
 			// The boss's gold is drawn in and scores.
 			ClearFloor(game);
-			var pickups = Field<List<MPickup>>(game, "_pickups");
+			var pickups = GameHarness.Field<List<MPickup>>(game, "_pickups");
 			MPickup.Gold gold = null;
 			GameHarness.StepUntil(() => (gold = pickups.OfType<MPickup.Gold>().FirstOrDefault()) != null, 300);
 			// The gold can land behind a column, so the ship is put on it (walking is J13's).
@@ -249,15 +243,15 @@ namespace BossRush.Tests
 			KillPlayer(game);
 			var fail = StepTo<SFail>(600);
 
-			var entry = Field<List<SFail.CHighScoreEntry>>(fail, "_inputs").Single();
-			var letter = Field<List<SFail.CHighScoreEntry.CLetterPicker>>(entry, "_letters")[0];
+			var entry = GameHarness.Field<List<SFail.CHighScoreEntry>>(fail, "_inputs").Single();
+			var letter = GameHarness.Field<List<SFail.CHighScoreEntry.CLetterPicker>>(entry, "_letters")[0];
 			GameHarness.Mouse = new MouseState(letter.X + letter.W / 2, letter.Y + letter.H / 2, 0, ButtonState.Released, ButtonState.Released, ButtonState.Released, ButtonState.Released, ButtonState.Released);
 			GameHarness.Step(2);
 			GameHarness.Press(Keys.W);
 			GameHarness.Press(Keys.W);
 			Assert.Equal('C', letter.Letter);
 			Click(entry.Children.Single(b => b.GetType() == typeof(CButton)));
-			var exit = Field<CTextOnlyButton>(fail, "btRestart");
+			var exit = GameHarness.Field<CTextOnlyButton>(fail, "btRestart");
 			GameHarness.StepUntil(() => exit.Visible, 60);
 			Click(exit);
 			StepTo<SMenuHighScores>();
@@ -274,7 +268,7 @@ namespace BossRush.Tests
 			game = Connect(game);
 			KillPlayer(game);
 			var fail = StepTo<SFail>(600);
-			Click(Field<CTextOnlyButton>(fail, "btRestart"));
+			Click(GameHarness.Field<CTextOnlyButton>(fail, "btRestart"));
 			StepTo<SMenuUnlock>();
 			GameHarness.Press(Keys.Escape);
 			StepTo<SMenuTop>();
@@ -286,11 +280,11 @@ namespace BossRush.Tests
 		{
 			var game = StartSolo();
 			ClearFloor(game);
-			var pickups = Field<List<MPickup>>(game, "_pickups");
+			var pickups = GameHarness.Field<List<MPickup>>(game, "_pickups");
 			MPickup.Weapon loot = null;
 			GameHarness.StepUntil(() => (loot = pickups.OfType<MPickup.Weapon>().FirstOrDefault()) != null, 300);
 			var weapon = loot.WeaponPickup;
-			var popup = Field<Dictionary<MPlayer, CDiffer>>(game, "_infoPopups")[Player(game)];
+			var popup = GameHarness.Field<Dictionary<MPlayer, CDiffer>>(game, "_infoPopups")[Player(game)];
 			// The loot lands anywhere, columns included, so the ship is put on it (walking is J13's).
 			GameHarness.Run(() => Player(game).Position = loot.Position);
 			GameHarness.StepUntil(() => popup.Visible && popup.Pickup == loot, 300);

@@ -1,6 +1,5 @@
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Threading.Tasks;
 using BossRushWin32;
 using GameLib;
@@ -11,13 +10,6 @@ namespace BossRush.Tests
 {
     public class RunModesTests
     {
-        static string SaveDir => Path.Combine(GameHarness.ConfigHome, "MelsaTec", "BossRushWin32");
-
-        static T Field<T>(object o, string name)
-        {
-            return (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).GetValue(o);
-        }
-
         static void Settle()
         {
             GameHarness.StepUntil(() => !GSceneManager.InTransition && !GSceneManager.WaitingForNextSceneToLoad, 600);
@@ -27,7 +19,7 @@ namespace BossRush.Tests
         /// <summary>
         /// Back to the title screen, then Enter as the keyboard player: a fresh top menu.
         /// </summary>
-        static SMenuTop ToTopMenu()
+        static void ToTopMenu()
         {
             GameHarness.Start();
             GameHarness.Keys = new KeyboardState();
@@ -37,37 +29,13 @@ namespace BossRush.Tests
             GameHarness.Press(Keys.Enter);
             GameHarness.StepUntil(() => GameHarness.Top is SMenuTop);
             Settle();
-            return (SMenuTop)GameHarness.Top;
-        }
-
-        static string[] MenuEntries(IScene top)
-        {
-            string[] names = null;
-            GameHarness.Run(() =>
-            {
-                var menu = Field<BossRushWin32.CMenu>(top, "mnuMain");
-                var list = Field<CListView>(menu, "liMenu");
-                names = Enumerable.Range(0, list.Count).Select(i => (string)list.GetItem(i).GetType().GetProperty("Text").GetValue(list.GetItem(i))).ToArray();
-            });
-            return names;
-        }
-
-        static void Choose(IScene top, string entry)
-        {
-            int idx = System.Array.IndexOf(MenuEntries(top), entry);
-            Assert.True(idx >= 0, entry + " not listed");
-            int sel = 0;
-            GameHarness.Run(() => sel = Field<CListView>(Field<BossRushWin32.CMenu>(top, "mnuMain"), "liMenu").SelectedIdx);
-            for (int i = sel; i < idx; i++)
-                GameHarness.Press(Keys.Down);
-            GameHarness.Press(Keys.Enter);
         }
 
         [Fact]
         public void ContinueRestoresSavedRunAndDeletesSave()
         {
-            var top = ToTopMenu();
-            Choose(top, "Solo");
+            ToTopMenu();
+            GameHarness.Choose("Solo");
             GameHarness.StepUntil(() => GameHarness.Top is SMenuSingle);
             Settle();
             GameHarness.Press(Keys.Enter);
@@ -91,11 +59,11 @@ namespace BossRush.Tests
                 save = g.SaveGame.Save(player, 6);
             });
             GameHarness.StepUntil(() => save.IsCompleted);
-            Assert.True(File.Exists(Path.Combine(SaveDir, "run.sav")));
+            Assert.True(File.Exists(Path.Combine(GameHarness.SaveDir, "run.sav")));
 
-            top = ToTopMenu();
-            Assert.Equal("Continue", MenuEntries(top)[0]);
-            Choose(top, "Continue");
+            ToTopMenu();
+            Assert.Equal("Continue", GameHarness.MenuEntries()[0]);
+            GameHarness.Choose("Continue");
             GameHarness.StepUntil(() => GameHarness.Top is SGame);
             Settle();
             GameHarness.Run(() =>
@@ -112,14 +80,14 @@ namespace BossRush.Tests
                 var expected = new TWeapon(7, 1234, TWeapon.eSlot.Primary);
                 Assert.Equal((expected.Damage, expected.Cooldown, expected.Range, expected.Volley), (p.Primary.Damage, p.Primary.Cooldown, p.Primary.Range, p.Primary.Volley));
             });
-            Assert.False(File.Exists(Path.Combine(SaveDir, "run.sav")));
+            Assert.False(File.Exists(Path.Combine(GameHarness.SaveDir, "run.sav")));
             ToTopMenu();
         }
 
         [Fact]
         public void SaveOfAnotherSeedVersionOrUnreadableShowsNoContinue()
         {
-            string path = Path.Combine(SaveDir, "run.sav");
+            string path = Path.Combine(GameHarness.SaveDir, "run.sav");
             Task save = null;
             GameHarness.Run(() => save = g.SaveGame.Save(new PlayerConfig(1), 4));
             GameHarness.StepUntil(() => save.IsCompleted);
@@ -127,9 +95,11 @@ namespace BossRush.Tests
             try
             {
                 File.WriteAllText(path, text.Replace("SeedVersion=" + g.SeedVersion, "SeedVersion=" + (g.SeedVersion + 1)));
-                Assert.DoesNotContain("Continue", MenuEntries(ToTopMenu()));
+                ToTopMenu();
+                Assert.DoesNotContain("Continue", GameHarness.MenuEntries());
                 File.WriteAllText(path, text.Substring(0, text.IndexOf("ShipIndex=")) + "ShipIndex=@");
-                Assert.DoesNotContain("Continue", MenuEntries(ToTopMenu()));
+                ToTopMenu();
+                Assert.DoesNotContain("Continue", GameHarness.MenuEntries());
             }
             finally
             {
@@ -146,7 +116,8 @@ namespace BossRush.Tests
             GameHarness.Run(() => { progress = g.Settings.Progress; quality = g.Settings.Quality; g.Settings.Progress = TShip.ShipCount; g.Settings.Quality = g.OSettings.eQuality.Performance; });
             try
             {
-                Choose(ToTopMenu(), "Challenge");
+                ToTopMenu();
+                GameHarness.Choose("Challenge");
                 GameHarness.StepUntil(() => GameHarness.Top is SGame);
                 Settle();
                 SGame game = null;
@@ -154,11 +125,11 @@ namespace BossRush.Tests
                 {
                     game = (SGame)GameHarness.Top;
                     Assert.Equal(20, game._floor);
-                    Assert.Same(TRoom.GetArmory(), Field<TRoom>(game.Room, "Template"));
+                    Assert.Same(TRoom.GetArmory(), GameHarness.Field<TRoom>(game.Room, "Template"));
                 });
                 // Starter loot: 2 primaries, 2 secondaries, 2 items, 15 ticks apart; then the floor is done.
                 GameHarness.StepUntil(() => game._levelComplete, 300);
-                GameHarness.Run(() => Assert.Equal(6, Field<System.Collections.IList>(game, "_pickups").Count));
+                GameHarness.Run(() => Assert.Equal(6, GameHarness.Field<System.Collections.IList>(game, "_pickups").Count));
 
                 // Stand on the elevator and CONNECT.
                 GameHarness.Run(() =>
@@ -166,7 +137,7 @@ namespace BossRush.Tests
                     var cell = TRoom.GetArmory().Collisions.AllPos().First(pos => TRoom.GetArmory().Collisions.Get(pos) == MRoom.eCollision.Elevator);
                     game._players[0].Position = MRoom.PosToVector(cell);
                 });
-                GameHarness.StepUntil(() => Field<CButton>(game, "btNextWave").Visible, 60);
+                GameHarness.StepUntil(() => GameHarness.Field<CButton>(game, "btNextWave").Visible, 60);
                 GameHarness.Press(Keys.Enter);
                 GameHarness.StepUntil(() => GameHarness.Top is SGame next && next != game, 600);
                 var boss = (SGame)GameHarness.Top;
@@ -180,7 +151,7 @@ namespace BossRush.Tests
                 Settle();
                 GameHarness.Run(() =>
                 {
-                    var grades = Field<System.Collections.Generic.List<CLabel>>(GameHarness.Top, "_grades");
+                    var grades = GameHarness.Field<System.Collections.Generic.List<CLabel>>(GameHarness.Top, "_grades");
                     Assert.Equal(7, grades.Count);
                     Assert.All(grades, l => Assert.Contains(l.Text, new[] { "F", "D", "C", "B", "A", "S" }));
                 });
@@ -196,7 +167,8 @@ namespace BossRush.Tests
         [Fact]
         public void ChangedSoloAimIsSavedOnReturnToMenu()
         {
-            Choose(ToTopMenu(), "Solo");
+            ToTopMenu();
+            GameHarness.Choose("Solo");
             GameHarness.StepUntil(() => GameHarness.Top is SMenuSingle);
             Settle();
             GameHarness.Press(Keys.Enter);
@@ -215,7 +187,7 @@ namespace BossRush.Tests
             GameHarness.Press(Keys.Escape);
             GameHarness.StepUntil(() => GameHarness.Top is SPause);
             Settle();
-            Choose(GameHarness.Top, "SURRENDER");
+            GameHarness.Choose("SURRENDER");
             GameHarness.StepUntil(() => GameHarness.Top is SConfirm);
             Settle();
             GameHarness.Press(Keys.Enter);

@@ -1,7 +1,6 @@
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Threading.Tasks;
 using BossRushWin32;
 using GameLib;
@@ -17,29 +16,11 @@ namespace BossRush.Tests
     /// </summary>
     public class StartTests
     {
-        static object Field(object o, string name)
-        {
-            for (var t = o.GetType(); t != null; t = t.BaseType)
-            {
-                var f = t.GetField(name, BindingFlags.NonPublic | BindingFlags.Instance);
-                if (f != null) return f.GetValue(o);
-            }
-            return null;
-        }
-
-        static void PadStart()
-        {
-            GameHarness.Pads[0] = new GamePadState(Vector2.Zero, Vector2.Zero, 0f, 0f, Buttons.Start);
-            GameHarness.Step();
-            GameHarness.Pads[0] = new GamePadState(Vector2.Zero, Vector2.Zero, 0f, 0f, new Buttons[0]);
-            GameHarness.Step();
-        }
-
         static PlayerConfig Leader()
         {
             GameHarness.Settle<SMenuTop>();
             PlayerConfig p = null;
-            GameHarness.Run(() => p = (PlayerConfig)Field(GameHarness.Top, "_leader"));
+            GameHarness.Run(() => p = GameHarness.Field<PlayerConfig>(GameHarness.Top, "_leader"));
             return p;
         }
 
@@ -77,7 +58,7 @@ namespace BossRush.Tests
         public void J02_TitleReadsConnectAndEnterSpaceOrPadStartJoinAsPlayerOne()
         {
             var title = GameHarness.ToTitle();
-            Assert.Equal("CONNECT", ((CButton)Field(title, "btNewGame")).Label);
+            Assert.Equal("CONNECT", GameHarness.Field<CButton>(title, "btNewGame").Label);
             GameHarness.Press(Keys.Enter);
             Assert.True(Leader().UseKeyboard);
 
@@ -86,7 +67,7 @@ namespace BossRush.Tests
             Assert.True(Leader().UseKeyboard);
 
             GameHarness.ToTitle();
-            PadStart();
+            GameHarness.PadPress(0, Buttons.Start);
             Assert.Same(GGamepad.GamePads().First(), Leader().Controller);
         }
 
