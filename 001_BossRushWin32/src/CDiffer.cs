@@ -237,8 +237,6 @@ namespace BossRushWin32
 					}
 					else if (_expanded && GKeyboard.press(Keys.Tab)) { ToggleDiff(); }
 					
-					if (GKeyboard.press(Keys.F)) { ToggleDiff(); }
-					
 				}
 				
 				Vector2 screenpos = _camera.WorldToScreen(_worldPos);

@@ -284,12 +284,17 @@ namespace BossRush.Tests
 			MPickup.Weapon loot = null;
 			GameHarness.StepUntil(() => (loot = pickups.OfType<MPickup.Weapon>().FirstOrDefault()) != null, 300);
 			var weapon = loot.WeaponPickup;
+			// Something held in that slot, so there is something to compare against.
+			if (Player(game).GetWeapon(weapon.Slot) == null)
+				GameHarness.Run(() => Player(game).SetWeapon(weapon.Slot, new TWeapon(1, 1, weapon.Slot)));
 			var popup = GameHarness.Field<Dictionary<MPlayer, CDiffer>>(game, "_infoPopups")[Player(game)];
 			// The loot lands anywhere, columns included, so the ship is put on it (walking is J13's).
 			GameHarness.Run(() => Player(game).Position = loot.Position);
-			GameHarness.StepUntil(() => popup.Visible && popup.Pickup == loot, 300);
+			// In solo the compare view opens by itself; F swaps and leaves it open (Tab is its key).
+			GameHarness.StepUntil(() => popup.Visible && popup.Pickup == loot && GameHarness.Field<bool>(popup, "_diffing"), 300);
 			GameHarness.Press(Keys.F);
 			Assert.Same(weapon, Player(game).GetWeapon(weapon.Slot).Template);
+			Assert.True(GameHarness.Field<bool>(popup, "_diffing"));
 		}
 
 		[Fact]
