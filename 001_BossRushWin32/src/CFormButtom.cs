@@ -94,7 +94,7 @@ namespace BossRushWin32
             _countdown = 0;
             _inUse = false;
             // Every cancel, whether early or on expiry, starts the full mode cooldown.
-            _timeout = _mode.ModeCooldown;
+            _timeout = _mode != null ? _mode.ModeCooldown : 0;
         }
 
         public void Trigger()
