@@ -114,6 +114,8 @@ namespace BossRushWin32
                 imgItem.SetImage(null, false);
 			}
 			lblItemCount.Text = text;
+			lblItemCount.Visible = ShouldItemBeVisible;
+			imgItem.Visible = ShouldItemBeVisible;
 		}
 
 		private void Player_evDead(MPlayer player)
