@@ -333,7 +333,7 @@ namespace BossRushWin32
         public override bool Advance(int tick)
         {
             if (g.Settings.ComfortMode)
-                return true;
+                return false;
 
 			var duration = 10;
 			// A spring pulls the offset back toward zero. Velocity blends 9/10 of its old value
@@ -344,7 +344,7 @@ namespace BossRushWin32
 			_off += _velocity;
 			_cam.Shake += _off;
 
-			// The animation ends once velocity is almost zero. In comfort mode it returns true
+			// The animation ends once velocity is almost zero. In comfort mode it ends at once
 			// without ever adding shake.
 			if (_velocity.LengthSquared() < 0.001f) return false;
 
