@@ -376,7 +376,7 @@ namespace BossRushWin32
                 var newpos = Position + d;
                 if (!room.CircleBoxCollision(newpos, (int)CollisionRadius, UseDetailedCollision)) break;
                 hit = true;
-                d = ease.Ease2D(ease.Linear, delta, Vector2.Zero, i, -1);
+                d = ease.Ease2D(ease.Linear, delta, Vector2.Zero, i + 1, stepCount);
             }
             return d;
         }
