@@ -345,7 +345,7 @@ namespace BossRushWin32
 			// gridGen is a relative coordinate. W/2 is 14 on the 29-wide grid, so extension stops
 			// at the edge of the grid. The budget is still reduced by 1 below even when nothing is
 			// placed.
-			if(gridGen < _grid.W/2)
+			if(gridGen < _grid.W/2 && gridGen > -_grid.W/2)
 			{
 				Position pos;
 				if (horizontalSlicing)
@@ -794,12 +794,11 @@ namespace BossRushWin32
 						}
 					}
 
-					// The reflection formula here uses grid-index coordinates, while _placed holds
-					// positions relative to the core.
+					// _placed holds positions relative to the core, so they reflect through (0,0).
 					foreach (Position pos in _placed)
 					{
-						pos.X = center.X - pos.X + center.X;
-						pos.Y = center.Y - pos.Y + center.Y;
+						pos.X = -pos.X;
+						pos.Y = -pos.Y;
 					}
 
 					Rotation = Rotation + math.fPI;
@@ -1867,7 +1866,7 @@ namespace BossRushWin32
 				if (_hardenedCountdown > 120)
 					_hardenedCountdown = 120;
 
-				if (!_hardened && !_boss._invincible)
+				if (!_hardened && (!_boss._invincible || this is WeakSpot))
 				{
 					dealt = _boss.SubPieceDamaged(actual);
 					if (_hardenedCountdown > _boss._baseDifficulty / 8 + 10)

@@ -133,6 +133,12 @@ namespace BossRush.Tests
 			var game = StartSolo();
 			var boss = WaitForBoss(game);
 			Assert.False(string.IsNullOrWhiteSpace(boss.Name));
+			// Bosses of later floors grow to the edge of their 29x29 grid and stop there.
+			GameHarness.Run(() =>
+			{
+				for (int seed = 0; seed < 30; seed++)
+					new MBoss(game, Vector2.Zero, 40, NameGenerator.GetFaction(new Random(seed)), new Random(seed));
+			});
 			var player = Player(game);
 			var start = player.Position;
 			bool left = start.X > game.Room.ScreenWidth / 2;

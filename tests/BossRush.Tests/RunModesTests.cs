@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
@@ -142,6 +144,23 @@ namespace BossRush.Tests
                 GameHarness.StepUntil(() => GameHarness.Top is SGame next && next != game, 600);
                 var boss = (SGame)GameHarness.Top;
                 GameHarness.Run(() => Assert.Equal(21, boss._floor));
+
+                // Past floor 15 a boss with the player behind it may flip round; its cells, kept
+                // relative to the core, stay inside its 29x29 grid.
+                MBoss first = null;
+                GameHarness.StepUntil(() => (first = boss.Enemies.OfType<MBoss>().FirstOrDefault()) != null, 900);
+                GameHarness.Run(() =>
+                {
+                    float facing = first.Rotation;
+                    var player = boss._players[0];
+                    for (int i = 0; i < 50 && first.Rotation == facing; i++)
+                    {
+                        player.Position = first.Position - math.DirectionToVector(first.Rotation) * 300;
+                        first.stateTurnToFacePlayer(player, 50);
+                    }
+                    Assert.NotEqual(facing, first.Rotation);
+                    Assert.All(GameHarness.Field<List<Position>>(first, "_placed"), p => Assert.True(Math.Abs(p.X) <= 14 && Math.Abs(p.Y) <= 14));
+                });
 
                 GameHarness.StepUntil(() =>
                 {
