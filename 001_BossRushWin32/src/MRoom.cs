@@ -599,22 +599,10 @@ namespace BossRushWin32
             /// all vectors in this function are scaled to grid space
             Vector2 step = target - origin;
 
-            // A zero component is given sign -1, so rounding goes down along that axis.
+            // A zero component is given sign -1, so the next boundary along that axis is the
+            // current cell's near edge.
             int signX = (step.X > 0) ? 1 : -1;
             int signY = (step.Y > 0) ? 1 : -1;
-
-            Func<float, int> roundAwayX = (float x) =>
-            {
-                if (signX > 0)
-                    return math.Ceiling(x);
-                return math.Floor(x);
-            };
-            Func<float, int> roundAwayY = (float y) =>
-            {
-                if (signY > 0)
-                    return math.Ceiling(y);
-                return math.Floor(y);
-            };
 
             float maxDist_2 = distance * distance;
 
@@ -641,7 +629,7 @@ namespace BossRushWin32
                 }
                 else
                 {
-                    int yStop = roundAwayY(curCellY);
+                    int yStop = (signY > 0) ? curCellY + 1 : curCellY;
                     float xForYrun = (step.X / step.Y * (yStop - curPos.Y)) + curPos.X;
                     newStop = new Vector2(xForYrun, yStop);
                 }
@@ -655,7 +643,7 @@ namespace BossRushWin32
                 }
                 else
                 {
-                    int xStop = roundAwayX(curCellX);
+                    int xStop = (signX > 0) ? curCellX + 1 : curCellX;
                     float yForXrun = (step.Y / step.X * (xStop - curPos.X)) + curPos.Y;
                     curPos = new Vector2(xStop, yForXrun);
                     curCellX += signX;
