@@ -187,13 +187,41 @@ namespace BossRushWin32
                 ReadExactChar(stream, '=');
                 ReadWhitespace(stream);
 
-                // An unknown name still has its value consumed by the caller only when known; an
-                // unknown field leaves its value unread and the next ReadName sees it.
+                // A known name has its value read into the field; an unknown name has its value
+                // read past so the next ReadName sees the following name.
                 if (fields.ContainsKey(name))
                 {
                     UnserializeElement(stream, obj, fields[name]);
                 }
+                else
+                {
+                    SkipValue(stream);
+                }
                 TryReadExactChar(stream, ',');
+            }
+        }
+
+        private void SkipValue(StringReader stream)
+        {
+            int c = stream.Peek();
+            if (c == '\"') ReadString(stream);
+            else if (c == '{') UnSerializeObject(stream, new OSaveObject());
+            else if (c == '[')
+            {
+                stream.Read();
+                while (true)
+                {
+                    ReadWhitespace(stream);
+                    if (TryReadExactChar(stream, ']')) break;
+                    SkipValue(stream);
+                    ReadWhitespace(stream);
+                    TryReadExactChar(stream, ',');
+                }
+            }
+            else
+            {
+                while (stream.Peek() != -1 && (char.IsLetterOrDigit((char)stream.Peek()) || "-.+".IndexOf((char)stream.Peek()) >= 0))
+                    stream.Read();
             }
         }
 
@@ -308,9 +336,8 @@ namespace BossRushWin32
                 int c = stream.Peek();
                 if (c == -1) return str;
                 char chr = (char)c;
-                // Accepts digits, dots and a leading minus only, so exponent forms such as 1E-05
-                // stop partway.
-                if (!char.IsNumber(chr) && chr != '.' && !(chr == '-' && str.Length == 0)) return str;
+                // Accepts digits, dots, a leading minus and exponent forms such as 1E-05.
+                if (!char.IsNumber(chr) && chr != '.' && chr != 'E' && chr != 'e' && chr != '+' && !(chr == '-' && (str.Length == 0 || str.EndsWith("E") || str.EndsWith("e")))) return str;
                 str += chr;
                 stream.Read();
             }

@@ -52,6 +52,15 @@ namespace BossRush.Tests
             float volume = 0;
             GameHarness.Run(() => { volume = g.Settings.MusicVolume; g.Settings.MusicVolume = volume + 0.5f; g.Settings.Load(); });
             Assert.Equal(volume, g.Settings.MusicVolume);
+
+            // A tiny volume is written in exponent form, and a field this version lacks is read past.
+            GameHarness.Run(() => { g.Settings.MusicVolume = 1E-05f; save = g.Settings.SaveAsync(); });
+            GameHarness.StepUntil(() => save.IsCompleted, 60);
+            File.WriteAllText(file, File.ReadAllText(file).Replace("FullScreen=", "Retired=[1,\"a\"],\nFullScreen="));
+            float loaded = 0;
+            GameHarness.Run(() => { g.Settings.Load(); loaded = g.Settings.MusicVolume; g.Settings.MusicVolume = volume; save = g.Settings.SaveAsync(); });
+            GameHarness.StepUntil(() => save.IsCompleted, 60);
+            Assert.Equal(1E-05f, loaded);
         }
 
         [Fact]
