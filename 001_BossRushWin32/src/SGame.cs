@@ -1209,13 +1209,13 @@ namespace BossRushWin32
 
 		public void CastSpell(MPlayer owner, TSpell spell, int radius)
 		{
-			// The effect is placed at the crosshair or at the owner, but enemies are always
-			// gathered around the crosshair.
+			// The effect is placed at the crosshair or at the owner, and enemies are gathered
+			// around that same point.
 			var pos = spell.TargetType == TSpell.eTarget.Crosshairs ?
 				owner.CrossHairs : owner.Position;
 
 			var msp = new MSpell(this, owner, pos, spell, radius);
-			msp.OnCast(this, EnemiesInRange(owner.CrossHairs, radius), _playerBullets, _enemyBullets);
+			msp.OnCast(this, EnemiesInRange(pos, radius), _playerBullets, _enemyBullets);
 			_playerSpells.Add(msp);
 		}
 
