@@ -17,10 +17,10 @@ namespace BossRushWin32
 		CImage _imgLogoTop, _imgLogoBottom, _imgTitle;
 		float _fade;
 		/// <summary>
-		/// Starts true, and nothing shown sets it false, so the text fade and the storyboard stay
-		/// off while it holds.
+		/// Starts false; while it is true the text fade and the storyboard stay
+		/// off.
 		/// </summary>
-		bool _justBack = true;
+		bool _justBack = false;
 
 		public SMenuTrailer(PlayerConfig leader)
 			: base(leader)
