@@ -232,11 +232,11 @@ namespace BossRushWin32
 
         public override void Update()
         {
-            // Escape is ignored while the menu is disabled, which happens during the Save and Quit
-            // prompt.
+            // Escape, Start and B are ignored while the menu is disabled, which happens during the
+            // Save and Quit prompt.
             if (mnuMain.Enabled && _owner.UseKeyboard && GKeyboard.press(Microsoft.Xna.Framework.Input.Keys.Escape))
                 Resume();
-            if (_owner.UseController && _owner.Controller.WasButtonPressed(eButton.Start, eButton.B))
+            if (mnuMain.Enabled && _owner.UseController && _owner.Controller.WasButtonPressed(eButton.Start, eButton.B))
                 Resume();
 
             foreach (var fv in _flippers)
