@@ -138,6 +138,8 @@ namespace BossRushWin32
 	{
 		MWeapon _primary;
 		MWeapon _secondary;
+		MWeapon _ownerPrimary;
+		MWeapon _ownerSecondary;
 
 		public MTurret(SGame game, MPlayer player, Vector2 pos, int lifespan)
 			: base(game, player, pos, lifespan)
@@ -145,6 +147,7 @@ namespace BossRushWin32
 			if (player.Weapon != null)
 			{
 				_primary = new MWeapon(player.Weapon.Template, this);
+				_ownerPrimary = player.Weapon;
 				// Subscribed to the owner's live weapon; OnDead must unsubscribe, or the owner's
 				// weapon keeps a reference to the dead turret.
 				player.Weapon.evFire += Weapon_evFire;
@@ -152,6 +155,7 @@ namespace BossRushWin32
 			if (player.Secondary != null)
 			{
 				_secondary = new MWeapon(player.Secondary.Template, this);
+				_ownerSecondary = player.Secondary;
 				player.Secondary.evFire += Secondary_evFire;
 			}
 		}
@@ -186,15 +190,15 @@ namespace BossRushWin32
 
 		public override void OnDead()
 		{
-			// Unsubscribes from the owner's current weapons, so if the owner changed weapon since
-			// spawning, the original handler stays attached.
-			if (_owner.Secondary != null)
+			// Unsubscribes from the weapons the owner held at spawn, even if the owner has
+			// changed weapon since.
+			if (_ownerSecondary != null)
 			{
-				_owner.Secondary.evFire -= Secondary_evFire;
+				_ownerSecondary.evFire -= Secondary_evFire;
 			}
-			if (_owner.Weapon != null)
+			if (_ownerPrimary != null)
 			{
-				_owner.Weapon.evFire -= Weapon_evFire;
+				_ownerPrimary.evFire -= Weapon_evFire;
 			}
 		}
 
