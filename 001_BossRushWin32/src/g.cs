@@ -35,9 +35,8 @@ namespace BossRushWin32
 			if(!test(start + delta))
 				return start + delta;
 
-			// Otherwise the move is walked in max_steps equal fractions. Each pass first tests the
-			// offset built on the previous pass and only then grows x and y. For delta (10, 0) the
-			// offsets go 2, 4, 6, 8, 10 on X.
+			// Otherwise the move is walked in max_steps equal fractions. Each pass first grows x and
+			// y and then tests the new offset. For delta (10, 0) the offsets go 2, 4, 6, 8, 10 on X.
 			Vector2 delta_accepted = Vector2.Zero;
 
 			bool new_x_unusable = false;
@@ -51,29 +50,35 @@ namespace BossRushWin32
 
 			for(int i = 1; i <= max_steps; i++)
 			{
+				if(!new_x_unusable)
+					x = delta.X * i / (float)max_steps;
+				if(!new_y_unusable)
+					y = delta.Y * i / (float)max_steps;
 				Vector2 attempt = new Vector2(x, y);
 				if(test(start + attempt))
 				{
 					Vector2 delta_x = new Vector2(x, 0);
 					if(test(start + delta_x)) //prev memory of locking?
+						new_x_unusable = true;
+
+					Vector2 delta_y = new Vector2(0, y);
+					if(test(start + delta_y)) //prev memory of locking?
 						new_y_unusable = true;
 
-					Vector2 delta_y = new Vector2(x, 0);
-					if(test(start + delta_y)) //prev memory of locking?
-						new_x_unusable = true;
+					if(new_x_unusable)
+						x = delta_accepted.X;
+					if(new_y_unusable)
+						y = delta_accepted.Y;
+					attempt = new Vector2(x, y);
+					if(test(start + attempt))
+						attempt = delta_accepted;
 				}
+				// attempt is the offset tested in this pass, kept only when it was free.
+				delta_accepted = attempt;
 
 				// Once both axes are marked unusable, the last accepted offset is the result.
 				if(new_x_unusable & new_y_unusable)
 					break;
-
-				if(!new_x_unusable)
-					x = delta.X * i / (float)max_steps;
-				if(!new_y_unusable)
-					y = delta.Y * i / (float)max_steps;
-				// attempt is the offset tested at the top of this pass, so the accepted value
-				// trails the freshly grown x and y by one step.
-				delta_accepted = attempt;
 			}
 
 			return start + delta_accepted;
