@@ -62,7 +62,7 @@ namespace GameLib
 
         public override void Render(int tick)
         {
-            if(!_renderer.Dirty)
+            if(_renderer.Dirty)
             {
                 _renderer.PreRender();
             }
