@@ -63,8 +63,9 @@ namespace GameLib
 				return rin;
 			while (node.Parent != null)
 			{
-				if (node.Parent.UpdateRelative(data, node).Item1 == eBehaviorStatus.Running)
-					return rin;
+				var rel = node.Parent.UpdateRelative(data, node);
+				if (rel.Item1 == eBehaviorStatus.Running)
+					return rel;
 				node = node.Parent;
 			}
 
