@@ -89,9 +89,9 @@ namespace GameLib
 				if (state.Item1 != eBehaviorStatus.Failure)
 					return state;
 			}
-			// Returns null rather than a Failure tuple when every leaf fails or there are no
+			// Returns a Failure tuple naming this node when every leaf fails or there are no
 			// leaves.
-			return null;
+			return new Tuple<eBehaviorStatus, BehaviorNode<U>>(eBehaviorStatus.Failure, this);
 		}
 	}
 
