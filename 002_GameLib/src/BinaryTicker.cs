@@ -96,7 +96,7 @@ namespace GameLib
             // instead of the whole gap.
             if(tickdelta > 4)
             {
-                differencelast = ((_lastSample * Math.Max(0,(duration - tickdelta))) + (effectiveCondition ? MAX : 0)) / duration;
+                differencelast = ((_lastSample * Math.Max(0,(duration - 1))) + (effectiveCondition ? MAX : 0)) / duration;
             }else
             {
                 differencelast = ((_lastSample * (duration - tickdelta)) + (effectiveCondition ? MAX : 0) * tickdelta) / duration;
