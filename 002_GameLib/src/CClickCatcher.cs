@@ -37,6 +37,7 @@ namespace GameLib
 			layout.InsideControl(catcher, ctl, null);
 
 			// mirror target's visibility
+			catcher.Visible = ctl.Visible;
 			ctl.evVisibilityChanged += vis =>
 			{
 				catcher.Visible = vis;
