@@ -270,6 +270,9 @@ namespace GameLib
 		void item_evNeedsRedraw(IListItem item)
 		{
 			_needToRedraw = true;
+			var total_height = _visibleControls.Sum(c => c.H);
+			_scrollbar.ScrollMax = total_height;
+			ChildHeight.Update(total_height);
 		}
 
 		public void Clear()
@@ -405,9 +408,9 @@ namespace GameLib
 				}
 				else
 				{
-					// Rows that start below the view end the search, so an item further down is
-					// not brought into view.
-					if (y > H)
+					// Rows that start below the view end the search only when the item is not
+					// in the visible list.
+					if (y > H && !_visibleControls.Contains(item))
 						break;
 				}
 				y += ctl.H;
