@@ -39,10 +39,9 @@ namespace GameLib
 		{
 			FilterAvailableCharacters = CTextEntry.NUMBERS;
 			
-			// Both separators are allowed because the decimal mark depends on culture in
-			// float.TryParse.
+			// Only the current culture's decimal mark is allowed, matching float.TryParse.
 			if (!IntegerOnly)
-				FilterAvailableCharacters += ".,";
+				FilterAvailableCharacters += System.Globalization.CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator;
 
 			// A minus sign can be typed only when negative values are in range.
 			if (Minimum < 0)
