@@ -33,11 +33,9 @@ namespace GameLib {
         }
 
         public override void onLayoutChildren() {
-            int top, dim;
-            GetScroller(out top, out dim);
-            // Recomputes the scroll position from the thumb position after layout; evScroll fires
+            // Re-clamps the scroll position to the new track size after layout; evScroll fires
             // only if the value changes.
-            this.CurrentScroll = top;
+            ScrollRelative(0);
         }
 
         public int CurrentScroll {
