@@ -104,7 +104,7 @@ namespace GameLib
 			GScreen.DrawStringCentered(font.normal, "v", (X + W) - (_arrowWidth.PixelValue / 2), Y + H / 2, clrArrow);
 
 			if (listPopOut.HasSelection)
-				_render(listPopOut.Selected, X, Y, W, H - _arrowWidth.PixelValue, false, false);
+				_render(listPopOut.Selected, X, Y, W - _arrowWidth.PixelValue, H, false, false);
 
 			if (_mouseover)
 			{
