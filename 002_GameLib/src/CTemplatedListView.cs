@@ -126,7 +126,7 @@ namespace GameLib
                     else if (y + rH > 0)
                         return;
                 }
-                else if (y > this.H)
+                else if (y > this.H && i > _selectedIdx)
                     return;
 
                 y += rH;
@@ -145,6 +145,7 @@ namespace GameLib
             if (this.SelectedIdx >= list.Count)
                 this.SelectedIdx = -1;
 
+            this.CalculateListHeight();
             this._needToRedraw = true;
         }
 
