@@ -93,6 +93,7 @@ namespace GameLib
         }
         public override void onDraw()
         {
+            _centerPadLeft = TextAlign == eAlign.Left ? 0 : (W - this._padding * 2 - _font.Measure(_wrappedtext).X) / (TextAlign == eAlign.Center ? 2 : 1);
             GScreen.DrawString(_font, _wrappedtext, X + this._padding + _centerPadLeft, Y + this._padding, TextColor);
 
             if (Bold)
