@@ -101,6 +101,8 @@ namespace GameLib
 				_cursorIdx = _text.Length;
 			if (_selectionStart > _text.Length)
 				_selectionStart = _text.Length;
+			_visualOffX = 0;
+			EnsureCursorVisible();
 		}
 
 		public override void Initialize()
@@ -170,8 +172,14 @@ namespace GameLib
 			int idx = GetPositionUnderCursor(mx);
 			// The anchor goes to the start of the word and the cursor to its end, so the whole
 			// word under the pointer ends up selected.
-			_selectionStart = Scan(_text, idx, eDir.Left, eMoveDistance.Word);
-			MoveCursorTo(Scan(_text, idx, eDir.Right, eMoveDistance.Word), true);
+			string notaword = " -,.()[]{};:";
+			int wordLeft = idx, wordRight = idx;
+			while (wordLeft > 0 && !notaword.Contains(_text[wordLeft-1].ToString()))
+				wordLeft--;
+			while (wordRight < _text.Length && !notaword.Contains(_text[wordRight].ToString()))
+				wordRight++;
+			_selectionStart = wordLeft;
+			MoveCursorTo(wordRight, true);
 			return base.onDoubleClick(mx, my);
 		}
 
@@ -859,7 +867,12 @@ namespace GameLib
 		#region Clipboard
 		public void PasteFromClipboard(string text)
 		{
-			InsertTextAtCursor(text);
+			string filtered_text = text.Replace("\t", "").Replace("\r", "").Replace("\n", "");
+			if (filtered_text == "")
+				return;
+			if (SelectingText)
+				DeleteSelection();
+			InsertTextAtCursor(filtered_text);
 		}
 
 
