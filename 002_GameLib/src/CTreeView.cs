@@ -270,7 +270,7 @@ namespace GameLib
             int childCount = VisibleNodes().Count();
 
             // ScrollMax is the full content height: visible rows times line height. It is
-            // recomputed only during layout.
+            // recomputed during layout and before each redraw.
             _scrollbar.ScrollMax = LineHeight.PixelValue * childCount;
         }
 
@@ -296,6 +296,7 @@ namespace GameLib
             if (_needToRedraw == false || W == 0 || H == 0)
                 return;
 
+            CalculateListHeight();
             GScreen.MakeRenderTargetIfNeeded(ref _render, W, H);
             // Rows are drawn at content coordinates starting at y = 0, with the buffer given the
             // current scroll offset.
