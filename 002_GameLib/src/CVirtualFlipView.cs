@@ -75,6 +75,7 @@ namespace GameLib
 		{
 			// let the subclass make any changes BEFORE the page is switched, and prepare for the new page.
 			_SwitchAwayFromPage(_page);
+			var oldPage = _page;
 			_page += offset;
 			if (Loop)
 			{
@@ -104,6 +105,7 @@ namespace GameLib
 				{
 					_page = NumPages - 1;
 				}
+				offset = _page - oldPage;
 				_scrollingPage = _page;
 			}
 
