@@ -66,7 +66,8 @@ public FlowDocument(IMeasurement width)
 
 public void GScreen_OnScale(float prev, float next)
 {
-    Resize(_w, next);
+    _scale = next;
+    Rebuild();
 }
 
 /// <summary>
@@ -265,8 +266,8 @@ private bool Advance(ref int x, ref int y, ref int lineheight, IFlowBlock block,
     // Update the anchors.
     if (currAnchor != null)
     {
-        // Throws if the same block is placed twice, since Dictionary.Add rejects duplicate keys.
-        _anchors.Add(block, currAnchor);
+        // Placing the same block again just overwrites its entry.
+        _anchors[block] = currAnchor;
     }
 
     // If it doesn't fit like this, start a new line.  (As long as we've already advanced beyond one element).
