@@ -97,6 +97,10 @@ namespace GameLib {
                 input.SetFormManager(null);
                 input.evValidationChanged -= input_evValidationChanged;
             }
+            IGetKeyboardEvents keys = ctl as IGetKeyboardEvents;
+            if (keys != null) {
+                _keyListeners.Remove(keys);
+            }
         }
 
 
@@ -299,6 +303,7 @@ namespace GameLib {
             }
             catch (Exception ex) {
                 Core.RaiseError(ex);
+                tcs.TrySetResult(eValidStatus.Error);
             }
 
             return await tcs.Task;
