@@ -115,15 +115,18 @@ namespace GameLib.Graphs
         private float GraphYToScreenRelativeY(float val)
         {
             int pixS = H - pad.PixelValue * 2;
-            // If every point has the same Y, Ymax equals Ymin and the float division gives
-            // infinity or NaN.
+            // If every point has the same Y, the line is drawn at mid height.
+            if (Ymax == Ymin)
+                return pixS / 2f;
             return (pixS - pixS * (val - Ymin) / (Ymax - Ymin));
         }
 
         private float GraphXToScreenRelativeX(float val)
         {
-            // With W 210, pad 5, X range 0..4, an X of 2 maps to 100 px; a single X value divides
-            // by zero as an int.
+            // With W 210, pad 5, X range 0..4, an X of 2 maps to 100 px; a single X value maps
+            // to the left edge.
+            if (Xmax == Xmin)
+                return 0;
             return (W - pad.PixelValue * 2) * (val - Xmin) / (Xmax - Xmin);
         }
 
@@ -144,8 +147,8 @@ namespace GameLib.Graphs
         }
 
         /// <summary>
-        /// The line points are relative offsets from GraphX/YToScreenRelativeX/Y, not absolute
-        /// screen positions.
+        /// The line points are relative to the chart's own render target, inside the padding,
+        /// not absolute screen positions.
         /// </summary>
         public override void onDraw()
         {
@@ -159,7 +162,7 @@ namespace GameLib.Graphs
 
                 foreach (var pt in ln._vals)
                 {
-                    ld.AddPoint2D(GraphXToScreenRelativeX(pt.Key), GraphYToScreenRelativeY(pt.Value));
+                    ld.AddPoint2D(pad.PixelValue + GraphXToScreenRelativeX(pt.Key), pad.PixelValue + GraphYToScreenRelativeY(pt.Value));
                 }
 
                 ld.DoneAdding();
