@@ -68,8 +68,8 @@ namespace GameLib
         }
         public static void ScanForChanges()
         {
-            // Starts from the first file and stops once the index wraps back to zero, so every
-            // file is checked exactly once.
+            // Starts from the first file and stops once the index reaches the end of the list, so
+            // every file is checked exactly once.
             _scanIndex = 0;
             if (_timestamps.Count > 0)
             {
@@ -77,7 +77,7 @@ namespace GameLib
                 {
                     IterateUpdateCheck();
 
-                } while (_scanIndex != 0);
+                } while (_scanIndex < _timestamps.Count);
             }
             // Raised after a full scan even when no file changed.
             evOnReload?.Invoke();
