@@ -897,14 +897,12 @@ namespace GameLib
 		public OTheme Theme => _ovdTheme ?? _theme;
 		public virtual void ApplyTheme(ref OTheme theme)
 		{
-			// Without an override, the inherited theme is only stored.
-			if(!_ovdTheme.HasValue)
-			{
-				_theme = theme;
+			// The inherited theme is always stored; with an override set, it is not passed down.
+			_theme = theme;
+			if(_ovdTheme.HasValue)
 				return;
-			}
 
-			foreach(var c in InterfaceManager.IterateControlTree(this, null, true))
+			foreach(var c in Children.ToArray())
 				if(c is IThemed)
 					((IThemed)c).ApplyTheme(ref theme);
 		}
