@@ -157,7 +157,7 @@ namespace GameLib
 				// Frames count from after the snapshot exists, not from the call.
 				anim.InitFrame = GameEngine.Tick;
 				// We have to be the ONLY thing rendering controls. so we have to run our animation here.
-				await BaseAnimator.AsyncWaitPollCondition(() => _activeAnim.Done || anim != _activeAnim);
+				await BaseAnimator.AsyncWaitPollCondition(() => anim.Done || anim != _activeAnim);
 			}
 		}
 
