@@ -287,7 +287,7 @@ namespace GameLib {
 		}
 
 		public void Position(int newx, int newy) {
-			foreach (IInteractiveControl control in _allControls) {
+			foreach (IBaseControl control in _allControls) {
 				// Controls are shifted by the change in offset. For example, moving from 10 to 25
 				// adds 15 to each X.
 				control.X = control.X + (newx - _offx);
@@ -618,11 +618,11 @@ namespace GameLib {
 					if (icon == GMouse.eMouseIcon.Default) {
 						if (subinteractive.MouseIcon != GMouse.eMouseIcon.Default) {
 							icon = subinteractive.MouseIcon;
+							// A Texture icon expects the control to implement IHaveCustomMouseIcon.
+							if (icon == GMouse.eMouseIcon.Texture) {
+								GMouse.currentPointer = (subinteractive as IHaveCustomMouseIcon).ControlGetMouseIcon();
+							}
 						}
-					}
-					// A Texture icon expects the control to implement IHaveCustomMouseIcon.
-					if (icon == GMouse.eMouseIcon.Texture) {
-						GMouse.currentPointer = (subinteractive as IHaveCustomMouseIcon).ControlGetMouseIcon();
 					}
 
 					SPerformance.EndBlock();
