@@ -76,8 +76,8 @@ namespace GameLib
                 {
                     // Cell padding insets the child on every side, so its width and height shrink
                     // by twice the cell padding.
-                    child.X = this.X + (cellWidth * pos.X) + _padding + pad;
-                    child.Y = this.Y + (cellHeight * pos.Y) + _padding + pad;
+                    child.X = this.X + ((cellWidth + _padding) * pos.X) + _padding + pad;
+                    child.Y = this.Y + ((cellHeight + _padding) * pos.Y) + _padding + pad;
 
                     child.W = cellWidth - pad * 2;
                     child.H = cellHeight - pad * 2;
