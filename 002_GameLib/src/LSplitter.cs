@@ -88,7 +88,7 @@ namespace GameLib
 
             _dragging = true;
             //clear all anchors
-            this.Left = null;
+            this.Top = null;
 
             return base.onLeftHeld(mx, my);
         }
