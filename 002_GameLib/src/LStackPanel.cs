@@ -73,9 +73,12 @@ namespace GameLib
         }
         public void Clear()
         {
+            foreach (IBaseControl ctl in _controls)
+                ctl.SetDimension(_primary, null);
             _controls.Clear();
             // Clearing also collapses the panel to zero length.
             this.SetDimension(_opposite, this.GetDimension(_primary));
+            BuildSecondaryBinding();
         }
 
         /* Private Methods */
