@@ -85,7 +85,7 @@ namespace GameLib
             int chunkWidth = TargetChunkSize;
             Position pointer = new Position(0, 0);
             // For example, H 200 with cell height 40 and spacing 10 gives 4 rows per chunk.
-            int chunkHeight = H / (CellHeight.PixelValue + Spacing.PixelValue);
+            int chunkHeight = (Rotated ? W : H) / (CellSecondary.PixelValue + Spacing.PixelValue);
             int completeBlocks = 0;
             int completeChunks = 0;
 
