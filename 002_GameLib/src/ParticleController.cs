@@ -42,11 +42,7 @@ namespace GameLib {
         public const string KEY_ROTATION_VELOCITY="RotationVelocity";
         public const string KEY_ACCELERATION="Acceleration";
         public const string KEY_VELOCITY="Velocity";
-        /// <summary>
-        /// Shares the same key string as KEY_VELOCITY, so initial and current velocity resolve to
-        /// the same array.
-        /// </summary>
-        public const string KEY_INITIAL_VELOCITY="Velocity";
+        public const string KEY_INITIAL_VELOCITY="Velocity--INITIAL";
 
         private IParticleRenderer _renderer;
         private List<IParticleEmitter> _emmitters=new List<IParticleEmitter>();
@@ -167,6 +163,8 @@ namespace GameLib {
                     v.Value[idx]=v.Value[_liveParticles];
                 foreach(var v in _colorVars)
                     v.Value[idx]=v.Value[_liveParticles];
+                foreach(var v in _stringVars)
+                    v.Value[idx]=v.Value[_liveParticles];
             }
         }
 
@@ -213,8 +211,10 @@ namespace GameLib {
                 // those arrays after Initialize, so Update applies them.
                 if(key==KEY_VELOCITY)
                     _velocity=VectorGetVars(key,false);
-                else if(key==KEY_ACCELERATION) 
+                else if(key==KEY_ACCELERATION) {
                     _acceleration=VectorGetVars(key,false);
+                    _velocity=VectorGetVars(KEY_VELOCITY);
+                }
             }
             return arr[key];
         }
@@ -483,6 +483,7 @@ namespace GameLib {
             private int [] _startTimes;
             private int [] _endTimes;
             private float [] _endActual;
+            private float [] _startActual;
             private float _start;
             private float _end;
             private float _startDivert;
@@ -502,20 +503,21 @@ namespace GameLib {
                 // The per-particle end value lives under the key with "--END" appended, so two
                 // ranges on one key share it.
                 _endActual=controller.FloatGetVars(_key+"--END");
+                _startActual=controller.FloatGetVars(_key+"--START");
                 _startTimes=controller.IntGetVars(ParticleController.KEY_TIMESTAMP);
                 _endTimes=controller.IntGetVars(ParticleController.KEY_TIMEEND);
             }
 
             public override void InitializeParticle(int idx,int time) {
                 _var[idx]=PEffect.fDivert(_start,_startDivert);
+                _startActual[idx]=_var[idx];
                 _endActual[idx]=PEffect.fDivert(_end,_endDivert);
             }
 
             public override bool UpdateParticle(int idx,int time) {
                 var span=_endTimes[idx]-_startTimes[idx];
-                // The start comes from the fixed _start, not the diverted start written at spawn,
-                // so the first update drops the particle's start offset.
-                _var[idx]=math.Slide(_start,_endActual[idx],time-_startTimes[idx],span);
+                // The start comes from the diverted start recorded at spawn.
+                _var[idx]=math.Slide(_startActual[idx],_endActual[idx],time-_startTimes[idx],span);
                 return true;
             }
 
@@ -625,6 +627,7 @@ namespace GameLib {
         public class EaseVelocity:IParticleEffect {
             private Vector2[] _velocity;
             private Vector2[] _initial;
+            private int[] _initialTaken;
 
             // A time range
             private int [] _startTimes;
@@ -645,18 +648,18 @@ namespace GameLib {
 
             public override void RegisterVars(ParticleController controller) {
                 _velocity=controller.VectorGetVars(ParticleController.KEY_VELOCITY);
-                // Asks for the same key as the current velocity, so both fields point at the same
-                // array.
-                _initial=controller.VectorGetVars(ParticleController.KEY_VELOCITY);
+                _initial=controller.VectorGetVars(ParticleController.KEY_INITIAL_VELOCITY);
+                _initialTaken=controller.IntGetVars(ParticleController.KEY_INITIAL_VELOCITY+"--TAKEN");
                 _startTimes=controller.IntGetVars(ParticleController.KEY_TIMESTAMP);
                 _endTimes=controller.IntGetVars(ParticleController.KEY_TIMEEND);
             }
 
-            public override void InitializeParticle(int idx,int time) {
-                _initial[idx]=_velocity[idx];
-            }
-
             public override bool UpdateParticle(int idx,int time) {
+                // The initial velocity is taken on the first update, after an emitter has set it.
+                if(_initialTaken[idx]==0){
+                    _initial[idx]=_velocity[idx];
+                    _initialTaken[idx]=1;
+                }
                 if(_x){
                     // The easing runs on elapsed frames over the span from TimeEnd minus Time.
                     _velocity[idx].X=_ease(_initial[idx].X,_targetX,time-_startTimes[idx],_endTimes[idx]-_startTimes[idx]);
@@ -773,6 +776,8 @@ namespace GameLib {
                 }else{
                     if(_start.HasValue){
                         _colors[idx]=_start.Value;
+                    }else{
+                        _startColors[idx]=_colors[idx];
                     }
                 }
             }
