@@ -706,7 +706,8 @@ public class SPerformance : IScene {
 					stack.Pop().end=item.TimeStamp;
 				}
 			}
-			// Max throws on an empty list, so a selected frame must hold at least one begin event.
+			// Max throws on an empty list, so a frame without any begin event is shown as no selection.
+			if(_bars.Count==0) { _selected=null; return; }
 			_depth=_bars.Max(b => b.depth);
 
 			// Also need to calculate camera-relative positioning and bar sizes
