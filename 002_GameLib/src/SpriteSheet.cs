@@ -324,8 +324,9 @@ namespace GameLib
             public void Reset()
             {
                 _cycleidx = 0;
-                // Throws if no frames were added; does not clear Done.
+                // Throws if no frames were added; also clears Done.
                 _countdown = _anim[_cycleidx].Value;
+                _done = false;
             }
 
             public bool Done { get { return _done;} }
