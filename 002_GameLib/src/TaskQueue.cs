@@ -80,6 +80,7 @@ namespace GameLib
 			catch(Exception ex) 
 			{
 				Core.RaiseError(ex);
+				NextTask();
 			}
 		}
 	}
