@@ -42,7 +42,7 @@ namespace GameLib {
             while (maxFrame >= _arr.Length * _framesPerBucket) {
                 _framesPerBucket *= 2;
                 int iter = 0;
-                for (iter = 0; iter < _arr.Length / 2; ++iter) {
+                for (iter = 0; iter < (_arr.Length + 1) / 2; ++iter) {
                     _arr[iter] = _arr[iter * 2];
                     if (iter * 2 + 1 < _arr.Length) {
                         _arr[iter] += _arr[iter * 2 + 1];
