@@ -88,8 +88,8 @@ namespace GameLib
             FontAsset _font;
             string _text;
             /// <summary>
-            /// The bold offset is incremented on every Size call, so repeated layouts widen the
-            /// second draw pass a little more each time.
+            /// The bold offset shifts the second draw pass; it is set on every Size call, so
+            /// repeated layouts give the same width.
             /// </summary>
             int _boldOff = 0;
 
@@ -143,7 +143,7 @@ namespace GameLib
                 H = dims.Y;
                 if (_style.Bold)
                 {
-                    _boldOff++;
+                    _boldOff = 1;
                     W += _boldOff;
                 }
                 if (_style.BottomMargin != null)
@@ -222,7 +222,7 @@ namespace GameLib
                 bool willwrap = false;
                 _font = _style.Font.GetForScale(scale);
                 var dims = _font.Measure(_text);
-                if (_style.Bold) _boldOff++;
+                if (_style.Bold) _boldOff = 1;
                 else            _boldOff = 0;
                 // Minimum width is 13 line-heights, scaled a second time by scale.
                 int minwidth = (int)(13 * dims.Y * scale);
@@ -398,12 +398,12 @@ namespace GameLib
 
             internal override void Size(int linewidth, int remaining, float scale)
             {
-                // Fill mode scales the width by scale again and keeps the aspect ratio; otherwise
+                // Fill mode takes the whole line width and keeps the aspect ratio; otherwise
                 // the block takes the whole line and draws the texture at its natural scaled size.
                 if (_fillHorizontally)
                 {
-                    W = (int)(scale * linewidth);
-                    H = (int)(scale * _tex.Height * W / _tex.Width);
+                    W = linewidth;
+                    H = (int)((float)_tex.Height * W / _tex.Width);
                     _w = W;
                 }
                 else
