@@ -122,7 +122,7 @@ namespace GameLib
         {
             // Searching from start + 1 keeps a delimiter at start inside the piece. After the last
             // piece, start becomes str.Length + 1.
-            var end = str.IndexOf(delim, start + 1);
+            var end = str.IndexOf(delim, Math.Min(start + 1, str.Length));
             if (end < 0)
             {
                 end = str.Length;
