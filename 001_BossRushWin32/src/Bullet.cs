@@ -226,11 +226,11 @@ namespace BossRushWin32
             }
             public override void Setup(SGame game, MRoom room)
             {
-                bool hit_actor;
-                // RayCast stops at the first wall or actor within _range. Breakables explode only
-                // when an actor was hit, unlike RailGun, which always explodes them.
-                _target = room.RayCast(Position, Direction, _range, out hit_actor);
-                if(hit_actor)
+                bool hitWall;
+                // RayCast stops at the first wall within _range. Breakables explode only when a
+                // wall was hit, unlike RailGun, which always explodes them.
+                _target = room.RayCast(Position, Direction, _range, out hitWall);
+                if(hitWall)
                     room.ExplodeBreakables(_target, 16);
                 game.KickupDust(_target, math.RadiansToDegrees(math.FacingDirection(Position, _target)) + 90);
                 if (!_dummy)

@@ -115,14 +115,14 @@ namespace BossRushWin32
             }
         }
 
-        public void SetMode(TShip player)
+        public void SetMode(TShip mode)
         {
             // A null mode leaves the visibility as it was; update and draw then skip the mode.
-            if (player != null)
+            if (mode != null)
             {
                 this.Visible = true;
             }
-            _mode = player;
+            _mode = mode;
         }
 
         public static void Load() {

@@ -567,8 +567,7 @@ namespace BossRushWin32
 			spawnTypes.Add(MEnemy.Arrow.StaticConstructor);
 			spawnTypes.Add(MEnemy.Lazer.StaticConstructor);
 
-			// The floor number scales the number of minions, despite the local name.
-			int plrCount = _game._floor;
+			int floor = _game._floor;
 
 			// About 9 bosses in 10 use a single minion kind. The kind is chosen from _seedNumber
 			// rather than from rand.
@@ -579,7 +578,7 @@ namespace BossRushWin32
 			}
 			// Never spawns more than the room has spawn points. For example, floor 25 gives 25/10
 			// + 2 + 0..1 = 4 or 5.
-			int count = Math.Min(_game.Room.SpawnCount(), plrCount / 10 + 2 + g.rand.Next(2));
+			int count = Math.Min(_game.Room.SpawnCount(), floor / 10 + 2 + g.rand.Next(2));
 			for (int i = 0; i < count; i++)
 			{
 				Vector2 next = _game.Room.NextSpawn();
@@ -589,7 +588,7 @@ namespace BossRushWin32
 			}
 
 			// Above floor 30, the boss stays invincible until every minion from this wave is dead.
-			if (plrCount > 30)
+			if (floor > 30)
 			{
 				SetInvincible(true);
 				ALoop loop = new ALoop((int i) => { return !spawns.All(e => e.IsDead()); });

@@ -466,7 +466,6 @@ namespace BossRushWin32
             bool p = false;
             Vector2 counter = Vector2.Zero;
             pushback = null;
-            float pbA = 0;
             int minX = math.Div((int)(center.X - radius), SCALE);
             int minY = math.Div((int)(center.Y - radius), SCALE);
             int maxX = math.Div((int)(center.X + radius), SCALE);
@@ -489,23 +488,21 @@ namespace BossRushWin32
                 if (counter.X != 0 || counter.Y != 0)
                 {
                     float facing = math.FacingDirection(-counter);
-                    float AbsDiffBetween = math.DiffBetweenDirections(direction, facing);
+                    float diffBetween = math.DiffBetweenDirections(direction, facing);
                     // 0.98 of pi leaves only about 3.6 degrees either side of head-on where no
                     // slide is offered.
-                    if (System.Math.Abs(AbsDiffBetween) > math.fPI * 0.98f)
+                    if (System.Math.Abs(diffBetween) > math.fPI * 0.98f)
                     {
                         // abort abort, too close to fix
                         pushback = null; // see you next frame!
                     }
-                    else if (AbsDiffBetween > 0)
+                    else if (diffBetween > 0)
                     {
-                        pbA = direction - math.fPI / 2;
-                        pushback = pbA;
+                        pushback = direction - math.fPI / 2;
                     }
-                    else if (AbsDiffBetween < 0)
+                    else if (diffBetween < 0)
                     {
-                        pbA = direction + math.fPI / 2;
-                        pushback = pbA;
+                        pushback = direction + math.fPI / 2;
                     }
                 }
             }

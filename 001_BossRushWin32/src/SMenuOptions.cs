@@ -117,7 +117,7 @@ namespace BossRushWin32 {
             
             // Holds the top of the first row so InnerHeight measures only the visible rows; it is
             // set in either branch below, so it is never null when used.
-            IMeasurement LayoutControlBottom = null;
+            IMeasurement firstRowTop = null;
 
             // The input-method picker and Controls button exist only on the main-menu options
             // screen; the pause screen starts at the music slider.
@@ -142,13 +142,13 @@ namespace BossRushWin32 {
                 btControls.GamePad = _config.Controller;
                 // Later rows stack below the Controls button rather than below the picker.
                 Offset_Top = meas.RelativeControl(btControls, IBaseControl.eDimension.Bottom);
-                LayoutControlBottom = meas.RelativeControl(pickInput, IBaseControl.eDimension.Top);
+                firstRowTop = meas.RelativeControl(pickInput, IBaseControl.eDimension.Top);
             }
 
             CLabel lblSlide = new CLabel(this, "Music Volume", g.font.Medium);
             lblSlide.Left = LabelLeft;
             lblSlide.Top = Offset_Top;
-            if (_inGame) LayoutControlBottom = meas.RelativeControl(lblSlide, IBaseControl.eDimension.Top);
+            if (_inGame) firstRowTop = meas.RelativeControl(lblSlide, IBaseControl.eDimension.Top);
             CSlider slider = new CSlider(this);
             slider.Top = meas.RelativeControl(lblSlide, IBaseControl.eDimension.Top);
             layout.CenterOnControlVertically(slider, lblSlide);
@@ -241,7 +241,7 @@ namespace BossRushWin32 {
 
             // Scroll height runs from the first row's top to the graphics picker's bottom plus 40
             // pixels of margin.
-            InnerHeight = meas.RelativeControl(pickQuality, IBaseControl.eDimension.Bottom) - LayoutControlBottom + 40;
+            InnerHeight = meas.RelativeControl(pickQuality, IBaseControl.eDimension.Bottom) - firstRowTop + 40;
             Form.TabSwitches = true;
             Form.AddAll(this);
             // Pulls focus onto the first control so keyboard and gamepad navigation work at once.

@@ -114,16 +114,16 @@ namespace BossRushWin32
 			rv.BeginAt(spacing, _imgTitle.AnimFadeIn(fade + spacing));
 
 
-			const int ySlideTime = 45;
+			const int slideTime = 45;
 			IMeasurement edgeBuf = 26;
 			// After the fade-ins, the halves slide 45 frames apart, top 26 left of centre and
 			// bottom 26 right.
 			rv.BeginAt(fade + spacing, new ASlideControl(_imgLogoTop, IBaseControl.eDimension.Left,
 				meas.ScreenHorizCenter() - meas.RelativeControl(_imgLogoTop, IBaseControl.eDimension.Width) / 2 - edgeBuf,
-				ySlideTime, ease.InOutQuad));
+				slideTime, ease.InOutQuad));
 			rv.BeginAt(fade + spacing, new ASlideControl(_imgLogoBottom, IBaseControl.eDimension.Left,
 				meas.ScreenHorizCenter() - meas.RelativeControl(_imgLogoBottom, IBaseControl.eDimension.Width) / 2 + edgeBuf,
-				ySlideTime, ease.InOutQuad));
+				slideTime, ease.InOutQuad));
 
 			return rv;
 		}

@@ -50,10 +50,10 @@ namespace BossRushWin32
 		{
 			var config = new PlayerConfig(1);
 			config.UseKeyboard = true;
-			var ggg = new GameConfig();
-			ggg.Players.Add(config);
+			var gameConfig = new GameConfig();
+			gameConfig.Players.Add(config);
 			GMusic.Stop();
-			util.Defer(LoadAndGo(new SGame(1, ggg)));
+			util.Defer(LoadAndGo(new SGame(1, gameConfig)));
 			return;
 		}
 
@@ -70,9 +70,9 @@ namespace BossRushWin32
 			base._OnInitialize();
 			// Release every pad so any controller can join again, including one used before
 			// backing out.
-			foreach (var g in GGamepad.GamePads())
+			foreach (var pad in GGamepad.GamePads())
 			{
-				g.Assigned = false;
+				pad.Assigned = false;
 			}
 
 			menuBackground.DeferTextJigger();

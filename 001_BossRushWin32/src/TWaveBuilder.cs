@@ -122,15 +122,15 @@ namespace BossRushWin32
 
         static IAnimation SpawnBoss(int difficulty, SGame game, out MBoss boss, string faction, Random rand)
         {
-            var bsbs = new MBoss(game, Vector2.Zero, difficulty, faction, rand);
-            boss = bsbs;
+            var newBoss = new MBoss(game, Vector2.Zero, difficulty, faction, rand);
+            boss = newBoss;
             // Keeps the boss summoned until it dies, so the storyboard waiting on this loop
             // finishes only with the boss's death.
             return new ALoop(
-                (i) => !bsbs.IsDead(),
+                (i) => !newBoss.IsDead(),
                 () =>
                 {
-                    bsbs.Summon(game);
+                    newBoss.Summon(game);
                 });
         }
 

@@ -160,7 +160,7 @@ namespace BossRushWin32 {
         }
 
         public override void _OnInitialize() {
-            var comboSwitch = new CShieldOfJustice(iface, true);
+            new CShieldOfJustice(iface, true);
 
             var frame = new CFrame(iface);
             frame.Pad = 40;

@@ -10,7 +10,7 @@ namespace GameLib
     /// </summary>
     public class AAsync : IAnimation
     {
-        private CancellationTokenSource _tcs;
+        private CancellationTokenSource _cts;
         private Func<CancellationTokenSource, Task> _task;
         public AAsync(Func<CancellationTokenSource, Task> task)
         {
@@ -26,8 +26,8 @@ namespace GameLib
 
         private async Task Run()
         {
-            _tcs = new CancellationTokenSource();
-            await _task(_tcs);
+            _cts = new CancellationTokenSource();
+            await _task(_cts);
             Complete = true;
         }
 
@@ -40,9 +40,9 @@ namespace GameLib
         {
             // The task gets this token source, so cancelling here lets it stop when the animation
             // is cleaned up.
-            if(!_tcs.IsCancellationRequested)
+            if(!_cts.IsCancellationRequested)
             {
-                _tcs.Cancel();
+                _cts.Cancel();
             }
             base.Cleanup(manager);
         }

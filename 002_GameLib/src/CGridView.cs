@@ -414,7 +414,7 @@ namespace GameLib
 				int cellHt = CellHeight.PixelValue;
 				int cellWd = CellWidth.PixelValue;
 				int pad = Pad.PixelValue;
-				int viewPerpendicular = _horizontal ? W : H;
+				int viewParallel = _horizontal ? W : H;
 
 				int itemsPerLine = GetItemsPerLine();
 
@@ -423,7 +423,7 @@ namespace GameLib
 				int first = yscroll / (CellParallel.PixelValue + pad);
 				// Uses the view length along the scroll axis so that partly visible trailing lines
 				// are also drawn.
-				int last = ((yscroll + viewPerpendicular) / (CellParallel.PixelValue + pad));
+				int last = ((yscroll + viewParallel) / (CellParallel.PixelValue + pad));
 
 				int indexFirst = first * itemsPerLine;
 				// One more line than last is included to cover a line cut off at the far edge; the

@@ -13,7 +13,7 @@ namespace GameLib
         static public event Action evOnReload;
 
         public static bool Enabled = false;
-        private class OLoad
+        private class WatchedFile
         {
 
             public string Path;
@@ -38,14 +38,14 @@ namespace GameLib
         }
 
 
-        static List<OLoad> _timestamps = new List<OLoad>();
+        static List<WatchedFile> _timestamps = new List<WatchedFile>();
 
         public static void Register(string path, IHotLoad callback)
         {
-            var file = OLoad.GetFile(path, callback.InContentDirectory, callback.FileExtension);
+            var file = WatchedFile.GetFile(path, callback.InContentDirectory, callback.FileExtension);
             // The current write time is the baseline, so only changes after registration cause a
             // reload.
-            var load = new OLoad() { Path = path, Modified = file.LastWriteTime, Callback = callback };
+            var load = new WatchedFile() { Path = path, Modified = file.LastWriteTime, Callback = callback };
             _timestamps.Add(load);
         }
 

@@ -699,9 +699,9 @@ public class SPerformance : IScene {
 					// Colours fade toward white by a tenth per level of nesting, and nested plain
 					// blocks inherit their parent's colour.
 					color=Color.Lerp(color,Color.White,1f*stack.Count/10f);
-					Bar ndx=new Bar(item,color,stack.Count);
-					_bars.Add(ndx);
-					stack.Push(ndx);
+					Bar bar=new Bar(item,color,stack.Count);
+					_bars.Add(bar);
+					stack.Push(bar);
 				} else if(item.Phase==eEventPhase.end) {
 					stack.Pop().end=item.TimeStamp;
 				}
