@@ -182,7 +182,7 @@ namespace BossRushWin32
                 {
                     var spin = new ALoop((int i) =>
                     {
-                        imgPlayer.Rotation = (float)math.DegreesToRadians(i / 3f);
+                        imgPlayer.Rotation = math.DegreesToRadians(i / 3f);
                         return true;
                     });
 

@@ -885,7 +885,7 @@ namespace BossRushWin32
 				// other side. If neither is clear, it goes toward the first side anyway.
 				strafeRot = WallSensorTest(strafeDist, 0, strafeRot, -strafeRot);
 
-				plan.BeginAfter(stateStrafe((int)strafeT, strafeRot));
+				plan.BeginAfter(stateStrafe(strafeT, strafeRot));
 			});
 		}
 		private void StrafeState(AStoryboard plan, MActor player)
@@ -909,7 +909,7 @@ namespace BossRushWin32
 				strafeRot = WallSensorTest(strafeDist, strafeRot, -strafeRot, 0, math.fPI);
 				if (strafeRot != initRot)
 					_lastStrafedLeft = !_lastStrafedLeft;
-				plan.BeginAt(10, stateStrafe((int)strafeT, strafeRot));
+				plan.BeginAt(10, stateStrafe(strafeT, strafeRot));
 			});
 		}
 
@@ -2476,8 +2476,7 @@ namespace BossRushWin32
 					plan.BeginAfter(new ATimer(20));
 					plan.BeginAfter(new AAction(() => { Fire(true); }));
 					plan.BeginAfter(new AAction(() => { Fire(true); }));
-					var laa = new AAction(() => { Fire(false); });
-					plan.BeginAfter(laa);
+					plan.BeginAfter(new AAction(() => { Fire(false); }));
 					return plan;
 				}
 
@@ -2558,7 +2557,7 @@ namespace BossRushWin32
 						// The beam stops once the boss's weapons go cold. It grows to 128 units
 						// over the first 180 ticks.
 						if (!_boss._weaponsHot)
-							((IAnimation)story).Cancel();
+							story.Cancel();
 
 						float len= ease.InQuad(0, 128, i, dur - 60);
 

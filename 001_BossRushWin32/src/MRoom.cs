@@ -652,8 +652,8 @@ namespace BossRushWin32
         }
         private VirtualPosition CellCorner(Position cell, MDirection face, MDirection perp)
         {
-            Position real = new Position((int)cell.X * SCALE + (SCALE / 2),
-                (int)cell.Y * SCALE + (SCALE / 2));
+            Position real = new Position(cell.X * SCALE + (SCALE / 2),
+                cell.Y * SCALE + (SCALE / 2));
             VirtualPosition pos = face.Translate(real, (SCALE / 2));
             pos = perp.Translate(pos, (SCALE / 2));
             return pos;
@@ -764,7 +764,7 @@ namespace BossRushWin32
                 }
                 else if (type == eCollision.None || type == eCollision.Elevator)
                 {
-                    Vector2 draw = new Vector2((int)_pos.X * SCALE, (int)_pos.Y * SCALE);
+                    Vector2 draw = new Vector2(_pos.X * SCALE, _pos.Y * SCALE);
                     sprBreakable.Draw(0, cam.Fake3DVector(draw, 0), 0.5f, _groundColor * 0.2f);
                 }
             }

@@ -80,8 +80,7 @@ namespace BossRushWin32
 
 		public static async Task<bool> AsyncPrompt(PlayerConfig user)
 		{
-			var result = await GSceneManager.RunModalResult(new SConfirmGamepad(user), new STSlideIn(STSlideIn.eSlideDir.Up, 30), new STSlideOut(STSlideOut.eSlideDir.Up, 30), true);
-			return result;
+			return await GSceneManager.RunModalResult(new SConfirmGamepad(user), new STSlideIn(STSlideIn.eSlideDir.Up, 30), new STSlideOut(STSlideOut.eSlideDir.Up, 30), true);
 		}
 
 		/// <summary>

@@ -5,7 +5,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using GameLib;
 using Microsoft.Xna.Framework.Input;
-using Game = Microsoft.Xna.Framework.Game;
 using Microsoft.Xna.Framework.Audio;
 using static BossRushWin32.SMenu;
 
@@ -734,7 +733,7 @@ namespace BossRushWin32
 		{
 			// When the window loses focus the game pauses and the tick is not advanced. With no
 			// players alive it keeps running, so the fail screen can still trigger.
-			if (!((Game)GameEngine.Current).IsActive && _players.Count > 0)
+			if (!GameEngine.Current.IsActive && _players.Count > 0)
 			{
 				Pause(_players[0].Config);
 				return;
@@ -1593,8 +1592,7 @@ namespace BossRushWin32
 		/// </summary>
 		float ComputeGaussian(float n)
 		{
-			float amount = 4;
-			float theta = amount;
+			float theta = 4;
 			return (float)((1.0 / Math.Sqrt(2 * Math.PI * theta)) *
 						   Math.Exp(-(n * n) / (2 * theta * theta)));
 		}
@@ -1717,7 +1715,7 @@ namespace BossRushWin32
 				debugScene._form.Validate(status =>
 				{
 					
-					targetLevel = (int)txtLevel.GetInt(1);
+					targetLevel = txtLevel.GetInt(1);
 					GenerateLeveledLoot(targetLevel);
 					debugScene.RequestClose();
 				});
@@ -1731,7 +1729,7 @@ namespace BossRushWin32
 				debugScene._form.Validate(status =>
 				{
 					
-					targetLevel = (int)txtLevel.GetInt(1);
+					targetLevel = txtLevel.GetInt(1);
 					DebugKill();
 					// Set to one below the target because advancing adds at least one floor.
 					_floor = targetLevel - 1;

@@ -332,7 +332,7 @@ namespace BossRushWin32
                 // The cell size comes from the larger screen side divided by W - 2, so the grid
                 // overfills the screen. This leaves room to pan by about a cell. For example, 1920
                 // / 28 gives 68 pixels per cell.
-                int factor = (int)(Math.Max(GScreen.width, GScreen.height) / (_cells.W - 2));
+                int factor = Math.Max(GScreen.width, GScreen.height) / (_cells.W - 2);
                 foreach (var pos in _cells.AllPos())
                 {
                     var c = _cells.GetSafe(pos);

@@ -379,7 +379,7 @@ namespace BossRushWin32
                 storyboard.BeginNow(new AFor(15, (i) =>
                 {
                     player.Kickback = forward;
-                    game.GenerateSpellEffect(player, player.Position, new TSpell.SmallFire(player.Position, 45, 1 + ((int)(game._floor / 5))));
+                    game.GenerateSpellEffect(player, player.Position, new TSpell.SmallFire(player.Position, 45, 1 + game._floor / 5));
                 }));
                 // Ends the dash by cutting momentum to a tenth and turning ghosting off;
                 // invincibility stays on for 30 more ticks.

@@ -204,7 +204,7 @@ namespace BossRushWin32
             Rarity = distRarity.Lookback(level).GetRandomNode(rand);
 
 
-            eRarity rarity = (eRarity)Rarity;
+            eRarity rarity = Rarity;
             // Drawn from the bumped Level, so it can exceed the input level twice over. The rarity
             // bonus added next (+5, +10, +25) is the main gap between rarities.
             int randMetric = Level + rand.Next(2 + level / 8);   //used to pick things that are uproportionally stronger with higher levels

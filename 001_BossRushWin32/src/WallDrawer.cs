@@ -33,8 +33,6 @@ namespace BossRushWin32
         public void Draw(Camera cam, float z = 0, float fade = 1.0f)
         {
 
-            float zom = cam.Zoom;
-
             for (int i = 0; i < _list.Count - 1; i++)
             {
 

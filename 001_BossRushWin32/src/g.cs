@@ -308,8 +308,7 @@ namespace BossRushWin32
 				config.ItemCount = _current.ItemCount;
 				if(!string.IsNullOrEmpty(_current.Item))
 				{
-					var rarity = _current.ItemRarity;
-					config.Item = GetItemByName(_current.Item, rarity);
+					config.Item = GetItemByName(_current.Item, _current.ItemRarity);
 				}
 				if(_current.PrimaryLevel != null)
 					config.Primary = new TWeapon(_current.PrimaryLevel.Value, _current.PrimarySeed.Value, TWeapon.eSlot.Primary);
@@ -432,7 +431,7 @@ namespace BossRushWin32
 
 		public static void SetupScroller(CFlowDocumentViewer doc, PlayerConfig config, bool leftStick = false, bool rightStick = true)
 		{
-			var manager = ((IBaseControl)doc).GetBaseIFace();
+			var manager = doc.GetBaseIFace();
 
 			var anim = new AScrollBinding(doc, config, leftStick, rightStick);
 			manager.AnimManager.AddAnimation(anim);

@@ -26,9 +26,6 @@ namespace BossRushWin32 {
         public override void Initialize() {
             base.Initialize();
 
-            // This value is not used below. The viewer is placed with layout.InsideControl.
-            var remainingHeight = meas.RelativeControl(this, eDimension.Width) - _pad;
-
 
             // Controller mode uses ten rows: a header and nine bindings. Start is listed twice
             // because it pauses and also moves to the next level. Keyboard mode merges those two

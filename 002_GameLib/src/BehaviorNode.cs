@@ -72,8 +72,7 @@ namespace GameLib
 			// gives -1 and GetRange throws.
 			int index = Leafs.IndexOf(child);
 			var list = Leafs.GetRange(index, Leafs.Count-index);
-			var outp = RunSet(data, list);
-			return outp;
+			return RunSet(data, list);
 		}
 
 		public override Tuple<eBehaviorStatus, BehaviorNode<U>> Update(U data)

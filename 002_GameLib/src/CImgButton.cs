@@ -78,11 +78,11 @@ namespace GameLib
 			{
 				// Keeps the image aspect ratio; a 64 by 32 image at H 16 gives W 32. A zero-size
 				// image would divide by zero.
-				W = (int)H * _img.Width / _img.Height;
+				W = H * _img.Width / _img.Height;
 			}
 			if (Width != null && Height == null && (Top == null || Bottom == null))
 			{
-				H = (int)W * _img.Height / _img.Width;
+				H = W * _img.Height / _img.Width;
 			}
 			_dontBotherNone = false;
 		}

@@ -100,8 +100,7 @@ namespace GameLib {
             public override void OnHover(int mx, int my) {
                 // The tooltip is looked up on every hover, so it follows the part of the document
                 // under the cursor.
-                var tooltip = _doc.GetTooltipUnder(mx, my);
-                Tooltip = tooltip;
+                Tooltip = _doc.GetTooltipUnder(mx, my);
                 base.OnHover(mx, my);
             }
 

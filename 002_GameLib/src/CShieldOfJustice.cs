@@ -39,7 +39,7 @@ namespace GameLib
                 lock1.MoveToFront();
             }
 
-            (Fade(Microsoft.Xna.Framework.Color.Transparent) as IAnimation).evAnimationCleanup += a =>
+            Fade(Microsoft.Xna.Framework.Color.Transparent).evAnimationCleanup += a =>
             {
                 // Raised only once the fade-out animation is cleaned up, not when it merely
                 // reaches its end colour.

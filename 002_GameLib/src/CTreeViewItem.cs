@@ -110,7 +110,7 @@ namespace GameLib
                 return;
 
             foreach (T child in _GetChildren())
-                Children.Add((TreeViewItem<T>)_MakeChild(child));
+                Children.Add(_MakeChild(child));
 
             _state = eState.Expanded;
         }

@@ -41,8 +41,7 @@ namespace GameLib
         internal Glyph MakeGlyph(string key, ScaledFont sizer)
         {
             ImageAsset img = _map[key];
-            Glyph g = new Glyph(sizer, img, key);
-            return g;
+            return new Glyph(sizer, img, key);
         }
 
         

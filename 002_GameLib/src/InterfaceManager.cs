@@ -881,9 +881,9 @@ namespace GameLib {
 
 				int tx = GMouse.x;
 				int ty = GMouse.y;
-				int padding = (int)(TooltipPadding * (float)GScreen.Scale);
-				int mx = (int)(TooltipMargin * (float)GScreen.Scale);
-				int my = (int)(TooltipMargin * (float)GScreen.Scale);
+				int padding = (int)(TooltipPadding * GScreen.Scale);
+				int mx = (int)(TooltipMargin * GScreen.Scale);
+				int my = (int)(TooltipMargin * GScreen.Scale);
 				// The tooltip is flipped toward the screen centre. At scale 2, padding and margin
 				// are both 8. With the cursor at x 900 and a tooltip width of 200, tx becomes 692
 				// and the box spans 676 to 892, left of the cursor. With the cursor at x 100, the

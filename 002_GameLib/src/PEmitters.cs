@@ -113,7 +113,7 @@ namespace GameLib
                 _radius = radius;
                 _dir = 0;
                 // A divert of pi covers the whole circle by default.
-                _divert = (float)math.fPI;
+                _divert = math.fPI;
             }
 
 

@@ -20,7 +20,7 @@ namespace GameLib
         /// </summary>
         public void BeginFadeOut()
         {
-            (Fade(Microsoft.Xna.Framework.Color.Transparent) as IAnimation).evAnimationCleanup += a =>
+            Fade(Microsoft.Xna.Framework.Color.Transparent).evAnimationCleanup += a =>
             {
                 RequestClose();
             };
