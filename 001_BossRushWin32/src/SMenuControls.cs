@@ -19,7 +19,7 @@ namespace BossRushWin32
 
             var btCancel = new CTextOnlyButton(iface, "Back", g.font.Medium);
             btCancel.AddKeyHandler(Microsoft.Xna.Framework.Input.Keys.Escape);
-            btCancel.Bottom = meas.ScreenBottom() - 20;
+            btCancel.Bottom = meas.ScreenBottom() - spacing_v;
             btCancel.Left = meas.ScreenLeft() + 20;
             btCancel.evClick += btCancel_evClick;
             if (config.UseController)

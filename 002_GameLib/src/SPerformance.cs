@@ -525,12 +525,12 @@ public class SPerformance : IScene {
 		public override bool onLeftClick(int mx, int my) {
 			// The column is found by dividing the offset by one of 360 equal slots; on a 720 pixel
 			// wide control, x offset 100 picks slot 50, the fiftieth most recent frame.
-			_perf.SelectAFrame((int)((mx-X)/(1f*W/360)));
+			_perf.SelectAFrame((int)((mx-X)/(1f*W/STORAGE)));
 			return base.onLeftClick(mx,my);
 		}
 
 		public override bool onHover(int mx, int my) {
-			int requested=(int)((mx-X)/(1f*W/360));
+			int requested=(int)((mx-X)/(1f*W/STORAGE));
 			var frame=_perf.GetFrameAt(requested);
 			Tooltip="";
 			if(frame!=null) {
@@ -547,7 +547,7 @@ public class SPerformance : IScene {
 		public override void onDraw() {
 			_perf.DrawStatusOverlay(X,Y,W,H,_selected,true);
 			if(_mouseover) {
-				int point=(int)((GMouse.x-X)/(1f*W/360));
+				int point=(int)((GMouse.x-X)/(1f*W/STORAGE));
 				GScreen.DrawRect(X+point*W/STORAGE,Y,W/STORAGE,H,Color.White*0.5f);
 			}
 		}
@@ -576,12 +576,12 @@ public class SPerformance : IScene {
 		}
 
 		public override bool onLeftClick(int mx, int my) {
-			_perf.SelectAFrame((int)((mx-X)/(1f*W/360)));
+			_perf.SelectAFrame((int)((mx-X)/(1f*W/STORAGE)));
 			return base.onLeftClick(mx,my);
 		}
 
 		public override bool onHover(int mx, int my) {
-			int requested=(int)((mx-X)/(1f*W/360));
+			int requested=(int)((mx-X)/(1f*W/STORAGE));
 			var frame=_perf.GetFrameAt(requested);
 			Tooltip="";
 			if(frame!=null) {
@@ -598,7 +598,7 @@ public class SPerformance : IScene {
 			// Bars are scaled so a full height is one thirtieth of a second, and the red line at
 			// half height marks one sixtieth.
 			long fraction=Stopwatch.Frequency/30;
-			float width=1f*W/360;
+			float width=1f*W/STORAGE;
 			int iwidth=(int)width;
 			int height=H-iwidth-2;
 
@@ -636,7 +636,7 @@ public class SPerformance : IScene {
 
 		private void DrawDynamic() {
 			if(_mouseover) {
-				int point=(int)((GMouse.x-X)/(1f*W/360));
+				int point=(int)((GMouse.x-X)/(1f*W/STORAGE));
 				GScreen.DrawRect(X+point*W/STORAGE,Y,W/STORAGE,H,Color.White*0.5f);
 			}
 		}
