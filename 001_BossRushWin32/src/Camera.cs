@@ -45,8 +45,8 @@ namespace BossRushWin32
 			if (Vector2.DistanceSquared(idealPos, _pos) > 0.1f)
 				_pos = idealPos;
 
-			// Zooming in eases over 100 steps and zooming out over 300, so the view widens more
-			// gently than it narrows.
+			// Widening eases over 100 steps and narrowing over 300, so the view narrows more
+			// gently than it widens.
 			_zoom = ease.Linear(_zoom, _targetZoom, TargetSensitivity, _zoom < _targetZoom ? 100 : 300);
 
 			// The clamp limits are pushed through Fake3D at depth 0.5 and padded by 150 pixels, so

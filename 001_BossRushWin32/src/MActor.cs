@@ -114,7 +114,8 @@ namespace BossRushWin32
             
             CheckForDeath();
             GiveIFrames();
-            // Returns the HP actually removed, e.g. 3 HP hit for 5 returns 3.
+            // Returns the HP removed; a killing blow counts one more, as death sets HP to -1, e.g.
+            // 3 HP hit for 5 returns 4.
             return ret - HP;
         }
 

@@ -1298,8 +1298,8 @@ namespace BossRushWin32
 
 			AFor frag = new AFor(durr, (i)=> 
 			{
-				// Time is eased so the spin speeds up. realPos reaches durr by step 240, and
-				// InQuad carries it past durr for the last steps. Radius follows 1 − sine, so
+				// Time is eased so the spin speeds up. realPos reaches durr by step 240 and stays
+				// there for the last steps. Radius follows 1 − sine, so
 				// pieces pull in and spread out.
 				int realPos = (int)ease.InQuad(0,durr,i,240);
 				float rot = math.DegreesToRadians(realPos*2);

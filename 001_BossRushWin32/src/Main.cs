@@ -78,9 +78,9 @@ namespace BossRushWin32
                     break;
             }
 
-            // The chosen scale is dropped if the window can't fit it. At scale 2 a 1280x720 window
-            // is narrower than 1600, so the second check gives 1; anything under 600x480 per unit
-            // of scale gives 0.75. The fallback ignores the user's override.
+            // The chosen scale is dropped if the window can't fit it. At scale 1.5 a 1280x720
+            // window is lower than 900, so the second check gives 1; anything under 600x480 per
+            // unit of scale gives 0.75. The fallback ignores the user's override.
             if (Window.ClientBounds.Width < 600 * trySize || Window.ClientBounds.Height < 480 * trySize)
             {
                 trySize = 0.75f;

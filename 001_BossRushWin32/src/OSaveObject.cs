@@ -41,7 +41,7 @@ namespace BossRushWin32
                     if (!first)
                     {
                         // Fields are separated by a comma and newline; the reader accepts the
-                        // comma and skips the newline before the next name.
+                        // comma, and the loader drops the newline when it joins the lines.
                         sb.Append(",\n");
                     }
                     sb.Append(key);

@@ -315,8 +315,8 @@ namespace BossRushWin32
 				ctl.Bottom = meas.ScreenSafe.Bottom();
 			_playerStatuses.Add(ctl);
 
-			// The last argument is true only while the first player is being placed, because
-			// _players already holds everyone by then. Only the first status popup gets it.
+			// The last argument turns auto-compare on. _players already holds everyone here, so it
+			// is true only in a one-player game.
 			var diff = new CDiffer(iface, this, player, _camera, _players.Count==1);
 			_infoPopups.Add(player, diff);
 			diff.evSwap += ctlDiff_evSwapWeapons;

@@ -211,8 +211,8 @@ namespace BossRushWin32 {
                     pickScale.SelectedIndex = 3;
                     break;
             }
-            // The handler is attached after SelectedIndex is set, unlike the fullscreen picker, so
-            // setting the starting index does not resize the screen here.
+            // The handler is attached after SelectedIndex is set, so setting the starting index does
+            // not resize the screen here.
             pickScale.evSelectionChanged += pickScale_evSelectionChanged;
             AddHandlers(pickScale);
 
@@ -234,7 +234,7 @@ namespace BossRushWin32 {
             pickQuality.Left = leftCol;
             pickQuality.Width = leftCol / 2;
             pickQuality.Top = meas.RelativeControl(lblQuality, IBaseControl.eDimension.Top);
-            // Any quality other than Low shows "Quality"; choosing it always stores High.
+            // Performance shows index 1 and Quality index 0; index 0 stores Quality.
             pickQuality.SelectedIndex = (g.Settings.Quality != g.OSettings.eQuality.Performance) ? 0 : 1;
             pickQuality.evSelectionChanged += delegate (int i) { g.Settings.Quality = (i == 1) ? g.OSettings.eQuality.Performance : g.OSettings.eQuality.Quality; };
             AddHandlers(pickQuality);

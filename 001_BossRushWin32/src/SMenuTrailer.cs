@@ -106,7 +106,7 @@ namespace BossRushWin32
 			_imgTitle.Visible = false;
 
 			// Both logo halves fade together over 50 frames; the title starts 20 frames later and
-			// takes 70, so all finish at frame 70.
+			// takes 70, so it finishes at frame 90. The slide starts at frame 70.
 			rv.BeginAt(0, _imgLogoTop.AnimFadeIn(fade));
 
 			rv.BeginAt(0, _imgLogoBottom.AnimFadeIn(fade));

@@ -199,7 +199,7 @@ namespace BossRushWin32
                 TriggerType = distPrimaryTrigger.Lookback(level).GetRandomNode(rand);
 
             // Level can rise above the requested level by up to 1 + level / 8; at level 16 the
-            // bonus is 0 to 2. Table lookups below still use the unmodified level.
+            // bonus is 0 to 3. Table lookups below still use the unmodified level.
             Level = level + rand.Next(2 + level / 8);
             Rarity = distRarity.Lookback(level).GetRandomNode(rand);
 

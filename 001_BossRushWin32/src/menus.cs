@@ -344,8 +344,8 @@ namespace BossRushWin32 {
 
         /// <summary>
         /// Negating all three values turns "lower is better" into the high form. The bounds swap so
-        /// the new min stays below the new max. Example with min 0 and max 8: val 0 gives S, 2
-        /// gives A, and 8 or more gives F.
+        /// the new min stays below the new max. Example with min 0 and max 8: val 0 gives S, 1
+        /// gives A, 2 gives B, and 8 or more gives F.
         /// </summary>
         eGrade CalcGradeLow(float val, float min, float max) {
             return CalcGradeHigh(-val, -max, -min);

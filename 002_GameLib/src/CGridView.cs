@@ -192,7 +192,7 @@ namespace GameLib
 		public override bool onHover(int mx, int my)
 		{
 			_needToRedraw = true;
-			// The scrollbar shows near the far edge, within whichever is larger of the last third
+			// The scrollbar shows near the far edge, within whichever is smaller of the last third
 			// and the last 200 scaled px from the edge.
 			if (_horizontal && my > math.Max(new int[] { Y + H * 2 / 3, Y + H - GScreen.GetScaledPixelDim(200) }))
 			{
@@ -212,7 +212,7 @@ namespace GameLib
 			Tooltip = GetTooltip(mx, my);
 			_mouseIcon = GetMouseIcon(mx, my);
 
-			// Always returns false, as the hover is handled here.
+			// Always returns false, so the hover still passes through.
 			return false;
 		}
 

@@ -504,8 +504,8 @@ namespace GameLib
 		public override GMouse.eMouseIcon MouseIcon { get { return _mouseIcon; } }
 
 		/// <summary>
-		/// The hit test uses only Y; the last row's span also takes any point below the list, and
-		/// for a point past all rows item stays null.
+		/// The hit test uses only Y, matching each row by its bottom edge: a point above the first
+		/// row takes the first row, and for a point past all rows item stays null.
 		/// </summary>
 		void GetMouseUnder(int ctrlX, int ctrlY, out IListItem item, out int itemX, out int itemY)
 		{

@@ -54,7 +54,7 @@ namespace GameLib
 
         /// <summary>
         /// A function that produces a Scene for shielding modals from input when blocking dialogs are open.
-        /// Can be a game-specific subclass of a BasicShield to retain a custom look across an entire game.
+        /// Can be a game-specific subclass of SShieldOfJustice to retain a custom look across an entire game.
         /// </summary>
         public static Func<SShieldOfJustice> ShieldGenerator = null;
         private static SShieldOfJustice MakeShield() { if (ShieldGenerator != null) return ShieldGenerator(); else return new SShieldOfJustice(); }

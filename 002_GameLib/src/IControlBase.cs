@@ -86,8 +86,8 @@ namespace GameLib
 			} }
 
         /// <summary>
-        /// Measurements assigned to the public binding properties must also implement IDimension,
-        /// or the cast in each setter throws.
+        /// Each setter wraps the assigned measurement in an IDimension through its implicit
+        /// conversion; null stays null.
         /// </summary>
         IDimension _top, _left, _right, _bottom, _width, _height;
 

@@ -195,7 +195,7 @@ namespace GameLib {
 				return;
 
 			HashSet<OLayout> validate = null;
-			// Checks run only in debug builds: PreValidate once per layout per flush, Validate on
+			// Checks run only when Core.Debug is set: PreValidate once per layout per flush, Validate on
 			// the final rectangles.
 			if (Core.Debug) {
 				validate = new HashSet<OLayout>();
