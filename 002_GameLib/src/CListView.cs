@@ -406,13 +406,6 @@ namespace GameLib
 					else if (y + ctl.H > 0)
 						return;
 				}
-				else
-				{
-					// Rows that start below the view end the search only when the item is not
-					// in the visible list.
-					if (y > H && !_visibleControls.Contains(item))
-						break;
-				}
 				y += ctl.H;
 			}
 		}
