@@ -28,6 +28,10 @@ namespace GameLib
 		public static string ALPHABET = ALPHABET_LOWER + ALPHABET_UPPER;
 		public static string WORDS = ALPHABET+" ";
 		public static string NUMBERS = "0123456789";
+		/// <summary>
+		/// Characters that end a word, for word moves and double-click selection.
+		/// </summary>
+		const string NOT_A_WORD = " -,.()[]{};:";
 		public static string COMMON_CHARS = ".,;:'\"()!?/$%&*-";
 
 
@@ -172,11 +176,10 @@ namespace GameLib
 			int idx = GetPositionUnderCursor(mx);
 			// The anchor goes to the start of the word and the cursor to its end, so the whole
 			// word under the pointer ends up selected.
-			string notaword = " -,.()[]{};:";
 			int wordLeft = idx, wordRight = idx;
-			while (wordLeft > 0 && !notaword.Contains(_text[wordLeft-1].ToString()))
+			while (wordLeft > 0 && !NOT_A_WORD.Contains(_text[wordLeft-1].ToString()))
 				wordLeft--;
-			while (wordRight < _text.Length && !notaword.Contains(_text[wordRight].ToString()))
+			while (wordRight < _text.Length && !NOT_A_WORD.Contains(_text[wordRight].ToString()))
 				wordRight++;
 			_selectionStart = wordLeft;
 			MoveCursorTo(wordRight, true);
@@ -519,7 +522,6 @@ namespace GameLib
 					int ch_delta = (dir == eDir.Left) ? 0 : -1;
 
 					bool wordFound = false;
-					string notaword = " -,.()[]{};:";
 					// Skips separator characters first, then stops at the first separator after a
 					// word; for "ab  cd" moving right from 2 stops at 6.
 					for (int i = 0; i < text.Length; i++)
@@ -533,7 +535,7 @@ namespace GameLib
 							break;
 
 						string chr = text[chr_idx].ToString();
-						bool char_is_a_word = !notaword.Contains(chr);
+						bool char_is_a_word = !NOT_A_WORD.Contains(chr);
 
 						if (wordFound && !char_is_a_word)
 							break;
