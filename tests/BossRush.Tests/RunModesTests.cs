@@ -25,9 +25,9 @@ namespace BossRush.Tests
         {
             GameHarness.Start();
             GameHarness.Keys = new KeyboardState();
-            GameHarness.Run(() => util.Defer(GSceneManager.Launch(new SMenuWaitForInput())));
-            GameHarness.StepUntil(() => GameHarness.Top is SMenuWaitForInput && !GSceneManager.InTransition);
-            GameHarness.Step(2);
+            IScene old = null;
+            GameHarness.Run(() => { old = GameHarness.Top; util.Defer(GSceneManager.Launch(new SMenuWaitForInput())); });
+            GameHarness.Settle<SMenuWaitForInput>(old);
             GameHarness.Press(Keys.Enter);
             GameHarness.StepUntil(() => GameHarness.Top is SMenuTop);
             Settle();
