@@ -119,10 +119,10 @@ namespace BossRush.Tests
         }
 
         /// <summary>
-        /// No keys, no pads, no saved run; a fresh title launched as backing out of the top menu
-        /// launches it.
+        /// No keys, no pads and, unless clearSave is false, no saved run; a fresh title launched as
+        /// backing out of the top menu launches it.
         /// </summary>
-        internal static SMenuWaitForInput ToTitle()
+        internal static SMenuWaitForInput ToTitle(bool clearSave = true)
         {
             Start();
             Keys = new KeyboardState();
@@ -134,7 +134,8 @@ namespace BossRush.Tests
             Run(() =>
             {
                 old = Top;
-                g.SaveGame.Clear();
+                if (clearSave)
+                    g.SaveGame.Clear();
                 // A title that another test left by launching over it would still take pad joins.
                 foreach (var l in GGamepad.evNewPlayerJoined.Listeners().ToList())
                     GGamepad.evNewPlayerJoined.Unsubscribe(l);

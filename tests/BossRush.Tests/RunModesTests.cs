@@ -23,11 +23,7 @@ namespace BossRush.Tests
         /// </summary>
         static void ToTopMenu()
         {
-            GameHarness.Start();
-            GameHarness.Keys = new KeyboardState();
-            IScene old = null;
-            GameHarness.Run(() => { old = GameHarness.Top; util.Defer(GSceneManager.Launch(new SMenuWaitForInput())); });
-            GameHarness.Settle<SMenuWaitForInput>(old);
+            GameHarness.ToTitle(clearSave: false);
             GameHarness.Press(Keys.Enter);
             GameHarness.StepUntil(() => GameHarness.Top is SMenuTop);
             Settle();
