@@ -17,8 +17,7 @@ namespace BossRushWin32
 		CImage _imgLogoTop, _imgLogoBottom, _imgTitle;
 		float _fade;
 		/// <summary>
-		/// Starts false; while it is true the text fade and the storyboard stay
-		/// off.
+		/// Starts false; while it is true the text fade and the storyboard stay off.
 		/// </summary>
 		bool _justBack = false;
 
