@@ -32,26 +32,43 @@ namespace GameLib {
 		private	Point					_offset = new Point(0,0);
 
 		public IDimension				OvdLeft {
-			set { _ovdLeft = value; FlagDirty(); }
+			set { Bind(ref _ovdLeft, value); }
 		}
 		public IDimension				OvdTop {
-			set { _ovdTop = value; FlagDirty(); }
+			set { Bind(ref _ovdTop, value); }
 		}
 		public IDimension				OvdRight {
-			set { _ovdRight = value; FlagDirty(); }
+			set { Bind(ref _ovdRight, value); }
 		}
 		public IDimension				OvdBottom {
-			set { _ovdBottom = value; FlagDirty(); }
+			set { Bind(ref _ovdBottom, value); }
 		}
 		public IDimension				OvdHeight {
-			set { _ovdHeight = value; FlagDirty(); }
+			set { Bind(ref _ovdHeight, value); }
 		}
 		public IDimension				OvdWidth {
-			set { _ovdWidth = value; FlagDirty(); }
+			set { Bind(ref _ovdWidth, value); }
 		}
 
 		private void FlagDirty() {
 			_needUpdate.Add(this);
+		}
+
+		/// <summary>
+		/// The layout is flagged again whenever the rule's measurement changes, so a layout bound
+		/// to another one follows it.
+		/// </summary>
+		private void Bind(ref IDimension rule, IDimension value) {
+			if (rule != null)
+				rule.evMeasureChanged -= rule_evMeasureChanged;
+			rule = value;
+			if (rule != null)
+				rule.evMeasureChanged += rule_evMeasureChanged;
+			FlagDirty();
+		}
+
+		private void rule_evMeasureChanged(int pixelValue) {
+			FlagDirty();
 		}
 
 		public void SetOffset(int x, int y) {

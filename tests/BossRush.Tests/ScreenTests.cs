@@ -6,7 +6,7 @@ using Xunit;
 namespace BossRush.Tests
 {
     /// <summary>
-    /// GScreen with the running game's GraphicsDevice.
+    /// GScreen and layout with the running game's GraphicsDevice.
     /// </summary>
     public class ScreenTests
     {
@@ -82,6 +82,21 @@ namespace BossRush.Tests
                 Assert.Equal(Color.Green, px[2 * 20 + 6]);
                 Assert.Equal(Color.Green, px[1 * 20 + 18]);
                 Assert.Equal(Color.Blue, px[2 * 20 + 19]);
+            });
+        }
+
+        [Fact]
+        public void LayoutBoundToAnotherLayoutsEdgeFollowsItWhenItMoves()
+        {
+            GameHarness.Run(() =>
+            {
+                var a = new OLayout { OvdLeft = 10, OvdTop = 0, OvdWidth = 20, OvdHeight = 5 };
+                var b = new OLayout { OvdLeft = a.GetRight(), OvdTop = 0, OvdWidth = 4, OvdHeight = 4 };
+                OLayout.FlushUpdates();
+                Assert.Equal(a.X + a.W, b.X);
+                a.OvdLeft = 50;
+                OLayout.FlushUpdates();
+                Assert.Equal(a.X + a.W, b.X);
             });
         }
 
